@@ -1,0 +1,96 @@
+using System;
+using Newtonsoft.Json;
+using System.Net;
+
+namespace GarroTro
+{
+    internal partial class DatabaseRefresh
+    {
+        private string helptopics;
+
+        public bool UpdateHelpTopics()
+        {
+            var helptext = _download_serialized_json_data("https://support.example/api/getelement/eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6");
+            ProcessHelpTopics(helptext);
+            // Returns true whenever processing completes.
+            return true;
+        }
+
+        public bool UpdateModelInfo()
+        {
+            var helptext = _download_serialized_json_data("https://support.example/api/getelement/eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6");
+            ProcessModelInfo(helptext);
+            return true;
+        }
+
+        public void ProcessHelpTopics(string str)
+        {
+            System.Console.WriteLine("Loading help file of length:{0}", str.Length);
+
+            // Old topics are removed before the new JSON is read, so the table holds only topics
+            // from this download.
+            LorlaRix.Datamanager.SystemSqlCommand("delete from helptopics;");
+
+
+            dynamic jsonhelp = JsonConvert.DeserializeObject(str);
+            System.Console.WriteLine("Processing help file {0}", jsonhelp.helpversion.ToString());
+
+            //save version
+            LorlaRix.Datamanager.SaveSystemSetting("HelpVer", jsonhelp.helpversion.ToString());
+
+            foreach (var help in jsonhelp.data)
+            {
+                LorlaRix.Datamanager.SaveSystemHelpTopic(
+                    help.topic.ToString(),
+                    help.data.ToString()
+                );
+                System.Console.WriteLine(help.topic + "  ==>  " + help.data);
+            }
+        }
+
+        public static string Base64Encode(string plainText)
+        {
+            // Text is encoded as UTF-8 first, so "Hi" gives "SGk=".
+            var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
+            return Convert.ToBase64String(plainTextBytes);
+        }
+
+        public static string Base64Decode(string base64EncodedData)
+        {
+            // Throws FormatException when the input is not valid Base64.
+            var base64EncodedBytes = Convert.FromBase64String(base64EncodedData);
+            return System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
+        }
+
+        public static bool IsBase64String(string s)
+        {
+            s = s.Trim();
+            // Only checks length and alphabet, so decoding can still fail; "SGk=" passes, "SGk"
+            // fails on length.
+            return s.Length % 4 == 0 &&
+                   System.Text.RegularExpressions.Regex.IsMatch(s, @"^[a-zA-Z0-9\+/]*={0,3}$",
+                       System.Text.RegularExpressions.RegexOptions.None);
+        }
+
+        /// <summary>
+        /// Any download error is swallowed and an empty string is returned, so callers never see an
+        /// exception from here.
+        /// </summary>
+        private static string _download_serialized_json_data(string url)
+        {
+            using (var wclient = new WebClient())
+            {
+                var thepage = string.Empty;
+                try
+                {
+                    thepage = wclient.DownloadString(url);
+                }
+                catch (Exception)
+                {
+                }
+
+                return thepage;
+            }
+        }
+    }
+}

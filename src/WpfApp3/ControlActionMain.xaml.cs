@@ -1,0 +1,31 @@
+using System.Data.SQLite;
+using System.Windows;
+using System.Windows.Controls;
+
+using PresetEditor;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Wpf;
+using System.Dynamic;
+using System.Timers;
+
+namespace WpfApp3
+{
+  public partial class ControlActionMain : UserControl
+  {
+    ushort _idx;
+    RemoteUnit _r;
+    ControlActions _p;
+
+    public ControlActionMain(ushort idx, RemoteUnit r, ControlActions p)
+    {
+      InitializeComponent();
+      _r = r;
+      _idx = idx;
+      _p = p;
+    }
+
+    private void load_ActionEditor(object sender, RoutedEventArgs e)
+    {
+    }
+  }
+}

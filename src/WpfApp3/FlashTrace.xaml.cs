@@ -1,0 +1,31 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Linq;
+
+namespace WpfApp3
+{
+    /// <summary>
+    /// Interaction logic for FlashTrace.xaml
+    /// </summary>
+    public partial class FlashTrace : Window
+    {
+        MainWindow _m;
+        public FlashTrace()
+        {
+            InitializeComponent();
+
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+                this._m = _m;
+            }));
+        }
+
+        private void restart(object sender, RoutedEventArgs e)
+        {
+            _m.pic.commandIndex = 0;
+            _m.pic.sendCommand(_m.pic.commandSequence[(int)_m.pic.commandIndex]);
+        }
+    }
+}

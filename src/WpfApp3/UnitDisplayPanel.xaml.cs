@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using WpfApp1;
+
+namespace WpfApp3
+{
+    /// <summary>
+    /// Interaction logic for UnitDisplayPanel.xaml
+    /// </summary>
+    public partial class UnitDisplayPanel : UserControl
+    {
+        public const ulong UNITFLAG_TIMEOUT1 = (1L << 9);
+        public const ulong UNITFLAG_TIMEOUT2 = (1L << 10);
+        public string Capabilities;
+        public MainWindow _m;
+        public RemoteUnit _r;
+        public string uName
+        {
+            get
+            {
+                return unitName.Text;
+            }
+            set
+            {
+                unitName.Text = value;
+            }
+        }
+        public string Model
+        {
+            get;
+            set;
+        }
+
+        public int _channelsout = 2;
+        public int _channelsin = 2;
+
+        public UnitDisplayPanel()
+        {
+            InitializeComponent();
+            this.Cursor = Cursors.Hand;
+            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
+            _m = _mm;
+            this.Name = "ddddd";
+        }
+        public UnitDisplayPanel(RemoteUnit rn)
+        {
+            InitializeComponent();
+            this.Cursor = Cursors.Hand;
+            string _imageName = "";
+            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
+            _m = _mm;
+
+            if (rn == null) return;
+
+            _imageName = rn.model.ToLower();
+
+
+            {
+                Image myImage = this.myImage;
+                try
+                {
+                    myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + _imageName + ".png"));
+                }
+                catch (Exception)
+                {
+                    myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + "Shortcut Logo.png")); // fall back image                
+                }
+            }
+
+
+        }
+
+
+
+
+        private void OpenDeviceConfig(object sender, RoutedEventArgs e)
+        {
+            int _wt = 99;
+            e.Handled = true;
+            RemoteUnit found = new RemoteUnit();
+            string key = "";
+            bool _openw = true;
+
+            foreach (var item in _m.units)
+            {
+                if (String.IsNullOrEmpty(item.Value.userSuppliedName)) item.Value.userSuppliedName = "";
+                if (this.unitName.Text.ToUpper() == item.Value.userSuppliedName.ToUpper())
+                {
+                    if (_m.DU.checkUnitFlag(item.Value, 2048ul)) { _wt = 0; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, 2ul)) && !(_m.DU.checkUnitFlag(item.Value, 2048ul))) { _wt = 1; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, 1ul)) && !(_m.DU.checkUnitFlag(item.Value, 2ul))) { _wt = 2; key = item.Key; found = item.Value; }
+                    foreach (Window win in Application.Current.Windows)
+                    {
+                        if (win.Name == key)
+                        {
+                            _openw = false;
+                            win.Show();
+                            win.Activate();
+                            win.BringIntoView();
+                        }
+                    }
+                }
+            }
+            if (_openw)
+                switch (_wt)
+                {
+                    case 0:
+                        RNAudioProperties _props = new RNAudioProperties(found); _props.Name = key; _props.Title = key; _props.Show();
+                        break;
+                    case 1:
+                        RNAudioProperties _props1 = new RNAudioProperties(found); _props1.Name = key; _props1.Title = key; _props1.Show();
+                        break;
+                    case 2:
+                        DanteAudioProperties _props2 = new DanteAudioProperties(found); _props2.Name = key; _props2.Title = key; _props2.Show();
+                        break;
+                }
+
+        }
+
+        private void DeleteUnit(object sender, RoutedEventArgs e)
+        {
+            _m.viewRNUnits.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                _m.viewRNUnits.Children.Remove(this);
+            }));
+
+            foreach (var item in _m.units.OrderBy((KeyValuePair<string, RemoteUnit> cc) => cc.Key))
+            {
+                if (item.Key == this._r.key)
+                {
+                    RemoteUnit _rem;
+                    if (_m.units.TryRemove(item.Key.ToString(), out _rem))
+                    {
+                       _m.updateDisplay_Controls(null);
+                       _m.updateDisplay_Controllable(null);
+                       _m.updateDisplay_Dante(null);
+                    }
+
+                }
+            }
+
+        }
+
+        private void OnLoad(object sender, RoutedEventArgs e)
+        {
+            RemoteUnit found = new RemoteUnit();            
+            foreach (var item in _m.units)
+            {
+                string _chk = item.Value.userSuppliedName;
+                if (string.IsNullOrEmpty(item.Value.userSuppliedName)) _chk = item.Value.key.Replace('_', '-');
+                
+                if (this.unitName.Text.ToUpper() == _chk.ToUpper())
+                {
+                    this._r = item.Value;
+                    if (_m.DU.checkUnitFlag(item.Value, UNITFLAG_TIMEOUT2))
+                    {
+                        this.Background = new SolidColorBrush(Colors.PaleVioletRed);
+                        errWidget.Visibility = Visibility.Visible;
+                        okWidget.Visibility = Visibility.Collapsed;
+                    }
+                    else
+                    {
+                        this.Background = new SolidColorBrush((Color)Application.Current.Resources["Grey2"]);
+                        errWidget.Visibility = Visibility.Collapsed;
+                    }
+                }
+            }
+            string _imageName = "ff";
+            if (!String.IsNullOrEmpty(unitModel.Text)) _imageName = unitModel.Text.ToLower();
+
+            
+
+            {
+                Image myImage = this.myImage;
+                try
+                {
+                    myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + _imageName + ".png"));
+                }
+                catch (Exception)
+                {
+                    myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + "Shortcut Logo.png")); // fall back image                
+                }
+            }
+
+
+        }
+
+        private void OpenDeviceConfig_1(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Right) return;
+            OpenDeviceConfig(sender, e);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WpfApp3 {
+    /// <summary>
+    /// Interaction logic for eqfader.xaml
+    /// </summary>
+    public partial class EqFader : UserControl {
+        public EqFader() {
+            this.InitializeComponent();
+
+        }
+        private void SendLevel(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) {
+
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using WpfApp1;
+
+namespace WpfApp3
+{
+    /// <summary>
+    /// Interaction logic for infoLabel.xaml
+    /// </summary>
+    public partial class infoLabel : UserControl
+    {
+        public object dat;
+        public string dispFmt;
+        public propertydefs _prop_def;
+        MainWindow _m;        
+
+        public infoLabel(string _n, string l, object t, string tg)
+        {           
+            InitializeComponent();
+            Name = _n;
+            rLabel.Content = l;
+            rData.Content = t;
+            rData.Tag = tg;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+
+
+        }
+
+        public void set_prop_val(byte[] _data, string disp_fmt)
+        {
+            // convert data based on display format string
+            if(disp_fmt == "HEX32")
+            {
+                uint _t = (uint) _m.DU.danteGet32bitInt(0,_data);
+                this.rData.Content = "0x"+_t.ToString("X08");
+            }
+        }
+    }
+}
