@@ -149,6 +149,13 @@ namespace GalnoTor
             System.Net.IPEndPoint mdnsEp = new IPEndPoint(System.Net.IPAddress.Parse(mcastIp), port);
             client.SendAsync(b, b.Length, mdnsEp);
         }
+        /// <summary>
+        /// Sends one datagram to ip:port from this listener's own socket, so that the reply comes back to it.
+        /// </summary>
+        public void SendUnicast(byte[] data, string ip, int port, int srcPort)
+        {
+            client.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(ip), port));
+        }
         public void Dispose()
         {
             client.Close();

@@ -1,7 +1,6 @@
 namespace GarroTro;
 
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Newtonsoft.Json;
 using GarroTro;
 using System.Windows;
@@ -10,4 +9,8 @@ using WpfApp3;
 
 internal partial class DatabaseRefresh
 {
+    public DatabaseRefresh(SettingsForm p)
+    {
+        _p = p;
+    }
 }

@@ -14,9 +14,7 @@ namespace GarroTro
     partial class DatabaseRefresh
     {
         public string myversion;
-        public string myhelp;
         public string mymodel;
-        string helptopics;
         public SettingsForm _p;
         public MainWindow _m;
 

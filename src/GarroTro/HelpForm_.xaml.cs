@@ -144,7 +144,7 @@ namespace GarroTro
 
         private void LoadButtons()
         {
-            string[] buttons = LorlaRix.Datamanager.GetSystemHelpTopics();
+            string[] buttons = LorlaRix.Datamanager.GetSystemHelpTopics().ToArray();
 
             foreach (string button in buttons)
             {

@@ -36,7 +36,7 @@ namespace GarroTro
 
         private void LoadButtons()
         {
-            string[] helptopics = LorlaRix.Datamanager.GetSystemHelpTopics();
+            string[] helptopics = LorlaRix.Datamanager.GetSystemHelpTopics().ToArray();
 
             // Each topic gets one button. The Tag holds the topic name, which HelpTopicBtn and
             // HelpTopic match against.

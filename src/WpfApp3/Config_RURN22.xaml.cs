@@ -265,13 +265,13 @@ namespace WpfApp3
             //Deselect all other blocks . . . 
             foreach (Channel_block blk in RURN_Config_Parent.Children.OfType<Channel_block>())
             {
-                blk.Channel_block_canvas.Background = new SolidColorBrush((Color)App.Current.Resources["Grey1"]);
+                blk.Channel_block_canvas.Background = new SolidColorBrush((Color)Application.Current.Resources["Grey1"]);
             }
 
             //Deselect all other cables . . . 
             foreach (System.Windows.Shapes.Path cable in RURN_Config_Parent.Children.OfType<System.Windows.Shapes.Path>())
             {
-                cable.Stroke = new SolidColorBrush((Color)App.Current.Resources["White1"]);
+                cable.Stroke = new SolidColorBrush((Color)Application.Current.Resources["White1"]);
                 cable.StrokeDashArray = _deselect_stroke;
                 cable.StrokeThickness = 0;
             }
@@ -298,7 +298,7 @@ namespace WpfApp3
                         }
                         else
                         {
-                            cable.path.Stroke = new SolidColorBrush((Color)App.Current.Resources["panel_shade_1"]);
+                            cable.path.Stroke = new SolidColorBrush((Color)Application.Current.Resources["panel_shade_1"]);
                             cable.path.StrokeThickness = 2;
                         }
                         
@@ -324,7 +324,7 @@ namespace WpfApp3
                         }
                         else
                         {
-                            cable.path.Stroke = new SolidColorBrush((Color)App.Current.Resources["panel_shade_1"]);
+                            cable.path.Stroke = new SolidColorBrush((Color)Application.Current.Resources["panel_shade_1"]);
                             cable.path.StrokeThickness = 2;
                         }
 
@@ -335,7 +335,7 @@ namespace WpfApp3
             }
 
             //Select this block . . .
-                (sender as Channel_block).Channel_block_canvas.Background = new SolidColorBrush((Color)App.Current.Resources["panel_shade_1"]);
+                (sender as Channel_block).Channel_block_canvas.Background = new SolidColorBrush((Color)Application.Current.Resources["panel_shade_1"]);
 
         }
 

@@ -12,9 +12,6 @@ using System.Windows.Shapes;
 using MahApps;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Converters;
-using MahApps.Metro.IconPacks.Converter;
 
 namespace WpfApp3
 {

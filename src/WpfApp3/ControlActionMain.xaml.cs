@@ -2,7 +2,6 @@ using System.Data.SQLite;
 using System.Windows;
 using System.Windows.Controls;
 
-using PresetEditor;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System.Dynamic;

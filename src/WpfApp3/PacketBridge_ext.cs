@@ -1,12 +1,8 @@
 using System;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using util;
 using WpfApp3;
-using static util.BIT;
-using DanteBridgeLoader;
 
 
 
@@ -219,7 +215,7 @@ namespace WpfApp3
 
         public static void updateCapabilities(RemoteUnit rn, RNCommand rc)
         {
-            App.Current.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
                 try
                 {

@@ -141,10 +141,10 @@ namespace WpfApp3 {
 
                 case 1024: // levels
                     if (!has_bytes(_d, _ptr, 8)) break;
-                    _r._l[0] = (uint)_d[_ptr + 1];
-                    _r._l[1] = (uint)_d[_ptr + 3];
-                    _r._l[2] = (uint)_d[_ptr + 5];
-                    _r._l[3] = (uint)_d[_ptr + 7];
+                    _r._l[0] = (int)_d[_ptr + 1];
+                    _r._l[1] = (int)_d[_ptr + 3];
+                    _r._l[2] = (int)_d[_ptr + 5];
+                    _r._l[3] = (int)_d[_ptr + 7];
                     _r.OnLevelUpdated(EventArgs.Empty);
                     break;
 

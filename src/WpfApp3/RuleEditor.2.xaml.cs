@@ -9,7 +9,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using r_ComboBoxItem = WpfApp3.Editor.RuleEditor.r_ComboBoxItem;
+using r_ComboBoxItem = WpfApp3.RuleEditor_2.r_ComboBoxItem;
 
 namespace WpfApp3
 {

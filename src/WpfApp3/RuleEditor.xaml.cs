@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using WpfApp3.Properties;
 
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace WpfApp3
 {

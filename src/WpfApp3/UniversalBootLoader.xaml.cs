@@ -553,7 +553,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
         private void send_bl_run_app(object sender, RoutedEventArgs e)
@@ -567,7 +567,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 
@@ -581,7 +581,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 
@@ -596,7 +596,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
         
@@ -611,7 +611,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 
@@ -626,7 +626,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
         private void send_bl_save_hash(object sender, RoutedEventArgs e)
@@ -640,7 +640,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
         private void send_bl_save_app(object sender, RoutedEventArgs e)
@@ -654,7 +654,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 
@@ -669,7 +669,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 
@@ -684,7 +684,7 @@ namespace WpfApp3
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
-            _mdns.sendBytes(pkt, _r.ip, (UInt32)18700);
+            _mdns.sendBytes(pkt, _r.ip, 18700);
             _mdns.Dispose();
         }
 

@@ -104,7 +104,7 @@ namespace WpfApp3
 						}
 					case 0xAF02:
 						{
-							Int64 hash = BitConverter.ToInt64(e.Message, 0);
+							UInt64 hash = BitConverter.ToUInt64(e.Message, 0);
 							if (hash == bl_st._partition_hash_local)
 							{
 								flashTrace.Text += "Verification Successful" + Environment.NewLine;

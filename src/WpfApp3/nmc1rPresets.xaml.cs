@@ -16,9 +16,9 @@ namespace WpfApp3
 	/// </summary>
 	public partial class nmc1rPresets : UserControl
 	{
-		action_item new_temp_ai;
+		action_edit new_temp_ai;
 		MainWindow _m;
-		public System.Collections.Concurrent.ConcurrentDictionary<ushort, action_item> actionList = new System.Collections.Concurrent.ConcurrentDictionary<ushort, action_item>();
+		public System.Collections.Concurrent.ConcurrentDictionary<ushort, action_edit> actionList = new System.Collections.Concurrent.ConcurrentDictionary<ushort, action_edit>();
 		RemoteUnit _r;
 		ushort pre_init;
 		public ushort preset_current = 0;
@@ -79,7 +79,7 @@ namespace WpfApp3
 
 		private void do_rule_process(byte[] a)
 		{
-			action_item ai = new action_item(_r);
+			action_edit ai = new action_edit(_r);
 			ai._p = this;
 			
 			ushort _rule_id = 0;
@@ -92,7 +92,7 @@ namespace WpfApp3
 	
 			ai.refresh();
 
-			if (actionList.TryGetValue(_rule_id, out action_item o))
+			if (actionList.TryGetValue(_rule_id, out action_edit o))
 			{
 				actionList.AddOrUpdate(_rule_id, ai, (key, existingVal) =>
 				{
@@ -173,7 +173,7 @@ namespace WpfApp3
 				{
 					presetdata1.Children.Add(new_temp_ai);
 				}
-				foreach (KeyValuePair<ushort, action_item> kv in actionList)
+				foreach (KeyValuePair<ushort, action_edit> kv in actionList)
 				{
 					if ((kv.Value.get_preset_mask() & preset_mask) != 0)
 					{

@@ -25,7 +25,7 @@ namespace WpfApp3
         public int _pre_rn_levels;
         public int _pre_rn_gains;
         public int _pre_rn_ctrls;
-        public action_item _ai_rn;
+        public action_edit _ai_rn;
         public string res = "";
         public List<nxc1r_pre_clr_dante> danteClr = new List<nxc1r_pre_clr_dante>();
         public List<nxc1r_pre_set_dante> danteSet = new List<nxc1r_pre_set_dante>();

@@ -15,17 +15,11 @@ using System.Net.NetworkInformation;
 using Microsoft.Web.WebView2.Wpf;
 using System.Net.WebSockets;
 using Renci.SshNet.Common;
-using static WpfApp3.ElrivelSdkApi;
-using PresetEditor;
 using Microsoft.Web.WebView2.Core;
 using static WpfApp3.MainWindow;
-using RuleEditor_2;
-using WpfApp3.RNCommands;
-using static WpfApp3.Patchsheet;
+using static WpfApp3.RuleEditor_2;
 using Renci.SshNet.Messages;
-using static WpfApp3.ELRIVELPatchsheet;
 using System.Windows.Markup;
-using WpfApp3.Forms;
 
 namespace WpfApp3
 {

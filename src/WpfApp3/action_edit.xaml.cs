@@ -13,7 +13,7 @@ namespace WpfApp3
   /// Interaction logic for action_item.xaml
   /// </summary>
 
-  public partial class action_item : UserControl
+  public partial class action_edit : UserControl
   {
     MainWindow _m;
 
@@ -27,7 +27,7 @@ namespace WpfApp3
     public ushort rule_type;
     public ushort preset_map;
 
-    public action_item(RemoteUnit r)
+    public action_edit(RemoteUnit r)
     {
       InitializeComponent();
       MainWindow p = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
@@ -115,7 +115,7 @@ namespace WpfApp3
 
     }
 
-    private void delete_action_item(object sender, RoutedEventArgs e)
+    public void delete_action_item(object sender, RoutedEventArgs e)
     {
       ushort mask = get_preset_mask();
       ushort pmask = (ushort)(1 << _p.preset_current - 1);
@@ -149,6 +149,18 @@ namespace WpfApp3
     public ushort get_rule_type()
     {
       return ((ushort)_m.DU.danteGet16bitInt(18, raw_data));
+    }
+
+    public string get_rule_type_string()
+    {
+      switch (get_rule_type())
+      {
+        case 1: return "ELRIVEL Config Commands";
+        case 2: return "Set Dante Routing";
+        case 3: return "Clear Dante Routing";
+        case 4: return "Local Config Command";
+      }
+      return "Unknown Rule";
     }
 
     public string pretty_print()

@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace WpfApplication.Tests;
+
+internal static class TestSetup
+{
+    /// <summary>
+    /// Datamanager keeps its database under the user's local application data folder: point that at a fresh temporary folder
+    /// before any test touches it, and create the database as the program does at start.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "rn-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+        Environment.SetEnvironmentVariable("LOCALAPPDATA", dir);
+        LorlaRix.Datamanager.ConsoleInitialize();
+    }
+}
