@@ -69,6 +69,8 @@ namespace WpfApp3
             return Encoding.GetEncoding("Windows-1252").GetBytes(s);
         }
 
+        public void processPacket(RemoteUnit r, byte[] data) { }
+
         public void add2Q(RemoteUnit r, string cmd) { }
         public void add2Q(RemoteUnit r, string cmd, int attempts) { }
         public void add2Q(RemoteUnit r, string cmd, int attempts, int wait) { }
