@@ -350,6 +350,7 @@ namespace WpfApp3
             string s = _type2form(_rn, _type);
 
             rule_detail.Children.Clear();
+            rn_widgets.Clear();
 
             switch (s)
             {

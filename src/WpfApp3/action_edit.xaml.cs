@@ -22,6 +22,7 @@ namespace WpfApp3
     public RemoteUnit _c;
     public RemoteUnit _r_target;
     public nmc1rPresets _p;
+    public nxc1rPresetEditor _pree;
     public ushort _rule_id;
     public ushort _rule_type;
     public ushort rule_type;
@@ -94,7 +95,7 @@ namespace WpfApp3
 
       GC.Collect();
 
-      _m.cmdQ.add2Q(_c, olist, 1, 70, null);
+      _m.cmdQ.add2Q(_r, olist, 1, 70, null);
       this.Dispatcher.BeginInvoke(new Action(() => edit_action_item_close(null, null)));
     }
 
@@ -118,7 +119,7 @@ namespace WpfApp3
     public void delete_action_item(object sender, RoutedEventArgs e)
     {
       ushort mask = get_preset_mask();
-      ushort pmask = (ushort)(1 << _p.preset_current - 1);
+      ushort pmask = (ushort)(1 << (_pree != null ? _pree._preset : _p.preset_current) - 1);
       mask &= (ushort)~pmask;
       _m.DU.danteSet16bitInt(0, raw_data, mask);
       save_rule();

@@ -25,7 +25,6 @@ namespace WpfApp3
         public int _pre_rn_levels;
         public int _pre_rn_gains;
         public int _pre_rn_ctrls;
-        public action_edit _ai_rn;
         public string res = "";
         public List<nxc1r_pre_clr_dante> danteClr = new List<nxc1r_pre_clr_dante>();
         public List<nxc1r_pre_set_dante> danteSet = new List<nxc1r_pre_set_dante>();
@@ -94,10 +93,10 @@ namespace WpfApp3
 
         public void form_2_data()
         {
-            _m.DU.danteSetString(0x14, _ai_rn.raw_data, System.Text.Encoding.ASCII.GetBytes(this._r.hostName));
-            _m.DU.danteSet16bitInt(0x12, _ai_rn.raw_data, (UInt16)1);
-            _m.DU.danteSet16bitInt(0x34, _ai_rn.raw_data, (UInt16)rn_recs);
-            _m.DU.danteSetString(0x36, _ai_rn.raw_data, System.Text.Encoding.ASCII.GetBytes(res));
+            _m.DU.danteSetString(0x14, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(this._r.hostName));
+            _m.DU.danteSet16bitInt(0x12, _ae.raw_data, (UInt16)1);
+            _m.DU.danteSet16bitInt(0x34, _ae.raw_data, (UInt16)rn_recs);
+            _m.DU.danteSetString(0x36, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(res));
         }
 
         public void SaveMe(object sender, RoutedEventArgs e)

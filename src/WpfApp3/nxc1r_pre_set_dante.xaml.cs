@@ -157,7 +157,7 @@ namespace WpfApp3
             _m.DU.danteSetBlock(118, _ai.raw_data, (byte)0, 32);
             if (cbsrc_dev_2.SelectedItem != null)
             {
-                byte[] sd_buffer3 = Encoding.ASCII.GetBytes(cbsrc_dev_2.SelectedItem.ToString());
+                byte[] sd_buffer3 = Encoding.ASCII.GetBytes((cbsrc_dev_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString());
                 System.Buffer.BlockCopy(sd_buffer3, 0, _ai.raw_data, 118, (sd_buffer3.Length > 32 ? 32 : sd_buffer3.Length));
             }
             if (cbdest_chan_id_2.SelectedItem != null)
