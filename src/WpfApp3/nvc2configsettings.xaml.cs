@@ -32,9 +32,11 @@ namespace WpfApp3
                     RuleEditor_2.r_ComboBoxItem i = new RuleEditor_2.r_ComboBoxItem();
                     i.Text = u.Value.hostName;
                     i.Value = u.Value.hostName;
+                    dev_0.Items.Add(i);
                 }
             }
 
+            _r.msgReceived += msgReceived;
             _r.rnV2Received += v2Handler;
             _r.configNamesUpdated += update_config_names;
             getDeviceState_v2();
@@ -107,7 +109,7 @@ namespace WpfApp3
         {
             string a0, a1, a2, a3;
 
-            string cmd = "";
+            string cmd = (dev_0.SelectedItem == null) ? "" : ((RuleEditor_2.r_ComboBoxItem)dev_0.SelectedItem).Value.ToString();
             string hd;
             string tagValue = (sender as System.Windows.Controls.Button).Tag.ToString();
             a0 = tagValue + "0" + this.lvl_0_0_cs.getBtnPattern().ToString("X4");
