@@ -33,7 +33,7 @@ namespace WpfApp3
         public DDAudioConnector(String name, String label, int inputs, int outputs)
         {
             InitializeComponent();
-            this.Name = name.Replace("_", "-");
+            this.Name = name;
             lbl.Text = label;
 
             //Determine panel size from the width of lbl
