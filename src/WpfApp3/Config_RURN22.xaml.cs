@@ -28,6 +28,7 @@ namespace WpfApp3
             _r.invertersUpdated += inv_updated;
             _r.outAttensUpdated += oa_updated;
             _r.gainsUpdated += ga_updated;
+            _r.levelsUpdated += lv_updated;
 
             init_blocks();
             draw_blocks();
@@ -43,6 +44,20 @@ namespace WpfApp3
                     if (chan_def.hasMXLevel)
                     {
                         chan_def.set_mx_level((ushort)_r._mix[chan_def._mixer_instance, chan_def._mixer_chan]);
+                    }
+                }
+            }
+        }
+
+        private void lv_updated(object sender, EventArgs e)
+        {
+            foreach (Channel_block blk in _blocks)
+            {
+                foreach (Channel_def chan_def in blk._channel_defs)
+                {
+                    if (chan_def.hasLevel)
+                    {
+                        chan_def.set_level((ushort)_r._l[chan_def._level_chan]);
                     }
                 }
             }

@@ -30,6 +30,7 @@ namespace WpfApp3
             _r.invertersUpdated += inv_updated;
             _r.outAttensUpdated += oa_updated;
             _r.gainsUpdated += ga_updated;
+            _r.levelsUpdated += lv_updated;
 
             init_blocks();
             draw_blocks();
@@ -58,6 +59,22 @@ namespace WpfApp3
                     if (_cd.hasMXLevel)
                     {
                         _cd.set_mx_level((ushort)_r._mix[_cd._mixer_instance, _cd._mixer_chan]);
+                    }
+
+                }
+            }
+        }
+
+
+        private void lv_updated(object sender, EventArgs e)
+        {
+            foreach (Channel_block _cb in _blocks)
+            {
+                foreach (Channel_def _cd in _cb._channel_defs)
+                {
+                    if (_cd.hasLevel)
+                    {
+                        _cd.set_level((ushort)_r._l[_cd._level_chan]);
                     }
 
                 }
@@ -476,16 +493,16 @@ namespace WpfApp3
             _blocks[21].Width = 225;
             _blocks[21].Channel_def_add(new Channel_def("ch_1_out_1", _r, true, false, false, _blocks[21]) { hasFilter = true, _filter_instance = 4,
                 hasLevel = true, _level_instance = 0, _level_chan = 1, _level_val = (ushort)_r._l[1],
-                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 1, _polarity_val = (ushort)_r._inverter[0], _polarity_instance = 0,
-                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 1, _outatten_val = (ushort)_r._oa[0], _outatten_instance = 0 });
+                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 1, _polarity_val = (ushort)_r._inverter[1], _polarity_instance = 0,
+                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 1, _outatten_val = (ushort)_r._oa[1], _outatten_instance = 0 });
 
             _blocks.Add(new Channel_block("M/L Out 3"));
             _blocks[22].Height = 75;
             _blocks[22].Width = 225;
             _blocks[22].Channel_def_add(new Channel_def("ch_1_out_1", _r, true, false, false, _blocks[22]) { hasFilter = true, _filter_instance = 4,
                 hasLevel = true, _level_instance = 0, _level_chan = 2, _level_val = (ushort)_r._l[2],
-                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 2, _polarity_val = (ushort)_r._inverter[0], _polarity_instance = 0,
-                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 2, _outatten_val = (ushort)_r._oa[0], _outatten_instance = 0 });
+                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 2, _polarity_val = (ushort)_r._inverter[2], _polarity_instance = 0,
+                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 2, _outatten_val = (ushort)_r._oa[2], _outatten_instance = 0 });
 
 
             _blocks.Add(new Channel_block("M/L Out 4"));
@@ -493,8 +510,8 @@ namespace WpfApp3
             _blocks[23].Width = 225;
             _blocks[23].Channel_def_add(new Channel_def("ch_1_out_1", _r, true, false, false, _blocks[23]) { hasFilter = true, _filter_instance = 4,
                 hasLevel = true, _level_instance = 0, _level_chan = 3, _level_val = (ushort)_r._l[3],
-                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 3, _polarity_val = (ushort)_r._inverter[0], _polarity_instance = 0,
-                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 3, _outatten_val = (ushort)_r._oa[0], _outatten_instance = 0 });
+                hasPolarity = true, _polarity_set_cmd = 780, _polarity_prop_id = 1088, _polarity_chan = 3, _polarity_val = (ushort)_r._inverter[3], _polarity_instance = 0,
+                hasOutAtten = true, _outatten_set_cmd = 774, _outatten_prop_id = 1029, _outatten_chan = 3, _outatten_val = (ushort)_r._oa[3], _outatten_instance = 0 });
         }
 
         public void draw_blocks()

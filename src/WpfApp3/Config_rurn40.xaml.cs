@@ -46,6 +46,7 @@ namespace WpfApp3
             _r.invertersUpdated += this.inv_updated;
             _r.outAttensUpdated += this.oa_updated;
             _r.gainsUpdated += this.ga_updated;
+            _r.levelsUpdated += this.lv_updated;
             // init_blocks must run before draw_blocks, which places _blocks by index. The cables
             // wait for Loaded.
             init_blocks();
@@ -70,6 +71,19 @@ namespace WpfApp3
                         // The ushort cast does not clamp, so values outside 0–65535 do not arrive
                         // intact.
                         d.set_mx_level((ushort)_r._mix[d._mixer_instance, d._mixer_chan]);
+                    }
+                }
+            }
+        }
+        void lv_updated(object sender, EventArgs e)
+        {
+            foreach (Channel_block b in _blocks)
+            {
+                foreach (Channel_def d in b._channel_defs)
+                {
+                    if (d.hasLevel)
+                    {
+                        d.set_level((ushort)_r._l[d._level_chan]);
                     }
                 }
             }
