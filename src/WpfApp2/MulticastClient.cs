@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -9,7 +10,7 @@ namespace WpfApp2
     /// </summary>
     public class MulticastClient
     {
-        public UdpClient client = new UdpClient();
+        private UdpClient client = new UdpClient();
 
         public MulticastClient(string mcastIp, int port, bool reuseAddress, bool loopback, NetworkInterface[] nics)
         {
@@ -17,15 +18,22 @@ namespace WpfApp2
             client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, reuseAddress);
             client.Client.Bind(new IPEndPoint(IPAddress.Any, port));
             client.MulticastLoopback = loopback;
-            foreach (NetworkInterface nic in nics)
+            try
             {
-                if (nic.OperationalStatus != OperationalStatus.Up)
-                    continue;
-                foreach (UnicastIPAddressInformation ip in nic.GetIPProperties().UnicastAddresses)
+                foreach (NetworkInterface nic in nics)
                 {
-                    if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
-                        client.JoinMulticastGroup(IPAddress.Parse(mcastIp), ip.Address);
+                    if (nic.OperationalStatus != OperationalStatus.Up)
+                        continue;
+                    foreach (UnicastIPAddressInformation ip in nic.GetIPProperties().UnicastAddresses)
+                    {
+                        if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
+                            client.JoinMulticastGroup(IPAddress.Parse(mcastIp), ip.Address);
+                    }
                 }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("MulticastClient join mcast group: " + e.ToString());
             }
         }
     }

@@ -18,7 +18,12 @@ namespace WpfApp3
         {
             InitializeComponent();
             _r = rn;
-
+            _r.msgReceived += (s, ex) => {
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    response.Text = System.Text.Encoding.Default.GetString((ex as MessageEventArgs).Message) + Environment.NewLine + response.Text.ToString();
+                }));
+            };
         }
         private void ClearWindow(object sender, RoutedEventArgs e)
         {

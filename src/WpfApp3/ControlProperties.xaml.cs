@@ -194,9 +194,8 @@ namespace WpfApp3
                     default:
                         break;
                 }
+                _m.cmdQ.add2Q(_r, "GetVar(" + cfields[1] + ")", 8, 80, null);
             }
-
-            _m.cmdQ.add2Q(_r, "GetVar(" + cfields[1] + ")", 8, 80, null);
         }
 
         private void createInfoLabelCombo(string ctl_name, string[] c_dat)
@@ -327,27 +326,13 @@ namespace WpfApp3
 
         public void setModel()
         {
-            foreach (Label l in FindVisualChildren<Label>(details))
-            {
-                if (l.Tag.ToString() == "model")
-                {
-                    l.Content = _r.model;
-                    if (_r.model.Contains("FACTORY")) factory_printLabel.Visibility = Visibility.Collapsed;
-                    else factory_printLabel.Visibility = Visibility.Visible;
-
-                }
-
-            }
+            ctlSetvalue("dev_model_name", _r.model);
+            if (_r.model.Contains("FACTORY")) factory_printLabel.Visibility = Visibility.Collapsed;
+            else if (_m.factoryMode) factory_printLabel.Visibility = Visibility.Visible;
         }
         public void setVer()
         {
-            foreach (Label l in FindVisualChildren<Label>(details))
-            {
-                if (l.Tag.ToString() == "ver")
-                {
-                    l.Content = _r.version;
-                }
-            }
+            ctlSetvalue("rn_fw_ver", _r.version);
         }
         private void LaunchWeb(object sender, RoutedEventArgs e)
         {

@@ -158,7 +158,7 @@ namespace WpfApp3
                 }
                 
                 out1.s1.Value = _p._l[_x];
-                out1.mixMeter.Height = Math.Abs((287 * _p._meter[0]) / 8388607);              
+                out1.mixMeter.Height = Math.Abs((287.0 * _p._meter[0]) / 8388607);              
 
 
             }));

@@ -520,7 +520,7 @@ namespace WpfApp3 {
             int bb = _r.outChansAvailable;
             for (int i = 0; i < _r.outChans; i++)
             {
-                if ((_r.outChansAvailable & bb) == bb)
+                if ((bb & 1) == 1)
                 {
                     Attenuator a = new Attenuator(_r, i);
                     a.s1.Value = (double)_r._l[i];
@@ -890,7 +890,7 @@ namespace WpfApp3 {
                     return prop;
 
                 //special case for the BTN21 models
-                if (_r.model == "D-BTN21" || _r.model == "EN-BTN21")
+                if (_r.model == "D-BTN21" || _r.model == "EU-BTN21")
                 {
                     if (prop.model == "default-btv1" && prop.prop_id == _prop_id)
                         _default = prop;
