@@ -8,9 +8,29 @@ namespace GarroTro
     {
         private string helptopics;
 
+        /// <summary>
+        /// What CheckVersion, CheckhelpVersion and CheckmodelVersion read: the server's versions,
+        /// help list and model list.
+        /// </summary>
+        public void LoadVersions()
+        {
+            currentVersion = _download_serialized_json_data(SupportAddress("eJSONVersionInfo"));
+            helptopics_load = _download_serialized_json_data(SupportAddress("eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6"));
+            modelinfo_load = _download_serialized_json_data(SupportAddress("eJSONModelList"));
+        }
+
+        /// <summary>
+        /// The support server is setting "SupportServer" (scheme, host and port), or https://support.example when unset.
+        /// </summary>
+        private static string SupportAddress(string element)
+        {
+            string server = LorlaRix.Datamanager.GetSystemSetting("SupportServer");
+            return (String.IsNullOrEmpty(server) ? "https://support.example" : server) + "/api/getelement/" + element;
+        }
+
         public bool UpdateHelpTopics()
         {
-            var helptext = _download_serialized_json_data("https://support.example/api/getelement/eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6");
+            var helptext = _download_serialized_json_data(SupportAddress("eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6"));
             ProcessHelpTopics(helptext);
             // Returns true whenever processing completes.
             return true;
@@ -18,7 +38,7 @@ namespace GarroTro
 
         public bool UpdateModelInfo()
         {
-            var helptext = _download_serialized_json_data("https://support.example/api/getelement/eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6");
+            var helptext = _download_serialized_json_data(SupportAddress("eJSONModelList"));
             ProcessModelInfo(helptext);
             return true;
         }

@@ -12,5 +12,6 @@ internal partial class DatabaseRefresh
     public DatabaseRefresh(SettingsForm p)
     {
         _p = p;
+        LoadVersions();
     }
 }

@@ -183,7 +183,6 @@ namespace GarroTro
             ExtendedButton btn = (ExtendedButton)sender;
             String tag = btn.Tag.ToString();
             
-            String placeString;
             // HelpTopic resets all menu buttons' styles afterwards, so a clicked button that is
             // still in the menu ends with ButtonStyle99 or MenuButtonPoint.
             Style buttonStyleCommitted = this.FindResource("ButtonStyle3") as Style;
@@ -203,13 +202,11 @@ namespace GarroTro
             if (btn.DisplayInRed == true)
             {
                 ProcessHelpMenu(tag);
-                placeString = HelpTopic(tag);
-                webBrowser1.CoreWebView2.NavigateToString(placeString);
+                HelpTopic(tag);
             }
             else
             {
-                placeString = HelpTopic(tag);
-                webBrowser1.CoreWebView2.NavigateToString(placeString);
+                HelpTopic(tag);
             }
             
         }
@@ -218,7 +215,7 @@ namespace GarroTro
         {
             try
             {
-                // Must run before the caller's NavigateToString; webnav lets exactly one
+                // Must run before the NavigateToString below; webnav lets exactly one
                 // navigation through while this flag is false.
                 externalNav = false;
             }
@@ -258,6 +255,7 @@ namespace GarroTro
                     btns.Style = FindResource("MenuButtonPoint") as Style;
                 }
             }
+            webBrowser1.CoreWebView2.NavigateToString(helpData);
             Console.WriteLine("z-externalNav:{0}", externalNav);
             return helpData;
         }

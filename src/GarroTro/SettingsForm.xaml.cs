@@ -51,6 +51,7 @@ namespace GarroTro
             optionsSettings.Children.Add(sa1);
 
             optionSubTitle.Content = optionButton.ToolTip.ToString();
+            debugCheck.IsChecked = LorlaRix.Datamanager.GetSystemSetting("DebugMode") == dMode;
         }
 
         /// <summary>
@@ -96,13 +97,26 @@ namespace GarroTro
                         nri.NicDown.Visibility = Visibility.Visible;
                     }
                     counter++;
-                    NicsAvailable.Children.Add(nri);
+                    NicsAvailable.Items.Add(nri);
                 }
             }
+            NicsAvailable.SelectedIndex = selectedIndex;
         }
 
+        /// <summary>
+        /// The chosen adapter gets the NicSelected mark and its name is saved as "DefaultNic".
+        /// </summary>
         private void Save_Nic_X(object sender, SelectionChangedEventArgs e)
         {
+            foreach (NicRowItem nri in e.RemovedItems)
+            {
+                nri.NicSelected.Visibility = Visibility.Hidden;
+            }
+            foreach (NicRowItem nri in e.AddedItems)
+            {
+                nri.NicSelected.Visibility = Visibility.Visible;
+                LorlaRix.Datamanager.SaveSystemSetting("DefaultNic", nri.NicName.Content.ToString());
+            }
         }
 
         private void SaveRetry(object sender, RoutedEventArgs e)
@@ -123,6 +137,16 @@ namespace GarroTro
             modelAvailable.Content = "";
 
             d.CheckVersion();
+        }
+
+        private void helpGetBtn_Click(object sender, RoutedEventArgs e)
+        {
+            new DatabaseRefresh(this).CheckhelpVersion();
+        }
+
+        private void modelGetBtn_Click(object sender, RoutedEventArgs e)
+        {
+            new DatabaseRefresh(this).CheckmodelVersion();
         }
 
         /// <summary>

@@ -70,6 +70,15 @@ namespace LorlaRix
             }
 
             SaveSiteConfig("Default Site");
+
+            // The update check compares the server's versions with these, so they start at 0.0.
+            foreach (String name in new String[] { "HelpVer", "ModelVer" })
+            {
+                if (String.IsNullOrEmpty(GetSystemSetting(name)))
+                {
+                    SaveSystemSetting(name, "0.0");
+                }
+            }
         }
 
         public static void SaveSiteConfig(String name)
