@@ -111,7 +111,7 @@ namespace WpfApp3
                 switch (_wt)
                 {
                     case 0:
-                        RNAudioProperties _props = new RNAudioProperties(found); _props.Name = key; _props.Title = key; _props.Show();
+                        ControlProperties _props = new ControlProperties(found); _props.Name = key; _props.Title = key; _props.Show();
                         break;
                     case 1:
                         RNAudioProperties _props1 = new RNAudioProperties(found); _props1.Name = key; _props1.Title = key; _props1.Show();
@@ -147,7 +147,7 @@ namespace WpfApp3
 
         }
 
-        private void OnLoad(object sender, RoutedEventArgs e)
+        public void OnLoad(object sender, RoutedEventArgs e)
         {
             RemoteUnit found = new RemoteUnit();            
             foreach (var item in _m.units)
@@ -168,6 +168,7 @@ namespace WpfApp3
                     {
                         this.Background = new SolidColorBrush((Color)Application.Current.Resources["Grey2"]);
                         errWidget.Visibility = Visibility.Collapsed;
+                        okWidget.Visibility = Visibility.Visible;
                     }
                 }
             }
