@@ -48,6 +48,22 @@ public class StartTests
     }
 
     [Fact]
+    public void MdnsCompressedNameIsFollowedAndAPointerLoopEnds()
+    {
+        // Answer 1 at offset 12 names unit-1.local; answer 2 points back at it (0xC00C);
+        // answer 3 points at itself, which must end the name rather than loop.
+        byte[] a1 = new byte[] { 6 }.Concat(Encoding.ASCII.GetBytes("unit-1")).Concat(new byte[] { 5 })
+            .Concat(Encoding.ASCII.GetBytes("local")).Concat(new byte[] { 0, 0, 1, 0, 1, 0, 0, 0, 120, 0, 4, 10, 1, 2, 3 }).ToArray();
+        int a3 = 12 + a1.Length + 16;
+        byte[] msg = new byte[] { 0, 0, 0x84, 0, 0, 0, 0, 3, 0, 0, 0, 0 }.Concat(a1)
+            .Concat(new byte[] { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 120, 0, 4, 10, 1, 2, 4 })
+            .Concat(new byte[] { 0xC0, (byte)a3, 0, 1, 0, 1, 0, 0, 0, 120, 0, 4, 10, 1, 2, 5 }).ToArray();
+        mdnsParser p = new mdnsParser(msg);
+        Assert.Equal(new[] { "unit-1.local", "unit-1.local", "" }, p.ans.Select(a => a.name));
+        Assert.Equal(new[] { "10.1.2.3", "10.1.2.4", "10.1.2.5" }, p.ans.Select(a => a.data));
+    }
+
+    [Fact]
     public void MdnsQueryAsksForThePtrOfTheService()
     {
         byte[] q = new mdnsParser(null).buildQuery("_netaudio-arc._udp.local", (int)pTYPE.PTR);
