@@ -25,6 +25,11 @@ namespace WpfApp3
 
     private void load_ActionEditor(object sender, RoutedEventArgs e)
     {
+      action_edit ae = new action_edit(_r);
+      ae._rule_id = _idx;
+      _p.action_edit_pane.Children.Clear();
+      _p.action_edit_pane.Children.Add(ae);
+      ae.reload_rule();
     }
   }
 }

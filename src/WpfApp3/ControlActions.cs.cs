@@ -43,9 +43,16 @@ namespace WpfApp3
 
         void msgReceived(object sender, EventArgs e)
         {
-            String fullstr = System.Text.Encoding.UTF8.GetString((e as MessageEventArgs).Message);
+            byte[] a = (e as MessageEventArgs).Message;
+            String fullstr = System.Text.Encoding.UTF8.GetString(a);
             this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
+                action_edit ae = action_edit_pane.Children.OfType<action_edit>().FirstOrDefault();
+                if (ae != null && fullstr.StartsWith("ACKGetRule") && fullstr.Substring(11, 2) == ae._rule_id.ToString("00"))
+                {
+                    Array.Copy(a, 14, ae.raw_data, 0, a.Length - 14);
+                    ae.refresh();
+                }
             }));
         }
 

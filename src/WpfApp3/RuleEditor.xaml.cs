@@ -201,7 +201,7 @@ namespace WpfApp3
                 do_form_2_data();
 
                 _ai.save_rule();
-                _pree.init_preset();
+                _pree?.init_preset();
                 this.Close();
 
                 
@@ -219,7 +219,7 @@ namespace WpfApp3
                 }
                 do_form_2_data();
                 _ai.save_rule();
-                _pree.init_preset();
+                _pree?.init_preset();
                 this.Close();
             }
             if (rule_type.SelectedIndex == 1)
@@ -234,7 +234,7 @@ namespace WpfApp3
 
                 do_form_2_data();
                 _ai.save_rule();
-                _pree.init_preset();
+                _pree?.init_preset();
                 this.Close();
 
             }

@@ -45,9 +45,9 @@ namespace WpfApp3
       {
         Thread.Sleep(550);
         refresh(); // make sure we are current 
-        RuleEditor PPwindow = new RuleEditor(null, null);
+        RuleEditor_2 PPwindow = new RuleEditor_2(this, _pree);
 
-        rule_edit_holder.Children.Add(PPwindow);
+        PPwindow.Show();
         rule_descr_holder.Visibility = Visibility.Collapsed;
         rule_edit_holder.Visibility = Visibility.Visible;
 
@@ -119,7 +119,7 @@ namespace WpfApp3
     public void delete_action_item(object sender, RoutedEventArgs e)
     {
       ushort mask = get_preset_mask();
-      ushort pmask = (ushort)(1 << (_pree != null ? _pree._preset : _p.preset_current) - 1);
+      ushort pmask = (ushort)(_pree != null ? 1 << _pree._preset - 1 : _p != null ? 1 << _p.preset_current - 1 : 0xffff);
       mask &= (ushort)~pmask;
       _m.DU.danteSet16bitInt(0, raw_data, mask);
       save_rule();
