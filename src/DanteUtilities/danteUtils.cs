@@ -96,6 +96,7 @@ namespace DanteUtilities
                 case 0x3000: // RX Get channel names command
                     danteGetDeviceReceivers(msg, rn);
                     break;
+                case 0x3010:  // set dante routing response
                 case 0x3014:  // clear dante routing channel response
                     danteClearDanteRoutingChannelResponse(msg, rn);
                     break;
@@ -108,9 +109,12 @@ namespace DanteUtilities
         {
             rn.OnDanteRxUpdated(EventArgs.Empty);
         }
+        /// <summary>
+        /// A route was set or cleared: ask the unit's receivers again, whose reply raises routeUpdated
+        /// </summary>
         public void danteClearDanteRoutingChannelResponse(byte[] msg, WpfApp3.RemoteUnit rn)
         {
-
+            rn._m.sendBytes2Unit(rn.ip, 4440, danteMessages.CMD_REQUEST_RECEIVERS);
         }
 
         public void getManufVersions(WpfApp3.RemoteUnit rn, byte[] msg)

@@ -31,6 +31,7 @@ namespace WpfApp3
         public string wait4upgradeMAC;
 
         private mdnsListener mdns;
+        private mdnsListener danteStatus;
         private RNViewModel rnView;
         private DanteViewModel danteView;
         private RemoteViewModel remoteView;
@@ -56,6 +57,9 @@ namespace WpfApp3
             mdns = new mdnsListener("224.0.0.251", 5353, true, nic);
             mdns.msgReceived += mdnsReceived;
             mdns.startListen();
+            danteStatus = new mdnsListener("224.0.0.231", 8702, true, nic);
+            danteStatus.msgReceived += danteStatusReceived;
+            danteStatus.startListen();
 
             string t = LorlaRix.Datamanager.GetSystemSetting("Form1RetryTimeout");
             retryTimeout = Convert.ToInt32(String.IsNullOrEmpty(t) ? "2500" : t);
@@ -75,11 +79,13 @@ namespace WpfApp3
         }
 
         /// <summary>
-        /// Each A answer names a host and its address: a new host becomes a unit and is asked who it is
+        /// Each A answer of a packet that answers for the queried service names a host and its address: a new host becomes a unit and is asked who it is
         /// </summary>
         private void mdnsReceived(object s, MessageEventArgs e)
         {
-            foreach (Answer a in new mdnsParser(e.Message).ans)
+            mdnsParser p = new mdnsParser(e.Message);
+            if (!p.ans.Any(a => a.Type == (int)pTYPE.PTR && a.name == "_netaudio-arc._udp.local")) return;
+            foreach (Answer a in p.ans)
             {
                 if (a.Type != (int)pTYPE.A || !a.name.EndsWith(".local")) continue;
                 string host = a.name.Substring(0, a.name.Length - 6);
@@ -106,7 +112,7 @@ namespace WpfApp3
         }
 
         /// <summary>
-        /// Every datagram to port 18700 (RN replies and the Dante replies to sendBytes2Unit), matched to its unit by address
+        /// Every datagram to port 18700 (RN replies and the Dante replies from port 4440), matched to its unit by address
         /// </summary>
         private void rnReceived(object s, MessageEventArgs e)
         {
@@ -118,18 +124,31 @@ namespace WpfApp3
             {
                 DU.setUnitFlag(rn, RNAudioProperties.UNITFLAG_IS_DANTE);
                 if (e.RemoteEndPoint.Port == 4440) DU.danteProcessResponse(rn, e.Message);
-                else if (e.Message.Length > 27)
-                {
-                    rn.mac = BitConverter.ToString(e.Message, 8, 6).Replace('-', ':');
-                    if (DU.danteGet16bitInt(26, e.Message) == 0x00c1) DU.getManufVersions(rn, e.Message);
-                    if (DU.danteGet16bitInt(26, e.Message) == 0x0061) DU.getDanteVersions(rn, e.Message);
-                }
                 updateDisplay(rn);
                 return;
             }
             DU.setUnitFlag(rn, RNAudioProperties.UNITFLAG_IS_RN);
             rn.OnMessageReceived(e);
             cmdQ.processPacket(rn, e.Message);
+        }
+
+        /// <summary>
+        /// The Dante status messages a unit publishes on 224.0.0.231:8702, matched to its unit by address:
+        /// make/model (0x00C0) and Dante versions (0x0060), the answers to the port-8700 queries
+        /// </summary>
+        private void danteStatusReceived(object s, MessageEventArgs e)
+        {
+            string ip = e.RemoteEndPoint.Address.ToString();
+            RemoteUnit rn = units.Values.FirstOrDefault(u => u.ip == ip);
+            if (rn == null || e.Message.Length < 28) return;
+            int type = DU.danteGet16bitInt(26, e.Message);
+            if (type != 0x00c0 && type != 0x0060) return;
+            heard(rn);
+            DU.setUnitFlag(rn, RNAudioProperties.UNITFLAG_IS_DANTE);
+            rn.mac = BitConverter.ToString(e.Message, 8, 6).Replace('-', ':');
+            if (type == 0x00c0) DU.getManufVersions(rn, e.Message);
+            else DU.getDanteVersions(rn, e.Message);
+            updateDisplay(rn);
         }
 
         private void heard(RemoteUnit rn)
