@@ -248,6 +248,10 @@ namespace WpfApp3
             txtSaveWidget tb = new txtSaveWidget(_r);
             tb.Name = c_dat[1];
             tb.txt.Tag = c_dat[1];
+            tb.saveMe.Click += (s, e) =>
+            {
+                _m.cmdQ.add2Q(_r, "SetVar(" + c_dat[1] + "=" + tb.txt.Text + ")", 8, 80, null);
+            };
             infoLabel tmp = new infoLabel(ctl_name, c_dat[3], tb, "gg");
             tmp.dat = tb;
             if (c_dat.Length > 4) tmp.dispFmt = c_dat[4];

@@ -253,6 +253,7 @@ namespace WpfApp3
 
             
 
+            _m.DU.danteSet16bitInt(0, _ai.raw_data, (UInt16)pre_select.getBtnPattern());
             _m.DU.danteSetBlock(2, _ai.raw_data, 0xEF, 16); //we reset all to be safe
             _m.DU.danteSetBlock(20, _ai.raw_data, 0, 32);
             _m.DU.danteSetString(20, _ai.raw_data, bytes);

@@ -46,6 +46,7 @@ namespace WpfApp3
         Thread.Sleep(550);
         refresh(); // make sure we are current 
         RuleEditor_2 PPwindow = new RuleEditor_2(this, _pree);
+        PPwindow.Closed += (s, ev) => edit_action_item_close_no_save(null, null);
 
         PPwindow.Show();
         rule_descr_holder.Visibility = Visibility.Collapsed;
