@@ -328,6 +328,10 @@ namespace WpfApp3
                             rn.outChansAvailable = 0x0f;
                         }
                     }
+                    else
+                    {
+                        rn.outChansAvailable = 0x0f;
+                    }
 
                     rn._m.updateDisplay(rn);
 

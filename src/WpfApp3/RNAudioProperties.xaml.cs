@@ -637,6 +637,7 @@ namespace WpfApp3 {
             {
                 nvc2ConfigSettings v = new nvc2ConfigSettings(_r);
                 config.Children.Add(v);
+                if (_r.model == "D-NVC4") load_controls_vx("filters-nvc4");
             }
 
             //nxc1r timeouts
@@ -2096,7 +2097,7 @@ namespace WpfApp3 {
 
        
 
-        private void FactoryProgram(object sender, RoutedEventArgs e) { }
+        private void FactoryProgram(object sender, RoutedEventArgs e) { DanteAudioProperties.FactoryProgram(); }
 
         private void PROGRAM(object sender, RoutedEventArgs e) { }
 

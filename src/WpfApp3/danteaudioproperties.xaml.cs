@@ -163,14 +163,19 @@ namespace WpfApp3 {
 
         }
 
-        private void factory_program(object sender, RoutedEventArgs e) {
+        private void factory_program(object sender, RoutedEventArgs e) { FactoryProgram(); }
+
+        /// <summary>
+        /// Erases the unit's STM32 and writes the bootloader, then the application, one run after the other
+        /// </summary>
+        public static void FactoryProgram() {
             IntPtr st = IntPtr.Zero;
             CP210x.CP210x.Open(0, ref st);
 
             Console.WriteLine("got here so...");
-            Process.Start(@"cmd.exe", "/C 'C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe' /b --connect port=SWD -e all");
-            Process.Start(@"cmd.exe", "/C 'C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe' /b --connect port=SWD -w 'G:\\_private\\Code\\stm32\\F401RE-Bootloader\\Debug\\Bootloader.hex'");
-            Process.Start(@"cmd.exe", "/C 'C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe' /b --connect port=SWD -w 'C:\\Users\\devuser\\STM32CubeIDE\\workspace_1.9.0\\Application\\Debug\\Application.hex'");
+            Process.Start(@"cmd.exe", "/C \"\"C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe\" /b --connect port=SWD -e all\"").WaitForExit();
+            Process.Start(@"cmd.exe", "/C \"\"C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe\" /b --connect port=SWD -w \"G:\\_private\\Code\\stm32\\F401RE-Bootloader\\Debug\\Bootloader.hex\"\"").WaitForExit();
+            Process.Start(@"cmd.exe", "/C \"\"C:\\Program Files\\STMicroelectronics\\STM32Cube\\STM32CubeProgrammer\\bin\\STM32_Programmer_CLI.exe\" /b --connect port=SWD -w \"C:\\Users\\devuser\\STM32CubeIDE\\workspace_1.9.0\\Application\\Debug\\Application.hex\"\"").WaitForExit();
 
             Console.WriteLine("there...");
         }

@@ -53,7 +53,6 @@ namespace WpfApp3
         {
             String pid = ((ComboBoxItem)mixerPresets.SelectedItem).Tag.ToString();
 
-            mdnsListener m = new mdnsListener(_p.ip, 18700, false, "");
 
 
             _m.cmdQ.add2Q(_p, "SPMX" + pid, 8, 70, null);
@@ -66,7 +65,6 @@ namespace WpfApp3
         {
             String pid = ((ComboBoxItem)DefaultPreset.SelectedItem).Tag.ToString();
 
-            mdnsListener m = new mdnsListener(_p.ip, 18700, false, "");
 
             _m.cmdQ.add2Q(_p, "SMD0x" + pid, 8, 70, null);
         }
@@ -75,7 +73,6 @@ namespace WpfApp3
         private void LoadPreset(object sender, RoutedEventArgs e)
         {
             String cid = ((Button)sender).Tag.ToString();
-            mdnsListener m = new mdnsListener(_p.ip, 18700, false, "");
             _m.cmdQ.add2Q(_p, "MP0x" + cid, 8, 70, null);
         }
 
