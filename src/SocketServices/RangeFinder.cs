@@ -17,6 +17,7 @@ namespace SocketServices
             while (sIP <= eIP)
             {
                 yield return new IPAddress(reverseBytesArray(sIP)).ToString();
+                if (sIP == eIP) break;
                 sIP++;
             }
         }

@@ -10,7 +10,7 @@ namespace mdnsSocketServices
     public class UDPListener : IDisposable
     {
         // create a listener that host consumers can use to respond to 'data received' events
-        public static UdpClient client = new UdpClient();
+        public UdpClient client = new UdpClient();
         public event EventHandler<MessageEventArgs> msgReceived;
         public event EventHandler<MessageEventArgs> msgQueryReceived;
         public event EventHandler<MessageEventArgs> msgAnswerReceived;
@@ -102,7 +102,16 @@ namespace mdnsSocketServices
         {
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, 5353);
 
-            byte[] received = client.EndReceive(res, ref RemoteIpEndPoint);
+            byte[] received;
+            try
+            {
+                received = client.EndReceive(res, ref RemoteIpEndPoint);
+            }
+            catch (ObjectDisposedException)
+            {
+                // the listener was disposed while this receive was pending
+                return;
+            }
 
             // restart the listener  
             client.BeginReceive(recv, null);

@@ -22,7 +22,7 @@ public class mdnsParser
 		public mdnsParser(byte[] dnsMessage)
 		{
 			
-			if (dnsMessage == null)
+			if (dnsMessage == null || dnsMessage.Length < 12)
 			{
 				return;
 			}
@@ -149,6 +149,10 @@ public class mdnsParser
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
 			q.name = data;
+			if (offset + 4 > msg.Length)
+			{
+				return msg.Length;
+			}
 
 			mboxType[0] = msg[offset];
 			mboxType[1] = msg[offset + 1];
@@ -185,6 +189,10 @@ public class mdnsParser
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
 			a.name = data;
+			if (offset + 10 > msg.Length)
+			{
+				return msg.Length;
+			}
 
 			mboxType[0] = msg[offset];
 			mboxType[1] = msg[offset + 1];
@@ -224,9 +232,13 @@ public class mdnsParser
 			offset++;
 			Array.Reverse(mboxDataLen);
 			a.length = (int)BitConverter.ToUInt16(mboxDataLen, 0);
+			if (offset + a.length > msg.Length)
+			{
+				return msg.Length;
+			}
 
 			if (pt.ToString() == "AAAA") {
-				a.data = "" + msg[offset] + ":" + msg[offset + 1] + ":" + msg[offset + 2] + ":" + msg[offset + 3];
+				a.data = new System.Net.IPAddress(msg.Skip(offset).Take(16).ToArray()).ToString();
 			}
 			if (pt.ToString() == "A")
 			{

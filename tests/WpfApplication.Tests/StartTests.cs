@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using GarroTro;
 using LorlaRix;
 using mdnsSocketServices;
+using SocketServices;
 using WpfApp1;
 using Xunit;
 
@@ -61,6 +65,60 @@ public class StartTests
         mdnsParser p = new mdnsParser(msg);
         Assert.Equal(new[] { "unit-1.local", "unit-1.local", "" }, p.ans.Select(a => a.name));
         Assert.Equal(new[] { "10.1.2.3", "10.1.2.4", "10.1.2.5" }, p.ans.Select(a => a.data));
+    }
+
+    [Fact]
+    public void MdnsPacketsShorterThanTheirHeaderOrCountsAreReadAsFarAsTheyGo()
+    {
+        Assert.Empty(new mdnsParser(new byte[] { 0, 0, 0x84, 0, 0 }).ans);
+        // The header counts two answers: the first is whole, the second ends inside its fixed fields.
+        byte[] msg = new byte[] { 0, 0, 0x84, 0, 0, 0, 0, 2, 0, 0, 0, 0 }
+            .Concat(new byte[] { 6 }).Concat(Encoding.ASCII.GetBytes("unit-1"))
+            .Concat(new byte[] { 5 }).Concat(Encoding.ASCII.GetBytes("local")).Concat(new byte[] { 0 })
+            .Concat(new byte[] { 0, 1, 0x80, 1, 0, 0, 0, 120, 0, 4, 10, 1, 2, 3 })
+            .Concat(new byte[] { 0xC0, 12, 0, 1, 0x80 }).ToArray();
+        mdnsParser p = new mdnsParser(msg);
+        Assert.Equal("10.1.2.3", Assert.Single(p.ans).data);
+        // An answer whose data runs past the end is not read either.
+        Assert.Empty(new mdnsParser(msg.Take(msg.Length - 7).ToArray()).ans);
+    }
+
+    [Fact]
+    public void MdnsAaaaAnswerGivesTheWholeIPv6Address()
+    {
+        byte[] msg = new byte[] { 0, 0, 0x84, 0, 0, 0, 0, 1, 0, 0, 0, 0 }
+            .Concat(new byte[] { 6 }).Concat(Encoding.ASCII.GetBytes("unit-1"))
+            .Concat(new byte[] { 5 }).Concat(Encoding.ASCII.GetBytes("local")).Concat(new byte[] { 0 })
+            .Concat(new byte[] { 0, 28, 0x80, 1, 0, 0, 0, 120, 0, 16 })
+            .Concat(IPAddress.Parse("fe80::1:2").GetAddressBytes()).ToArray();
+        Assert.Equal("fe80::1:2", Assert.Single(new mdnsParser(msg).ans).data);
+    }
+
+    [Fact]
+    public void AddressRangeEndingAtTheLastAddressEnds()
+    {
+        Assert.Equal(new[] { "255.255.255.254", "255.255.255.255" },
+            new RangeFinder().GetIPRange(IPAddress.Parse("255.255.255.254"), IPAddress.Parse("255.255.255.255")).Take(3));
+    }
+
+    [Fact]
+    public void UdpListenerDisposedWhileReceivingLetsAnotherListenOnItsPort()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        UDPListener first = new UDPListener("224.0.0.251", port, false);
+        first.startListen();
+        first.Dispose();
+        Thread.Sleep(300);
+        using UDPListener second = new UDPListener("224.0.0.251", port, false);
+        byte[] got = null;
+        second.msgReceived += (s, e) => got = e.Message;
+        second.startListen();
+        using (UdpClient c = new UdpClient()) c.Send(new byte[] { 1, 2 }, 2, new IPEndPoint(IPAddress.Loopback, port));
+        for (int i = 0; i < 50 && got == null; i++) Thread.Sleep(20);
+        Assert.Equal(new byte[] { 1, 2 }, got);
     }
 
     [Fact]
