@@ -32,7 +32,7 @@ namespace GarroTro
         {
             var helptext = _download_serialized_json_data(SupportAddress("eJSONFAQList?i=1&p1=header&p4=1&vid=null&p20=6"));
             ProcessHelpTopics(helptext);
-            // Returns true whenever processing completes.
+            // Returns true when processing completes; a failed download or bad data throws instead.
             return true;
         }
 
@@ -47,13 +47,12 @@ namespace GarroTro
         {
             System.Console.WriteLine("Loading help file of length:{0}", str.Length);
 
-            // Old topics are removed before the new JSON is read, so the table holds only topics
-            // from this download.
-            LorlaRix.Datamanager.SystemSqlCommand("delete from helptopics;");
-
-
             dynamic jsonhelp = JsonConvert.DeserializeObject(str);
             System.Console.WriteLine("Processing help file {0}", jsonhelp.helpversion.ToString());
+
+            // Old topics are removed once the new JSON has been read, so the table holds only topics
+            // from this download, and a failed download keeps the old ones.
+            LorlaRix.Datamanager.SystemSqlCommand("delete from helptopics;");
 
             //save version
             LorlaRix.Datamanager.SaveSystemSetting("HelpVer", jsonhelp.helpversion.ToString());
@@ -93,21 +92,14 @@ namespace GarroTro
         }
 
         /// <summary>
-        /// Any download error is swallowed and an empty string is returned, so callers never see an
-        /// exception from here.
+        /// A download error is passed on to the caller, so a failed download is never taken as data.
         /// </summary>
         private static string _download_serialized_json_data(string url)
         {
             using (var wclient = new WebClient())
             {
                 var thepage = string.Empty;
-                try
-                {
-                    thepage = wclient.DownloadString(url);
-                }
-                catch (Exception)
-                {
-                }
+                thepage = wclient.DownloadString(url);
 
                 return thepage;
             }

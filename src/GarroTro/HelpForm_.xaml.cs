@@ -22,6 +22,7 @@ namespace GarroTro
         private dynamic stuff;
         public MainWindow _p;        
         public CoreWebView2Environment env;
+        private System.Threading.Tasks.Task<CoreWebView2Environment> envCreate;
 
         /// <summary>
         /// Menu map as single-quoted JSON, which Newtonsoft accepts. 'menu' is the name
@@ -190,10 +191,10 @@ namespace GarroTro
 
             // CoreWebView2 stays null until EnsureCoreWebView2Async completes, so the navigation
             // below must follow this await. The folder holds the browser's user data and must be
-            // writable.
-            if (this.env == null)
+            // writable. The environment is created once and shared with hlpLoaded.
+            if (webBrowser1.CoreWebView2 == null)
             {
-                this.env = await CoreWebView2Environment.CreateAsync(null, "c:\\temp\\hh", null);
+                this.env = await (envCreate ??= CoreWebView2Environment.CreateAsync(null, "c:\\temp\\hh", null));
                 await webBrowser1.EnsureCoreWebView2Async(this.env);
             }
             // DisplayInRed marks a 'nav' entry. Its tag is also a menu name, so the menu is
@@ -343,9 +344,9 @@ namespace GarroTro
 
         private async void hlpLoaded(object sender, RoutedEventArgs e)
         {
-            // Builds the same environment and folder as the click handler; whichever runs first
-            // sets env, so the handler's null check skips a second creation after this completes.
-            this.env = await CoreWebView2Environment.CreateAsync(null, "c:\\temp\\hh", null);
+            // Awaits the same environment as the click handler; whichever runs first starts its
+            // creation, so WebView2 is never initialised with a second one.
+            this.env = await (envCreate ??= CoreWebView2Environment.CreateAsync(null, "c:\\temp\\hh", null));
             await webBrowser1.EnsureCoreWebView2Async(this.env);
             return;
         }

@@ -126,27 +126,49 @@ namespace GarroTro
 
         /// <summary>
         /// The three availability labels are cleared before the check, so results from an earlier
-        /// check are not left showing.
+        /// check are not left showing. A failed download shows its error instead.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            DatabaseRefresh d = new DatabaseRefresh(this);
+            try
+            {
+                DatabaseRefresh d = new DatabaseRefresh(this);
 
-            swAvailable.Content = "";
-            helpAvailable.Content = "";
-            modelAvailable.Content = "";
+                swAvailable.Content = "";
+                helpAvailable.Content = "";
+                modelAvailable.Content = "";
 
-            d.CheckVersion();
+                d.CheckVersion();
+            }
+            catch (Exception ex)
+            {
+                swAvailable.Content = ex.Message;
+                swParent.Visibility = Visibility.Visible;
+            }
         }
 
         private void helpGetBtn_Click(object sender, RoutedEventArgs e)
         {
-            new DatabaseRefresh(this).CheckhelpVersion();
+            try
+            {
+                new DatabaseRefresh(this).CheckhelpVersion();
+            }
+            catch (Exception ex)
+            {
+                helpAvailable.Content = ex.Message;
+            }
         }
 
         private void modelGetBtn_Click(object sender, RoutedEventArgs e)
         {
-            new DatabaseRefresh(this).CheckmodelVersion();
+            try
+            {
+                new DatabaseRefresh(this).CheckmodelVersion();
+            }
+            catch (Exception ex)
+            {
+                modelAvailable.Content = ex.Message;
+            }
         }
 
         /// <summary>

@@ -808,13 +808,18 @@ namespace LorlaRix
 
         public static void Run()
         {
-            m_dbConnection = new SQLiteConnection("Data Source=MyDatabase.sqlite;Version=3;");
-            m_dbConnection.Open();
-            SQLiteCommand command = new SQLiteCommand("select * from highscores order by score desc", m_dbConnection);
-            SQLiteDataReader rdr = command.ExecuteReader();
-            while (rdr.Read())
+            using (m_dbConnection = new SQLiteConnection("Data Source=MyDatabase.sqlite;Version=3;"))
             {
-                Console.WriteLine("Name: " + rdr["name"] + "\tScore: " + rdr["score"]);
+                m_dbConnection.Open();
+                SQLiteCommand command = new SQLiteCommand("select * from highscores order by score desc", m_dbConnection);
+                SQLiteDataReader rdr = command.ExecuteReader();
+                while (rdr.Read())
+                {
+                    Console.WriteLine("Name: " + rdr["name"] + "\tScore: " + rdr["score"]);
+                }
+                m_dbConnection.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
             Console.ReadKey();
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -63,5 +64,26 @@ public class DownloadTests
         d.CheckmodelVersion();
         Assert.Equal("http://www.vendor-site.example/ru-nmp44", Datamanager.GetSystemModel("RU-NMP44"));
         Assert.Equal("1.1", Datamanager.GetSystemSetting("ModelVer"));
+    }
+
+    [Fact]
+    public void FailedHelpDownloadIsReportedAndKeepsTheStoredTopics()
+    {
+        Datamanager.SaveSystemHelpTopic("Mixers", DatabaseRefresh.Base64Encode("kept"));
+        string server = Datamanager.GetSystemSetting("SupportServer");
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        Datamanager.SaveSystemSetting("SupportServer", "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+        closed.Stop();
+        try
+        {
+            Assert.ThrowsAny<WebException>(() => new DatabaseRefresh().UpdateHelpTopics());
+        }
+        finally
+        {
+            Datamanager.SaveSystemSetting("SupportServer", server);
+        }
+        Assert.ThrowsAny<Exception>(() => new DatabaseRefresh().ProcessHelpTopics("<html>Server error</html>"));
+        Assert.Equal("kept", DatabaseRefresh.Base64Decode(Datamanager.GetSystemHelpTopic("Mixers")));
     }
 }
