@@ -54,7 +54,7 @@ namespace WpfApp3
          }
         private byte[] parseCommand(string t)
      {
-            byte[] cmd = new byte[75];
+            byte[] cmd = new byte[t.Length];
             int wrPtr = 0;
 
             for (int i = 0; i < t.Length; i++)
@@ -83,7 +83,15 @@ namespace WpfApp3
                         m = Regex.IsMatch(tp, @"[0-9]", RegexOptions.IgnoreCase);
                     }
                     int numEnd = i;
-                    int sNum = (int)(Int64.Parse(t.Substring(numStart, numEnd - numStart)));
+                    if (numEnd == numStart)
+                    {
+                        // no digits follow: the backslash is skipped like any other unaccepted character
+                        i--;
+                        continue;
+                    }
+                    long sNum;
+                    if (!Int64.TryParse(t.Substring(numStart, numEnd - numStart), out sNum) || sNum > 255)
+                        return cmd; // not a byte value: nothing is sent
                     i--;
 
                     cmd[wrPtr] = Convert.ToByte(sNum);

@@ -90,7 +90,7 @@ namespace WpfApp3
         /// </summary>
         public static bool SendFileToPrinter(string szPrinterName, string szFileName)
         {
-            using (FileStream fs = new FileStream(szFileName, FileMode.Open))
+            using (FileStream fs = new FileStream(szFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (BinaryReader br = new BinaryReader(fs))
             {
                 IntPtr pUnmanagedBytes = new IntPtr(0);
@@ -115,14 +115,14 @@ namespace WpfApp3
         public static bool SendStringToPrinter(string szPrinterName, string szString)
         {
             IntPtr pBytes;
-            // Worst-case ANSI size: one slot per character at the widest double-byte width, plus
-            // the terminator. For example, "ABC" with a width of 2 gives (3 + 1) * 2 = 8.
-            int dwCount = (szString.Length + 1) * Marshal.SystemMaxDBCSCharSize;
+            // The string's size in ANSI bytes, without the terminator that StringToCoTaskMemAnsi
+            // adds. For example, "ABC" gives 3.
+            int dwCount = System.Text.Encoding.Default.GetByteCount(szString);
 
             pBytes = Marshal.StringToCoTaskMemAnsi(szString);
-            SendBytesToPrinter(szPrinterName, pBytes, dwCount);
+            bool success = SendBytesToPrinter(szPrinterName, pBytes, dwCount);
             Marshal.FreeCoTaskMem(pBytes);
-            return true;
+            return success;
         }
     }
 }

@@ -973,8 +973,8 @@ namespace WpfApp3 {
         private void update_btn_play_stat(string _dat)
         {
             //82750/238748
-            string t = _dat.Split(new char[] { '/' })[0];
-            string r = _dat.Split(new char[] { '/' })[1];
+            string t = _dat.Split(new char[] { '/' })[1];
+            string r = _dat.Split(new char[] { '/' })[0];
             float _t1 = Convert.ToSingle(t);
             float _t2 = Convert.ToSingle(r);
 
@@ -1112,9 +1112,8 @@ namespace WpfApp3 {
             {
                 _prop._ver = 2;
 
-                float t1 = float.Parse(comboBx.txt_2.Text);
-                float t2 = float.Parse(comboBx.txt_3.Text);
-                float t3 = float.Parse(comboBx.txt_4.Text);
+                float t1, t2, t3;
+                if (!float.TryParse(comboBx.txt_2.Text, out t1) || !float.TryParse(comboBx.txt_3.Text, out t2) || !float.TryParse(comboBx.txt_4.Text, out t3)) return;
 
                 _prop._data[0] = (byte)_prop.instance;
                 _prop._data[1] = (byte)(comboBx._filter_name.SelectedIndex + 1);
@@ -1236,12 +1235,14 @@ namespace WpfApp3 {
             {
                 if (_prop.text_fmt_set == "U8")
                 {
-                    byte _dat = Convert.ToByte(tsWidget.txt.Text);
+                    byte _dat;
+                    if (!Byte.TryParse(tsWidget.txt.Text, out _dat)) return;
                     _prop._data[0] = _dat;
                 }
                 else if (_prop.text_fmt_set == "U16")
                 {
-                    UInt16 _dt = Convert.ToUInt16(tsWidget.txt.Text);
+                    UInt16 _dt;
+                    if (!UInt16.TryParse(tsWidget.txt.Text, out _dt)) return;
                     byte[] bt = new byte[2];
                     _m.DU.danteSet16bitInt(0, bt, _dt);
                     _prop.load_data_v2(bt, 0);
@@ -1254,7 +1255,7 @@ namespace WpfApp3 {
 
                     _m.DU.danteSetBlock(0, _prop._data, 0, _prop._data.Length);
                     byte[] bt3 = ASCIIEncoding.ASCII.GetBytes(tsWidget.txt.Text.ToString());
-                    System.Array.Copy(bt3, 0, _prop._data, 0, bt3.Length);
+                    System.Array.Copy(bt3, 0, _prop._data, 0, Math.Min(bt3.Length, _prop._data.Length));
                 }
 
                 _prop.set_value(_r);
@@ -1844,7 +1845,7 @@ namespace WpfApp3 {
         private void clk_scp(object sender, RoutedEventArgs e)
         {
             using (var client = new Renci.SshNet.ScpClient(new Renci.SshNet.ConnectionInfo(_r.ip, "root", new AuthenticationMethod[]{
-                      new PasswordAuthenticationMethod("root","Danteinside"),
+                      new PasswordAuthenticationMethod("root", LorlaRix.Datamanager.GetSystemSetting("ScpPassword")),
                       new PrivateKeyAuthenticationMethod("rsa.key")
                                     }
 
@@ -2303,7 +2304,7 @@ namespace WpfApp3 {
                     case "DD-RN40":
                     case "DD-RN42":
                     case "DD-RN31":
-                        if (_r._bl_version != -1 && _r._bl_version != -1 && _r._bl_fixed <= 2)
+                        if (_r._bl_version != -1 && _r._bl_version != 0xFF && _r._bl_fixed <= 2)
                         {
                             set_button_visibility("univ_bl_v2", Visibility.Visible);
                             set_button_visibility("advSettings", Visibility.Visible);

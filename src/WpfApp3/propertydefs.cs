@@ -221,19 +221,19 @@ namespace WpfApp3
                 if (v1_var_name == "ledTO")
                 {
                     _b[0] = 0x44; _b[1] = 0x53; _b[2] = 02;
-                    _b[3] = (byte)Convert.ToUInt16((_widget as txtSaveWidget).txt.Text);
+                    if (!Byte.TryParse((_widget as txtSaveWidget).txt.Text, out _b[3])) return;
                     _r._m.cmdQ.add2Q(_r, _b, 8, 80, null); return;
                 }
                 if (v1_var_name == "ledDIM")
                 {
                     _b[0] = 0x44; _b[1] = 0x53; _b[2] = 01;
-                    _b[3] = (byte)Convert.ToUInt16((_widget as txtSaveWidget).txt.Text);
+                    if (!Byte.TryParse((_widget as txtSaveWidget).txt.Text, out _b[3])) return;
                     _r._m.cmdQ.add2Q(_r, _b, 8, 80, null); return;
                 }
                 if (v1_var_name == "pairTO")
                 {
                     _b[0] = 0x44; _b[1] = 0x53; _b[2] = 03;
-                    _b[3] = (byte)Convert.ToUInt16((_widget as txtSaveWidget).txt.Text);
+                    if (!Byte.TryParse((_widget as txtSaveWidget).txt.Text, out _b[3])) return;
                     _r._m.cmdQ.add2Q(_r, _b, 8, 80, null); return;
                 }
                 if (v1_var_name == "btName")
