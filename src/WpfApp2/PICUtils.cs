@@ -275,7 +275,8 @@ using System.Windows;
                  Console.WriteLine("");
 
                 BuildRxFrame(ex.Message, ex.Message.Length);
-                handleResponse();
+                if (RxFrameValid)
+                    handleResponse();
                 Console.Write(" rxvalid:{0} rxdata:length:{1} : ", RxFrameValid, RxDataLen);
                 RxFrameValid = false;
                 for (int i = 0; RxData[i] != 0; i++)
@@ -441,11 +442,10 @@ using System.Windows;
             }
         }
 
-        public ushort CalculateCrc(byte[] data, UInt32 len)
+        public ushort CalculateCrc(byte[] data, UInt32 len, UInt32 counter = 0)
         {
             UInt32 indx;
             UInt16 crc = 0;
-            UInt32 counter = 0;
             while (len-- > 0)
             {
                 indx = (UInt32)((ushort)(crc >> 12) ^ ((ushort)(data[counter] >> 4)));
@@ -541,11 +541,11 @@ using System.Windows;
             }
 
             HexRecordSt.MinAddress -= (HexRecordSt.MinAddress % 4); // make 4 bytes aligned
-            HexRecordSt.MaxAddress += (HexRecordSt.MaxAddress % 4);
+            HexRecordSt.MaxAddress += (4 - HexRecordSt.MaxAddress % 4) % 4;
             UInt32 data_len = HexRecordSt.MaxAddress - HexRecordSt.MinAddress;
            
             addr = PA_TO_VFA(HexRecordSt.MinAddress);
-            flashCRC = this.CalculateCrc(VirtualFlash, data_len);
+            flashCRC = this.CalculateCrc(VirtualFlash, data_len, addr);
             Console.WriteLine("addr1 {0:X} {1:X} {2:X}, {3:X}", HexRecordSt.MaxAddress, HexRecordSt.MinAddress, data_len, flashCRC);
         }
 

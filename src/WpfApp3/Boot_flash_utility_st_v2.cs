@@ -79,7 +79,15 @@ namespace WpfApp3
             _current_line = 0;
 
             f_stream_reader = new StreamReader(f_stream, System.Text.Encoding.UTF8, true, 128);
-            _process_hex_file_local();
+            try
+            {
+                _process_hex_file_local();
+            }
+            catch
+            {
+                close();
+                throw;
+            }
 
         }
 

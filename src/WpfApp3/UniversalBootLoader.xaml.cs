@@ -156,6 +156,8 @@ namespace WpfApp3
                             else
                             {
                                 flashTrace.Text += "Verification Failed" + Environment.NewLine;
+                                bl_st.close();
+                                bl_state = BL_STATE_T.BL_INACTIVE;
                             }
                         }
                         break;
@@ -356,7 +358,7 @@ namespace WpfApp3
                     break;
                 case BL_STATE_T.BL_FLASHING:
                     bl_state = BL_STATE_T.BL_FLASHING;
-                    if (bl_st._offset < bl_st.virtual_max_address)
+                    if (bl_st._offset <= bl_st.virtual_max_address)
                     {
                         _to_flag = true;
                         bl_st.send_hex_block_v2(flash_block_size);
@@ -486,9 +488,9 @@ namespace WpfApp3
 
         private async Task task_check_for_bootloader_timeout()
         {
-                cts.Cancel();
-                cts = new CancellationTokenSource();
-                await Task.Run(() => DoLongThing(cts.Token), cts.Token);
+                var c = new CancellationTokenSource();
+                Interlocked.Exchange(ref cts, c).Cancel();
+                await Task.Run(() => DoLongThing(c.Token), c.Token);
         }
 
         private async Task DoLongThing(CancellationToken token)
@@ -622,7 +624,7 @@ namespace WpfApp3
             byte[] data = new byte[1];
 
             _pkt.add_cmd_frame(0x2f03, data);
-            var pkt = new byte[128];
+            var pkt = new byte[_pkt._ptr];
             Array.Copy(_pkt._raw_cmd, 0, pkt, 0, _pkt._ptr);
 
             GalnoTor.mdnsListener _mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");

@@ -154,6 +154,9 @@ namespace WpfApp3
                                     else
                                     {
                                         Console.WriteLine("Why am i here?");
+                                        flashTrace.Text += "Verification Failed..." + Environment.NewLine;
+                                        flash_in_progress = false;
+                                        bl_state = BL_STATE_T.BL_IDLE;
                                     }
                                 }
                                 if (bl_state == BL_STATE_T.BL_HASH_APP)
@@ -328,10 +331,22 @@ namespace WpfApp3
         }
         public void parseInputFile()
         {
+            for (int i = 0; i < VirtualFlash.Length; i++)
+            {
+                VirtualFlash[i] = (byte)0xff;
+            }
             fileStream = File.OpenRead(strFileName);
             lineno = 0;
             streamReader = new StreamReader(fileStream, Encoding.UTF8, true, 128);
-            localProcessHexFile();
+            try
+            {
+                localProcessHexFile();
+            }
+            catch
+            {
+                streamReader.Close();
+                throw;
+            }
         }
         public ulong fnv_hash(int addr, int len)
         {

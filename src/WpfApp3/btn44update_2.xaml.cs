@@ -115,6 +115,7 @@ namespace WpfApp3
 							else
 							{
 								flashTrace.Text += "Verification Failed" + Environment.NewLine;
+								bl_st.close();
 							}
 							break;
 						}
@@ -373,6 +374,7 @@ namespace WpfApp3
 			}
 
 			flashTrace.Text = "Initializing Bootloader...";
+			bl_state = BL_STATE_T.BL_IDLE;
 
 			bl_st = new Boot_flash_utility_st(_r, 0x08060000, 384 * 1024, strFileName);
 
@@ -460,7 +462,7 @@ namespace WpfApp3
 			byte[] pbuf = new byte[1];
 			p.add_cmd_frame(0x2F03, pbuf);
 
-			Byte[] data = new byte[128];
+			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
 			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
 			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);

@@ -19,10 +19,12 @@ namespace WpfApp3
         public Boot_flash_utility_st bl_st;
         public FancyPantsUpdater(RemoteUnit r)
         {
+            this.InitializeComponent();
             Application.Current.Dispatcher.Invoke(() => {
                 MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
                 _m = _m_;
             });
+            _r = r;
         }
         private void sendRNV2Command(byte[] rn_v2_cmd)
         {
