@@ -232,7 +232,9 @@ namespace WpfApp3
             switch (t)
             {
                 case 1:
+                case 4:
                     pre_rn_cmd.Children.Clear();  // clear all
+                    rn_widgets.Clear();
                     pre_rn_cmd.Visibility = Visibility.Visible;
                     break;
                 case 2:
@@ -497,7 +499,7 @@ namespace WpfApp3
         }
         public void do_dante_route_enable_clear()
         {
-            this.rule_type.SelectedItem = "0003";
+            set_combo_box_ex(this.rule_type, "Clear Dante Routing");
 
             this.cbdest_dev.Visibility = Visibility.Visible;
             this.cbdest_chan_id_1.Visibility = Visibility.Visible;
@@ -579,7 +581,8 @@ namespace WpfApp3
             if (cbdest_dev.SelectedItem != null)
             {
                 var _a = System.Text.Encoding.ASCII.GetBytes(cbdest_dev.SelectedItem.ToString());
-                Buffer.BlockCopy(_a, 0, _ai.raw_data, _count, _a.Length);
+                _m.DU.danteSetBlock(_count, _ai.raw_data, 0, 32);
+                Buffer.BlockCopy(_a, 0, _ai.raw_data, _count, 32 > _a.Length ? _a.Length : 32);
             }
             _count += 32;
 
@@ -588,7 +591,7 @@ namespace WpfApp3
 
         private void clk_bt_save_rule(object sender, RoutedEventArgs e)
         {
-            if (rule_type.SelectedIndex == 2)
+            if (rule_type.SelectedIndex == 2 || rule_type.SelectedIndex == 3)
             {
                 String all_data = "";
 
@@ -647,13 +650,14 @@ namespace WpfApp3
             _pattern = this.pre_select.getBtnPattern();
             _m.DU.danteSet16bitInt(0, _ai.raw_data, (UInt16)_pattern);
             _m.DU.danteSetBlock(2, _ai.raw_data, 0xef, 16);
+            _m.DU.danteSet16bitInt(18, _ai.raw_data, (UInt16)3);
 
             // clear device name
             if (cbdest_dev.SelectedItem != null)
             {
                 _m.DU.danteSetBlock(20, _ai.raw_data, 0, 32);
                 var _a = System.Text.Encoding.ASCII.GetBytes(cbdest_dev.SelectedItem.ToString());
-                Buffer.BlockCopy(_a, 0, _ai.raw_data, 20, _a.Length);
+                Buffer.BlockCopy(_a, 0, _ai.raw_data, 20, 32 > _a.Length ? _a.Length : 32);
             }
 
             if (this.C1.IsChecked == true)
@@ -747,7 +751,8 @@ namespace WpfApp3
                     _count += 2; // move this off
 
                     byte[] cmd = System.Text.Encoding.ASCII.GetBytes(rn_cmd_data.Text);
-                    Buffer.BlockCopy(cmd, 0, _ai.raw_data, _count, cmd.Length);
+                    _m.DU.danteSetBlock(_count, _ai.raw_data, 0, _ai.raw_data.Length - _count);
+                    Buffer.BlockCopy(cmd, 0, _ai.raw_data, _count, _ai.raw_data.Length - _count > cmd.Length ? cmd.Length : _ai.raw_data.Length - _count);
                 }
             }
             else
@@ -786,7 +791,7 @@ namespace WpfApp3
                         byte[] name = new byte[32];
                         var _a = System.Text.Encoding.ASCII.GetBytes(cbsrc_chan_1.SelectedItem.ToString());
                         Buffer.BlockCopy(_a, 0, name, 0, name.Length > _a.Length ? _a.Length : name.Length);
-                        Buffer.BlockCopy(chan_name, 0, _ai.raw_data, _count, chan_name.Length);
+                        Buffer.BlockCopy(name, 0, _ai.raw_data, _count, name.Length);
                     }
                 }
                 _count += 32;
@@ -839,10 +844,11 @@ namespace WpfApp3
                     reply = BitConverter.GetBytes(_command);
                     if (reply.Length != 0)
                     {
-                        _ai.raw_data[_count++] = reply[1];
-                        _ai.raw_data[_count++] = reply[0];
+                        _ai.raw_data[_count] = reply[1];
+                        _ai.raw_data[_count + 1] = reply[0];
                     }
                 }
+                _count += 2;
 
                 if (cbdest_chan_id_4.SelectedItem != null)
                 {
@@ -850,10 +856,11 @@ namespace WpfApp3
                     reply = BitConverter.GetBytes(_command);
                     if (reply.Length != 0)
                     {
-                        _ai.raw_data[_count++] = reply[1];
-                        _ai.raw_data[_count++] = reply[0];
+                        _ai.raw_data[_count] = reply[1];
+                        _ai.raw_data[_count + 1] = reply[0];
                     }
                 }
+                _count += 2;
                 _count += 2;  // blank
             }
             return 0;

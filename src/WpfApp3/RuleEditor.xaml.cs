@@ -195,7 +195,7 @@ namespace WpfApp3
                 t = rn_string.Split(';').Length; //this is the HOW MANY field of pre-struct
 
                 _m.DU.danteSetBlock(54, _ai.raw_data,0, _ai.raw_data.Length - 54);
-                _m.DU.danteSetString(54, _ai.raw_data, System.Text.Encoding.ASCII.GetBytes(rn_string));
+                _m.DU.danteSetString(54, _ai.raw_data, System.Text.Encoding.ASCII.GetBytes(rn_string).Take(_ai.raw_data.Length - 54).ToArray());
                 _m.DU.danteSet16bitInt(52, _ai.raw_data, (UInt16)t);
                 
                 do_form_2_data();

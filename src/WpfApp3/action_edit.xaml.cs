@@ -198,16 +198,16 @@ namespace WpfApp3
 
       string result = "Clear Dante Routing on " + _m.DU.danteGetString(20, raw_data) + " channel(s) ";
 
-      if (!string.IsNullOrEmpty(c1))
+      if (c1 != "0")
         result = result + c1 + " ";
 
-      if (!string.IsNullOrEmpty(c2))
+      if (c2 != "0")
         result = result + c2 + " ";
 
-      if (!string.IsNullOrEmpty(c3))
+      if (c3 != "0")
         result = result + c3 + " ";
 
-      if (!string.IsNullOrEmpty(c4))
+      if (c4 != "0")
         result = result + c4 + " ";
 
 

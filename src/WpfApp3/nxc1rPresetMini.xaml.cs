@@ -55,6 +55,10 @@ namespace WpfApp3
         public void _update_proerty_pane(StackPanel pane)
         {
             pane.Children.Clear();
+            danteClr.Clear();
+            danteSet.Clear();
+            bts.Clear();
+            mixers.Clear();
             for (int _a = 0; _a < _pre_dante_clear; _a++)
             {
                 nxc1r_pre_clr_dante _temp = new nxc1r_pre_clr_dante(_ae);

@@ -62,33 +62,17 @@ namespace WpfApp3
                     {
                         nmc1rInitZone1.IsChecked = true;
                     }
-                    else
-                    {
-                        nmc1rInitZone1.IsChecked = false;
-                    }
                     if (_b[4] == '1')
                     {
                         nmc1rInitZone2.IsChecked = true;
-                    }
-                    else
-                    {
-                        nmc1rInitZone2.IsChecked = false;
                     }
                     if (_b[4] == '2')
                     {
                         nmc1rInitZone3.IsChecked = true;
                     }
-                    else
-                    {
-                        nmc1rInitZone3.IsChecked = false;
-                    }
                     if (_b[4] == '3')
                     {
                         nmc1rInitZone4.IsChecked = true;
-                    }
-                    else
-                    {
-                        nmc1rInitZone4.IsChecked = false;
                     }
                 }
             }
