@@ -611,7 +611,7 @@ namespace WpfApp3
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             //... then our lines for already set things
-            init_patch_cables();
+            if (_patch.Count == 0) init_patch_cables();
 
 
         }

@@ -146,46 +146,50 @@ namespace WpfApp3
             _patch[1].drawRoute();
             _patch[2].drawRoute();
             _patch[3].drawRoute();
+            _patch[4].drawRoute();
+            _patch[5].drawRoute();
+            _patch[6].drawRoute();
+            _patch[7].drawRoute();
 
             // Mixer to Dante Transmit
             _patch.Add( new Channel_patch_cable( _blocks[0], 0, _blocks[12], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[1], 0, _blocks[13], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[2], 0, _blocks[14], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[3], 0, _blocks[15], 0, RURN_Config_Parent ) );
-            _patch[4].drawRoute();
-            _patch[5].drawRoute();
-            _patch[6].drawRoute();
-            _patch[7].drawRoute();
+            _patch[8].drawRoute();
+            _patch[9].drawRoute();
+            _patch[10].drawRoute();
+            _patch[11].drawRoute();
 
             // Mic / Line Inputs to Mixer 2
             _patch.Add( new Channel_patch_cable( _blocks[4], 0, _blocks[1], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[5], 0, _blocks[1], 1, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[6], 0, _blocks[1], 2, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[7], 0, _blocks[1], 3, RURN_Config_Parent ) );
-            _patch[8].drawRoute();
-            _patch[9].drawRoute();
-            _patch[10].drawRoute();
-            _patch[11].drawRoute();
+            _patch[12].drawRoute();
+            _patch[13].drawRoute();
+            _patch[14].drawRoute();
+            _patch[15].drawRoute();
 
             // Mic / Line Inputs to Mixer 3
             _patch.Add( new Channel_patch_cable( _blocks[4], 0, _blocks[2], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[5], 0, _blocks[2], 1, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[6], 0, _blocks[2], 2, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[7], 0, _blocks[2], 3, RURN_Config_Parent ) );
-            _patch[12].drawRoute();
-            _patch[13].drawRoute();
-            _patch[14].drawRoute();
-            _patch[15].drawRoute();
+            _patch[16].drawRoute();
+            _patch[17].drawRoute();
+            _patch[18].drawRoute();
+            _patch[19].drawRoute();
 
             // Mic / Line Inputs to Mixer 4
             _patch.Add( new Channel_patch_cable( _blocks[4], 0, _blocks[3], 0, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[5], 0, _blocks[3], 1, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[6], 0, _blocks[3], 2, RURN_Config_Parent ) );
             _patch.Add( new Channel_patch_cable( _blocks[7], 0, _blocks[3], 3, RURN_Config_Parent ) );
-            _patch[16].drawRoute();
-            _patch[17].drawRoute();
-            _patch[18].drawRoute();
-            _patch[19].drawRoute();
+            _patch[20].drawRoute();
+            _patch[21].drawRoute();
+            _patch[22].drawRoute();
+            _patch[23].drawRoute();
         }
 
         public void init_blocks()
@@ -225,13 +229,13 @@ namespace WpfApp3
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,2], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 2 } );
             _blocks[1].Channel_def_add( new Channel_def( "mx_2_in_4", _r, true, false, false, _blocks[1] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,3], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 3 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_2_in_5", _r, true, false, false, _blocks[1] ) 
+            _blocks[1].Channel_def_add( new Channel_def( "mx_2_in_5", _r, true, false, false, _blocks[1] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,4], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 4 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_2_in_6", _r, true, false, false, _blocks[1] ) 
+            _blocks[1].Channel_def_add( new Channel_def( "mx_2_in_6", _r, true, false, false, _blocks[1] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,5], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 5 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_2_in_7", _r, true, false, false, _blocks[1] ) 
+            _blocks[1].Channel_def_add( new Channel_def( "mx_2_in_7", _r, true, false, false, _blocks[1] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,6], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 6 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_2_in_8", _r, true, false, false, _blocks[1] ) 
+            _blocks[1].Channel_def_add( new Channel_def( "mx_2_in_8", _r, true, false, false, _blocks[1] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[1,7], _mx_prop_id = 1056, _mixer_instance = 1, _mixer_chan = 7 } );
             _blocks[1].Channel_def_add( new Channel_def( "mx_2_out_1", _r, false, true, true, _blocks[1] ) );
 
@@ -247,13 +251,13 @@ namespace WpfApp3
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,2], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 2 } );
             _blocks[2].Channel_def_add( new Channel_def( "mx_3_in_4", _r, true, false, false, _blocks[2] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,3], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 3 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_3_in_5", _r, true, false, false, _blocks[2] ) 
+            _blocks[2].Channel_def_add( new Channel_def( "mx_3_in_5", _r, true, false, false, _blocks[2] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,4], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 4 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_3_in_6", _r, true, false, false, _blocks[2] ) 
+            _blocks[2].Channel_def_add( new Channel_def( "mx_3_in_6", _r, true, false, false, _blocks[2] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,5], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 5 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_3_in_7", _r, true, false, false, _blocks[2] ) 
+            _blocks[2].Channel_def_add( new Channel_def( "mx_3_in_7", _r, true, false, false, _blocks[2] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,6], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 6 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_3_in_8", _r, true, false, false, _blocks[2] ) 
+            _blocks[2].Channel_def_add( new Channel_def( "mx_3_in_8", _r, true, false, false, _blocks[2] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[2,7], _mx_prop_id = 1056, _mixer_instance = 2, _mixer_chan = 7 } );
             _blocks[2].Channel_def_add( new Channel_def( "mx_3_out_1", _r, false, true, true, _blocks[2] ) );
 
@@ -269,13 +273,13 @@ namespace WpfApp3
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,2], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 2 } );
             _blocks[3].Channel_def_add( new Channel_def( "mx_4_in_4", _r, true, false, false, _blocks[3] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,3], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 3 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_4_in_5", _r, true, false, false, _blocks[3] ) 
+            _blocks[3].Channel_def_add( new Channel_def( "mx_4_in_5", _r, true, false, false, _blocks[3] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,4], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 4 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_4_in_6", _r, true, false, false, _blocks[3] ) 
+            _blocks[3].Channel_def_add( new Channel_def( "mx_4_in_6", _r, true, false, false, _blocks[3] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,5], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 5 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_4_in_7", _r, true, false, false, _blocks[3] ) 
+            _blocks[3].Channel_def_add( new Channel_def( "mx_4_in_7", _r, true, false, false, _blocks[3] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,6], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 6 } );
-            _blocks[0].Channel_def_add( new Channel_def( "mx_4_in_8", _r, true, false, false, _blocks[3] ) 
+            _blocks[3].Channel_def_add( new Channel_def( "mx_4_in_8", _r, true, false, false, _blocks[3] ) 
                 { hasMXLevel = true, _MXLevel = (ushort)_r._mix[3,7], _mx_prop_id = 1056, _mixer_instance = 3, _mixer_chan = 7 } );
             _blocks[3].Channel_def_add( new Channel_def( "mx_4_out_1", _r, false, true, true, _blocks[3] ) );
 
@@ -305,22 +309,22 @@ namespace WpfApp3
             _blocks.Add( new Channel_block( "M/L Input 3" ) );
             _blocks[6].Height = 75;
             _blocks[6].Width = 225;
-            _blocks[6].Channel_def_add( new Channel_def( "ch_3_in_1", _r, false, true, false, _blocks[6] ) 
+            _blocks[6].Channel_def_add( new Channel_def( "ch_1_in_1", _r, false, true, false, _blocks[6] ) 
                 { 
                     hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 2, _phantom_val = (ushort)_r._p[2], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 2, _gain_val = (ushort)_r._g[2],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 2, _limiter_val = (ushort)_r._limiter[2], _limiter_instance = 0, 
-                    hasFilter = true, _filter_instance = 2
+                    hasFilter = true, _filter_instance = 0
                 } );
             _blocks.Add( new Channel_block( "M/L Input 4" ) );
             _blocks[7].Height = 75;
             _blocks[7].Width = 225;
-            _blocks[7].Channel_def_add( new Channel_def( "ch_4_in_1", _r, false, true, false, _blocks[7] ) 
+            _blocks[7].Channel_def_add( new Channel_def( "ch_2_in_1", _r, false, true, false, _blocks[7] ) 
                 { 
                     hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 3, _phantom_val = (ushort)_r._p[3], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 3, _gain_val = (ushort)_r._g[3],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 3, _limiter_val = (ushort)_r._limiter[3], _limiter_instance = 0, 
-                    hasFilter = true, _filter_instance = 3
+                    hasFilter = true, _filter_instance = 1
                 } );
 
 
@@ -523,7 +527,7 @@ namespace WpfApp3
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            init_patch_cables();
+            if (_patch.Count == 0) init_patch_cables();
         }
     }
 }

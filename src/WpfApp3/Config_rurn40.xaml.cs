@@ -416,7 +416,7 @@ namespace WpfApp3
             _blocks.Add(new Channel_block("M/L Input 3"));
             _blocks[6].Height = 75;
             _blocks[6].Width = 225;
-            _blocks[6].Channel_def_add(new Channel_def("ch_3_in_1", _r, false, true, false, _blocks[6]) {
+            _blocks[6].Channel_def_add(new Channel_def("ch_1_in_1", _r, false, true, false, _blocks[6]) {
                 hasPhantom = true,
                 _phanton_set_cmd = 772,
                 _phantom_prop_id = 1039,
@@ -436,12 +436,12 @@ namespace WpfApp3
                 _limiter_val = (ushort)_r._limiter[2],
                 _limiter_instance = 0,
                 hasFilter = true,
-                _filter_instance = 2
+                _filter_instance = 0
             });
             _blocks.Add(new Channel_block("M/L Input 4"));
             _blocks[7].Height = 75;
             _blocks[7].Width = 225;
-            _blocks[7].Channel_def_add(new Channel_def("ch_4_in_1", _r, false, true, false, _blocks[7]) {
+            _blocks[7].Channel_def_add(new Channel_def("ch_2_in_1", _r, false, true, false, _blocks[7]) {
                 hasPhantom = true,
                 _phanton_set_cmd = 772,
                 _phantom_prop_id = 1039,
@@ -461,7 +461,7 @@ namespace WpfApp3
                 _limiter_val = (ushort)_r._limiter[3],
                 _limiter_instance = 0,
                 hasFilter = true,
-                _filter_instance = 3
+                _filter_instance = 1
             }); 
             _blocks.Add(new Channel_block("Dante TX 1"));
             _blocks[8].Height = 75;
@@ -638,9 +638,9 @@ namespace WpfApp3
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Cables are built at Loaded, after draw_blocks has placed the blocks. Loaded fires
-            // again whenever the control re-enters the visual tree.
-            init_patch_cables();
+            // Cables are built at the first Loaded, after draw_blocks has placed the blocks. Loaded
+            // fires again whenever the control re-enters the visual tree, and the cables stay.
+            if (_patch.Count == 0) init_patch_cables();
         }
     }
 }

@@ -37,7 +37,10 @@ namespace WpfApp3
             lbl.Text = label;
 
             //Determine panel size from the width of lbl
-            DependencyPropertyDescriptor.FromProperty(TextBlock.ActualWidthProperty, typeof(TextBlock)).AddValueChanged(lbl, (s,e) => {
+            // The descriptor's table holds the handler (and this control) until it is removed, so
+            // it removes itself once the outline is sized.
+            EventHandler sized = null;
+            sized = (s,e) => {
                 // Later label width changes leave the outline alone because w no longer equals 33.
                 if (w == 33)
                 {
@@ -46,8 +49,10 @@ namespace WpfApp3
                     // Example: a 120 px label gives (0,0),(120,0),(133,20),(120,40),(0,40), a 40
                     // px high body with a 13 px arrow tip on the right.
                     ImagePoints = new PointCollection(new Point[] { new Point(0, 0), new Point(w, 0), new Point(w + 13, 20), new Point(w, 40), new Point(0, 40) });
+                    DependencyPropertyDescriptor.FromProperty(TextBlock.ActualWidthProperty, typeof(TextBlock)).RemoveValueChanged(lbl, sized);
                 }
-            });
+            };
+            DependencyPropertyDescriptor.FromProperty(TextBlock.ActualWidthProperty, typeof(TextBlock)).AddValueChanged(lbl, sized);
           
             // Placeholder outline until the label is measured: the same arrow shape with a 10 px
             // body.

@@ -262,6 +262,7 @@ namespace WpfApp3
         {
             _p.levelsUpdated -= updateLevels;
             _p.mixerLevelsUpdated -= updateMixers;
+            _p.VADUpdated -= vadUpdated;
             
         }
         private void HelpMe(object sender, RoutedEventArgs e)

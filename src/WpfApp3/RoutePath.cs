@@ -54,6 +54,9 @@ namespace WpfApp3
             _b.Y = _c.Y;
             _a_device.register_a_plug(this);
             _b_device.register_a_plug(this);
+            path.MouseEnter += setHighlight;
+            path.MouseLeave += clearHighlight;
+            path.MouseLeftButtonDown += MouseLeftDown;
             drawRoute();
         }
         public bool isSelected()
@@ -92,9 +95,6 @@ namespace WpfApp3
             fig.StartPoint = point0;
 
 
-            path.MouseEnter += setHighlight;
-            path.MouseLeave += clearHighlight;
-            path.MouseLeftButtonDown += MouseLeftDown;
             path.Name = Name + "_path";
             path.Visibility = Visibility.Visible;
             path.Stroke = System.Windows.Media.Brushes.White;

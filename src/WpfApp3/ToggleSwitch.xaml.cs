@@ -46,20 +46,22 @@ namespace WpfApp3
             }
         }
             /// <summary>
-            /// Flips _state directly with a blue/grey scheme and skips reconcileState, so these
-            /// colours stay until state is next assigned.
+            /// Flips _state directly and paints the new state with the same layout as
+            /// reconcileState.
             /// </summary>
             private void changeState()
         {
             if (_state)
             {
-                leftGuy.Fill = (Brush)Application.Current.Resources["BlueButtonBrush"];
+                leftGuy.Fill = (Brush)Application.Current.Resources["Grey2ButtonBrush"];
                 rightGuy.Fill = (Brush)Application.Current.Resources["Grey1ButtonBrush"];
+                spacer.Background = (Brush)Application.Current.Resources["Grey1ButtonBrush"];
                 this._state = false;
             } else
             {
-                leftGuy.Fill = (Brush)Application.Current.Resources["Grey1ButtonBrush"];
-                rightGuy.Fill = (Brush)Application.Current.Resources["BlueButtonBrush"];
+                leftGuy.Fill = (Brush)Application.Current.Resources["GreenButtonBrush"];
+                rightGuy.Fill = (Brush)Application.Current.Resources["Grey2ButtonBrush"];
+                spacer.Background = (Brush)Application.Current.Resources["GreenButtonBrush"];
                 this._state = true;
             }
 

@@ -136,6 +136,16 @@ namespace WpfApp3
                             ((txtToggleBoxWidget)_widget).ts.state = true;
                         }
                         break;
+                    case "Filter":
+                        if (_val == "0")
+                        {
+                            ((txtFilterBoxWidget)_widget)._state = false;
+                        }
+                        else
+                        {
+                            ((txtFilterBoxWidget)_widget)._state = true;
+                        }
+                        break;
                 }
             }));
         }

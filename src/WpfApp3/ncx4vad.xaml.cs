@@ -175,7 +175,6 @@ namespace WpfApp3
             o = new infoLabel("dThreshold", "Threshold", th, "th");
             vadList.Children.Add(o);
 
-            _r.inputFiltersUpdated += updateFilters;
             rd.Width = 125;
             ReleaseRamp.SelectionChanged += (s, e) =>
             {

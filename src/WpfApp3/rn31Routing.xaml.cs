@@ -100,6 +100,7 @@ namespace WpfApp3
                 routes.Add(r);
                 _m.DU.danteSetRouting(dd.ru.ip, a.ToString(), routeSendUnit.ru.userSuppliedName, routeSendUnit.ru.inNames[routeSendChannelIndex - 1]);
             }
+            routeSendUnit = null;
             e.Handled = true;
 
         }
