@@ -361,7 +361,7 @@ namespace WpfApp3
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            init_patch_cables();
+            if (_patch.Count == 0) init_patch_cables();
         }
     }
 

@@ -482,6 +482,8 @@ namespace WpfApp3
         {
             ((UIElement)sender).ReleaseMouseCapture();
             mousePos = null;
+            // a route drag released anywhere but on an input jack ends here without a route
+            routeSendUnit = null;
         }
         private void ViewportMouseMove(object sender, MouseEventArgs e)
         {
