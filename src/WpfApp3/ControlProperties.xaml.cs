@@ -462,7 +462,7 @@ namespace WpfApp3
             bool wind_open = true;
             foreach (Window w in Application.Current.Windows)
             {
-                if (w.Name == "INSP" + _r.key)
+                if (w.Name == "INSP" + _r.key.Replace(" ", "_"))
                 {
                     wind_open = false;
                     w.Show();

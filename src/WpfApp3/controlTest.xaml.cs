@@ -18,7 +18,7 @@ namespace WpfApp3
         {
             InitializeComponent();
             _r = rn;
-            _r.msgReceived += (s, ex) => {
+            EventHandler msgHandler = (s, ex) => {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
 
@@ -26,6 +26,8 @@ namespace WpfApp3
                     setCheckBox(nm);
                 }));
             };
+            _r.msgReceived += msgHandler;
+            Closed += (s, ex) => _r.msgReceived -= msgHandler;
             testButtonLabel tb = new testButtonLabel("Click", "BUTTON0_CLICK");
             btn0.Children.Add(tb);
             tb = new testButtonLabel("Press", "BUTTON0_PRESS");
@@ -110,6 +112,8 @@ namespace WpfApp3
             {
                 childBox.IsChecked = false;
             }
+            // a cleared window must pass every check again before it can be completed
+            btnComplete.Visibility = Visibility.Hidden;
         }
         private void sendCommand(object sender, RoutedEventArgs e)
         {

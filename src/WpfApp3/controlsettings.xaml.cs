@@ -214,7 +214,8 @@ namespace WpfApp3
             }
 
             RemoteUnit _u = _m.GetUnitByAssignedName(unit_name);
-            if (_u == null) return;
+            // "--Not Selected--" clears the slot: blank host name and MAC, as save_device sends them
+            if (_u == null && unit_name != "--Not Selected--") return;
 
             rn_v2_packet_builder rn_v2 = new rn_v2_packet_builder();
             rn_v2.build_header();
@@ -223,9 +224,9 @@ namespace WpfApp3
             payload[0] = (byte)Convert.ToInt16(button);
 
 
-            _m.DU.danteSetString(1, payload, Encoding.ASCII.GetBytes(_u.hostName));
+            _m.DU.danteSetString(1, payload, Encoding.ASCII.GetBytes(_u == null ? "" : _u.hostName));
 
-            String tmp_mac = _u.mac.Replace(":", "");
+            String tmp_mac = _u == null ? "" : _u.mac.Replace(":", "");
             byte[] mac = new byte[6];
             _m.pic.ConvertAsciiToHex(tmp_mac, mac);
             _m.DU.danteSetString(33, payload, mac);
@@ -467,17 +468,14 @@ namespace WpfApp3
                 _name = _m.DU.danteGetString(ptr, d);
                 ptr += 32;
 
+                // an empty or unknown unit leaves its slot at --not selected-- and the rest of the table is still read
                 x = _m.GetUnitByName(_name);
-                if (x == null)
-                {
-                    return;
-                }
 
                 _is_pc_output = false;
                 if (_m.DU.checkUnitFlag(x, (ulong)Flags.pc_output) )
                     _is_pc_output = true;
 
-                total_rows = (uint)x.outChansAvailable;
+                total_rows = (x == null) ? 0 : (uint)x.outChansAvailable;
 
                 _btn_state[0] = (uint)_m.DU.danteGet32bitInt(ptr, d);
                 ptr += 4;
@@ -587,6 +585,19 @@ namespace WpfApp3
 
                         break;
 
+                    default:
+                        // slots 2 to 7 are shown the same way on their own widgets
+                        ComboBox dev = (ComboBox)FindName("dev_" + _id);
+                        if (dev == null) break;
+                        if (x == null) dev.SelectedIndex = 0; else dev.Text = x.userSuppliedName;
+                        for (int b = 0; b < 4; b++)
+                        {
+                            ChannelSelector cs = (ChannelSelector)FindName("lvl_" + _id + "_" + b + "_cs");
+                            cs.setBtnPattern(_btn_state[b]);
+                            cs.enableButtons(total_rows);
+                            cs.b1.Visibility = (_is_pc_output && _r.model == "D-NMC1R") ? Visibility.Visible : Visibility.Hidden;
+                        }
+                        break;
                 }
 
              }

@@ -42,7 +42,10 @@ namespace WpfApp3
 			var a = ((GalnoTor.MessageEventArgs)e).Message;
 			this.Dispatcher.BeginInvoke((Action)(() =>
 			{
-				byteCompare(cmd, a, 7);
+				if (byteCompare(cmd, a, 7))
+				{
+					do_rule_process(a);
+				}
 			}));
 		}
 

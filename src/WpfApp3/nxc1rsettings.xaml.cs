@@ -53,8 +53,6 @@ namespace WpfApp3
 
       init_fields();
     
-      _r.propsUpdated += updateProps;
-    
     }
     void updateProps(object sender, EventArgs e) {
 
@@ -62,8 +60,13 @@ namespace WpfApp3
      
       ipMode.state = (_r.prop_data[1] == 0) ? false : true;
 
+      // the device's own values are shown without being sent back to it
+      dispTheme.SelectionChanged -= sendDispTheme;
+      dispDefault.SelectionChanged -= sendDispDflt;
       dispTheme.SelectedIndex = _r.prop_data[0];
       dispDefault.SelectedIndex = _r.prop_data[4];
+      dispTheme.SelectionChanged += sendDispTheme;
+      dispDefault.SelectionChanged += sendDispDflt;
       timeoutLED.txt.Text = _r.prop_data[2].ToString();
       timeoutMenu.txt.Text = _r.prop_data[3].ToString();
 
@@ -261,6 +264,8 @@ namespace WpfApp3
 
     private void _Loaded(object sender, RoutedEventArgs e)
     {
+      // followed while loaded, so a reload subscribes again after _Unloaded
+      _r.propsUpdated += updateProps;
       _m.cmdQ.add2Q(_r, "GetProps()", 1, 0, null);
     }
 
