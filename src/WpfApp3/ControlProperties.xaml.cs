@@ -18,6 +18,7 @@ namespace WpfApp3
         private MainWindow _m;
         private List<infoLabel> my_controls = new List<infoLabel>();
         public string strFileName;
+        bool fireevent = true;
 
         public const uint BOOT_SECTOR_BEGIN = 0x9FC00000;
         public const uint APPLICATION_START = 0x9D000000;
@@ -218,7 +219,8 @@ namespace WpfApp3
 
             dr.SelectionChanged += (s, e) =>
             {
-                _m.cmdQ.add2Q(_r, "SetVar(" + c_dat[1] + "=" + dr.SelectedIndex + ")", 8, 80, null);
+                if (fireevent)
+                    _m.cmdQ.add2Q(_r, "SetVar(" + c_dat[1] + "=" + dr.SelectedIndex + ")", 8, 80, null);
             };
 
             infoLabel tmp = new infoLabel(ctl_name, c_dat[3], dr, "gg");
@@ -302,7 +304,9 @@ namespace WpfApp3
                 {
                     if (l.dat.GetType().ToString() == "System.Windows.Controls.ComboBox" && (l.dat as System.Windows.Controls.ComboBox).Tag.ToString() == var_name)
                     {
+                        fireevent = false;
                         (l.dat as System.Windows.Controls.ComboBox).SelectedIndex = Convert.ToInt32(var_val);
+                        fireevent = true;
                         break;
                     }
                     if (l.dat.GetType().ToString() == "WpfApp3.ToggleSwitch" && (l.dat as ToggleSwitch).Tag.ToString() == var_name)
@@ -492,7 +496,7 @@ namespace WpfApp3
             bool wind_open = true;
             foreach (Window w in Application.Current.Windows)
             {
-                if (w.Name == "TEST" + _r.key)
+                if (w.Name == "TEST" + _r.key.Replace(" ", "_"))
                 {
                     wind_open = false;
                     w.Show();
@@ -503,7 +507,7 @@ namespace WpfApp3
             if (wind_open)
             {
                 controlTest Test = new controlTest(_r);
-                Test.Name = "TEST" + _r.key;
+                Test.Name = "TEST" + _r.key.Replace(" ", "_");
                 Test.Title = _r.userSuppliedName + " Test";
                 Test.Show();
             }
