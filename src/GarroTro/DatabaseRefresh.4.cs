@@ -98,10 +98,7 @@ namespace GarroTro
         {
             using (var wclient = new WebClient())
             {
-                var thepage = string.Empty;
-                thepage = wclient.DownloadString(url);
-
-                return thepage;
+                return wclient.DownloadString(url);
             }
         }
     }

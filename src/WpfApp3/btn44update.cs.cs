@@ -58,10 +58,6 @@ namespace WpfApp3
         {
             this.InitializeComponent();
             Console.WriteLine("LEN:{0}", VirtualFlash.Length);
-            for (int i=0; i<VirtualFlash.Length; i++)
-            {
-                VirtualFlash[i] = (byte)0xff;
-            }
 
             Application.Current.Dispatcher.Invoke(() => {
                 MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
