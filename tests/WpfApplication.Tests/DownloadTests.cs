@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using GarroTro;
 using LorlaRix;
 using Xunit;
@@ -23,10 +22,7 @@ public class DownloadTests
         File.WriteAllText(Path.Combine(dir, "help", "Mixers.html"), Html);
         File.WriteAllText(Path.Combine(dir, "models.txt"), "RU-NMP44=http://www.vendor-site.example/ru-nmp44\n");
         File.WriteAllText(Path.Combine(dir, "versions.txt"), "swversion=1.0.0.0\nhelpversion=1.2\nmodelversion=1.1\n");
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = TestSetup.FreePort();
         new SupportServer.Server(port, dir).Start();
         Datamanager.SaveSystemSetting("SupportServer", "http://127.0.0.1:" + port);
     }
@@ -71,10 +67,7 @@ public class DownloadTests
     {
         Datamanager.SaveSystemHelpTopic("Mixers", DatabaseRefresh.Base64Encode("kept"));
         string server = Datamanager.GetSystemSetting("SupportServer");
-        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        Datamanager.SaveSystemSetting("SupportServer", "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
-        closed.Stop();
+        Datamanager.SaveSystemSetting("SupportServer", "http://127.0.0.1:" + TestSetup.FreePort());
         try
         {
             Assert.ThrowsAny<WebException>(() => new DatabaseRefresh().UpdateHelpTopics());

@@ -104,10 +104,7 @@ public class StartTests
     [Fact]
     public void UdpListenerDisposedWhileReceivingLetsAnotherListenOnItsPort()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = TestSetup.FreePort();
         UDPListener first = new UDPListener("224.0.0.251", port, false);
         first.startListen();
         first.Dispose();

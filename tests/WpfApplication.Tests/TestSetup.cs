@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
 namespace WpfApplication.Tests;
@@ -18,5 +20,15 @@ internal static class TestSetup
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
         Environment.SetEnvironmentVariable("LOCALAPPDATA", dir);
         LorlaRix.Datamanager.ConsoleInitialize();
+    }
+
+    /// <summary>A loopback port that nothing listens on now</summary>
+    internal static int FreePort()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return port;
     }
 }
