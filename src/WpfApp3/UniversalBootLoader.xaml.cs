@@ -501,12 +501,15 @@ namespace WpfApp3
                     if (token.IsCancellationRequested)
                     { break; }
                 };
-                if (_to_flag)
+                this.Dispatcher.Invoke(new Action(() =>
                 {
-                    task_check_for_bootloader_timeout();
-                    bl_st.re_send_v2_frame();
-                    Console.WriteLine("must've got lost");
-                }
+                    if (_to_flag && !token.IsCancellationRequested)
+                    {
+                        task_check_for_bootloader_timeout();
+                        bl_st.re_send_v2_frame();
+                        Console.WriteLine("must've got lost");
+                    }
+                }));
             }
             catch (Exception e) {
                 Console.WriteLine("cancelled");
