@@ -19,7 +19,7 @@ namespace GarroTro
     /// </summary>
     public partial class HelpForm : MetroWindow
     {
-        private dynamic stuff;
+        private dynamic menuMap;
         public MainWindow _p;        
         public CoreWebView2Environment env;
         private System.Threading.Tasks.Task<CoreWebView2Environment> envCreate;
@@ -80,7 +80,7 @@ namespace GarroTro
 
             // Parsed once per window; malformed JSON throws here and the window is never
             // constructed.
-            stuff = Newtonsoft.Json.JsonConvert.DeserializeObject(menuStruct);
+            menuMap = Newtonsoft.Json.JsonConvert.DeserializeObject(menuStruct);
 
             this.Title = "Help - " + topic;
 
@@ -105,7 +105,7 @@ namespace GarroTro
             this.HelpMenu.Children.Clear();
             Console.WriteLine("Loading menu file of length:{0}", str.Length);
 
-            foreach (var item in stuff.data)
+            foreach (var item in menuMap.data)
             {
                 // Exact, case-sensitive match. Every entry with this name adds its children, so a
                 // duplicated name doubles the buttons.
@@ -113,7 +113,7 @@ namespace GarroTro
                 {
                     foreach (var kid in item.children)
                     {
-                        loadButtons2(kid.topic.ToString(), kid.tag.ToString(), kid.mode.ToString());
+                        AddMenuButton(kid.topic.ToString(), kid.tag.ToString(), kid.mode.ToString());
                     }
                 }
 
@@ -122,7 +122,7 @@ namespace GarroTro
             ResetDashboardButtons();
         }
 
-        public void loadButtons2(String buttonTopic, String buttonTag, string buttonMode)
+        public void AddMenuButton(String buttonTopic, String buttonTag, string buttonMode)
         {
             ExtendedButton btn = new ExtendedButton();
             btn.Content = buttonTopic;
@@ -277,8 +277,8 @@ namespace GarroTro
             //If its not open, then make it so.
             if (!alreadyOpen)
             {
-                GarroTro.SplashScreen newServ = new GarroTro.SplashScreen();
-                newServ.Show();
+                GarroTro.SplashScreen splash = new GarroTro.SplashScreen();
+                splash.Show();
             }
         }
 

@@ -120,18 +120,18 @@ namespace GarroTro
 
         private void OpenSplash(object sender, RoutedEventArgs e)
         {
-            bool doIshow = false;
+            bool alreadyOpen = false;
 
             // If a splash window is already open, it is brought forward and no second one is
             // created.
             foreach (SplashScreen w in Application.Current.Windows.OfType<SplashScreen>())
             {
-                doIshow = true;
+                alreadyOpen = true;
                 w.Activate();
                 w.BringIntoView();
             }
 
-            if (doIshow == false)
+            if (alreadyOpen == false)
             {
                 var SplashForm = new SplashScreen();
                 SplashForm.Show();
