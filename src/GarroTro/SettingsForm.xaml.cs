@@ -23,7 +23,7 @@ namespace GarroTro
         /// </summary>
         public NetworkInterface[] nics;
         public MainWindow _m;
-        private String dMode = "ON";
+        private String debugOn = "ON";
 
         public SettingsForm(MainWindow m)
         {
@@ -51,7 +51,7 @@ namespace GarroTro
             optionsSettings.Children.Add(sa1);
 
             optionSubTitle.Content = optionButton.ToolTip.ToString();
-            debugCheck.IsChecked = LorlaRix.Datamanager.GetSystemSetting("DebugMode") == dMode;
+            debugCheck.IsChecked = LorlaRix.Datamanager.GetSystemSetting("DebugMode") == debugOn;
         }
 
         /// <summary>
@@ -63,14 +63,14 @@ namespace GarroTro
             nics = NetworkInterface.GetAllNetworkInterfaces();
             int counter = 0;
             int selectedIndex = -1;
-            String setMyNic = LorlaRix.Datamanager.GetSystemSetting("DefaultNic");
+            String defaultNic = LorlaRix.Datamanager.GetSystemSetting("DefaultNic");
             String _ourIP = "";
 
             foreach (NetworkInterface adapter in nics)
             {
                 if (adapter.NetworkInterfaceType == NetworkInterfaceType.Ethernet || adapter.NetworkInterfaceType == NetworkInterfaceType.GigabitEthernet || adapter.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                 {
-                    if (adapter.Name == setMyNic.Trim())
+                    if (adapter.Name == defaultNic.Trim())
                     {
                         selectedIndex = counter;
                     }
@@ -106,7 +106,7 @@ namespace GarroTro
         /// <summary>
         /// The chosen adapter gets the NicSelected mark and its name is saved as "DefaultNic".
         /// </summary>
-        private void Save_Nic_X(object sender, SelectionChangedEventArgs e)
+        private void SaveNic(object sender, SelectionChangedEventArgs e)
         {
             foreach (NicRowItem nri in e.RemovedItems)
             {
@@ -128,7 +128,7 @@ namespace GarroTro
         /// The three availability labels are cleared before the check, so results from an earlier
         /// check are not left showing. A failed download shows its error instead.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Check4Btn_Click(object sender, RoutedEventArgs e)
         {
             try
             {
