@@ -38,8 +38,8 @@ namespace GarroTro
 
         public bool UpdateModelInfo()
         {
-            var helptext = _download_serialized_json_data(SupportAddress("eJSONModelList"));
-            ProcessModelInfo(helptext);
+            var modeltext = _download_serialized_json_data(SupportAddress("eJSONModelList"));
+            ProcessModelInfo(modeltext);
             return true;
         }
 

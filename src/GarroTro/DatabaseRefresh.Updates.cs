@@ -17,9 +17,9 @@ namespace GarroTro
 
             myhelp = Datamanager.GetSystemSetting("HelpVer");
 
-            Version backCheckDateCompare = new Version(myhelp);
+            Version installedVersion = new Version(myhelp);
 
-            if (new Version(json.helpversion.ToString()).CompareTo(backCheckDateCompare) > 0)
+            if (new Version(json.helpversion.ToString()).CompareTo(installedVersion) > 0)
             {
                 //needs updating
                 ProcessHelpTopics(helptopics_load);
@@ -32,9 +32,9 @@ namespace GarroTro
 
             myhelp = Datamanager.GetSystemSetting("ModelVer");
 
-            Version backCheckDateCompare = new Version(myhelp);
+            Version installedVersion = new Version(myhelp);
 
-            if (new Version(json.modelversion.ToString()).CompareTo(backCheckDateCompare) > 0)
+            if (new Version(json.modelversion.ToString()).CompareTo(installedVersion) > 0)
             {
                 //needs updating
                 ProcessModelInfo(modelinfo_load);

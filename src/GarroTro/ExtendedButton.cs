@@ -11,7 +11,6 @@ namespace GarroTro
 
         protected static void DisplayInRedChanged(DependencyObject d, DependencyPropertyChangedEventArgs ev)
         {
-            bool x = (bool)ev.NewValue;
         }
     }
 }

@@ -51,7 +51,7 @@ public class Utils
     /// Only Ethernet, Wireless80211 and GigabitEthernet adapters are searched. The name must equal
     /// the trimmed argument exactly. Returns the first IPv4 address and throws when none is found.
     /// </summary>
-    public static System.Net.IPAddress GetNicIPAddress(string _nicName)
+    public static System.Net.IPAddress GetNicIPAddress(string nicName)
     {
         foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
         {
@@ -61,13 +61,13 @@ public class Utils
             {
                 foreach (var ip in adapter.GetIPProperties().UnicastAddresses)
                 {
-                    if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && adapter.Name == _nicName.Trim())
+                    if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && adapter.Name == nicName.Trim())
                     {
                         return System.Net.IPAddress.Parse(ip.Address.ToString());
                     }
                 }
             }
         }
-        throw new Exception(string.Format("Can't find IP address for '{0}' ", _nicName));
+        throw new Exception(string.Format("Can't find IP address for '{0}' ", nicName));
     }
 }
