@@ -209,7 +209,7 @@ namespace LorlaRix
             }
         }
 
-        public static String SiteSqlCommand2(String filename, String sql)
+        public static String SiteSqlScalar(String filename, String sql)
         {
             if (String.IsNullOrEmpty(filename))
             {
@@ -304,7 +304,7 @@ namespace LorlaRix
 
         }
 
-        public static void SaveSystemModel(String name, String link1, String link2)
+        public static void SaveSystemModel(String name, String websiteLink, String datasheetLink)
         {
             String Filename = configfile;
             Filename = CheckFileName(Filename);
@@ -326,8 +326,8 @@ namespace LorlaRix
                     Console.WriteLine("Updating setting {0}", name);
                     command = new SQLiteCommand("update models set websitelink = @link1, datasheetlink=@link2 where modelname=@name  COLLATE NOCASE", m_dbConnection);
                     command.Parameters.AddWithValue("@name", name);
-                    command.Parameters.AddWithValue("@link1", link1);
-                    command.Parameters.AddWithValue("@link2", link2);
+                    command.Parameters.AddWithValue("@link1", websiteLink);
+                    command.Parameters.AddWithValue("@link2", datasheetLink);
                     command.ExecuteNonQuery();
                 }
                 else
@@ -335,8 +335,8 @@ namespace LorlaRix
                     Console.WriteLine("Adding preset {0} ", name);
                     command = new SQLiteCommand("insert into models (modelname, websitelink, datasheetlink) values (@name, @link1, @link2)", m_dbConnection);
                     command.Parameters.AddWithValue("@name", name);
-                    command.Parameters.AddWithValue("@link1", link1);
-                    command.Parameters.AddWithValue("@link2", link2);
+                    command.Parameters.AddWithValue("@link1", websiteLink);
+                    command.Parameters.AddWithValue("@link2", datasheetLink);
                     command.ExecuteNonQuery();
 
                 }
@@ -372,7 +372,7 @@ namespace LorlaRix
 
         }
 
-        public static void SaveSystemHelpTopic(String name, String link1)
+        public static void SaveSystemHelpTopic(String name, String value)
         {
             String Filename = configfile;
             Filename = CheckFileName(Filename);
@@ -394,7 +394,7 @@ namespace LorlaRix
                     Console.WriteLine("Updating setting {0}", name);
                     command = new SQLiteCommand("update helptopics set value = @link1 where topic=@name  COLLATE NOCASE", m_dbConnection);
                     command.Parameters.AddWithValue("@name", name);
-                    command.Parameters.AddWithValue("@link1", link1);
+                    command.Parameters.AddWithValue("@link1", value);
                     command.ExecuteNonQuery();
                 }
                 else
@@ -402,7 +402,7 @@ namespace LorlaRix
                     Console.WriteLine("Adding preset {0} ", name);
                     command = new SQLiteCommand("insert into helptopics (topic, value) values (@name, @link1)", m_dbConnection);
                     command.Parameters.AddWithValue("@name", name);
-                    command.Parameters.AddWithValue("@link1", link1);
+                    command.Parameters.AddWithValue("@link1", value);
                     command.ExecuteNonQuery();
 
                 }
