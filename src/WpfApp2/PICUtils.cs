@@ -32,7 +32,7 @@ using System.Windows;
         private MulticastClient mcc;
 
         public MainWindow _m = null;
-        public WpfApp3.ControlUpdate _me;
+        public WpfApp3.ControlUpdate _controlUpdate;
 
         public string _bootIP;
 
@@ -103,7 +103,7 @@ using System.Windows;
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 FlashTrace mw = System.Windows.Application.Current.Windows.OfType<FlashTrace>().FirstOrDefault();
-                updateFlashThingy("Boot Loader Ready...",true);
+                appendFlashTrace("Boot Loader Ready...",true);
 
             }));
 
@@ -127,7 +127,7 @@ using System.Windows;
                 case COMMANDS.MSG_1:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Programming Step One",true);
+                        appendFlashTrace("Programming Step One",true);
 
                     }));
                     commandIndex++;
@@ -139,7 +139,7 @@ using System.Windows;
                 case COMMANDS.MSG_2:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Programming Step Two",true);
+                        appendFlashTrace("Programming Step Two",true);
 
                     }));
                     commandIndex++;
@@ -151,7 +151,7 @@ using System.Windows;
                 case COMMANDS.MSG_3:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Restarting Unit",true);
+                        appendFlashTrace("Restarting Unit",true);
 
 
                     }));
@@ -221,7 +221,7 @@ using System.Windows;
                     if (ProgramTickSkip++ % 100 == 0)
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            updateFlashThingy(" .", false);
+                            appendFlashTrace(" .", false);
 
                         }));
                     break;
@@ -247,11 +247,11 @@ using System.Windows;
 
             return true;
         }
-        public void updateFlashThingy(string msg, bool newln)
+        public void appendFlashTrace(string msg, bool newln)
         {   
-            _me.flashTrace.Text = _me.flashTrace.Text + msg + (newln==true? Environment.NewLine:"");
+            _controlUpdate.flashTrace.Text = _controlUpdate.flashTrace.Text + msg + (newln==true? Environment.NewLine:"");
         }
-        public void closeFlashThingy()
+        public void closeFlashTrace()
         {
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -305,7 +305,7 @@ using System.Windows;
 
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Bootloader v" + RxData[1] + "." + RxData[2] + " ready.", true);
+                        appendFlashTrace("Bootloader v" + RxData[1] + "." + RxData[2] + " ready.", true);
                     }));
 
                     commandIndex++;
@@ -330,7 +330,7 @@ using System.Windows;
 
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Flash Erased", true);
+                        appendFlashTrace("Flash Erased", true);
                     }));
 
                     break;
@@ -354,7 +354,7 @@ using System.Windows;
 
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            updateFlashThingy(" Complete", true);
+                            appendFlashTrace(" Complete", true);
                         }));
                         commandIndex++;
 

@@ -368,7 +368,7 @@ namespace WpfApp3
                 flash_window.Show();
             }
 
-            _m.pic.updateFlashThingy("Waiting for Boot Loader...", true);
+            _m.pic.appendFlashTrace("Waiting for Boot Loader...", true);
             sendRNCommand(sender, e);
         }
 

@@ -55,8 +55,8 @@ namespace WpfApp3
             flashTrace.Text = "";
             updateinprogress = true;
             _m.wait4upgradeMAC = _r.mac;
-            _m.pic._me = this;
-            _m.pic.updateFlashThingy("Waiting for Boot Loader...", true);
+            _m.pic._controlUpdate = this;
+            _m.pic.appendFlashTrace("Waiting for Boot Loader...", true);
 
             _m.cmdQ.add2Q(_r, cmd, 8, 0);
 
