@@ -45,11 +45,11 @@ namespace WpfApp3
             _partition_size = partition_size;
             _file_name = file_name;
 
-            Boot_flash_Boot_flash_init();
+            Boot_flash_init();
 
         }
 
-        public void Boot_flash_Boot_flash_init()
+        public void Boot_flash_init()
         {
 
             parseInputFile();

@@ -56,11 +56,11 @@ namespace WpfApp3
                 offset_size = 32;
             }
 
-            Boot_flash_Boot_flash_init();
+            Boot_flash_init();
 
         }
 
-        public void Boot_flash_Boot_flash_init()
+        public void Boot_flash_init()
         {
             // The parse must run first, because the hash reads the buffer it fills.
             parseInputFile();

@@ -79,7 +79,7 @@ namespace WpfApp3
 
         public string stat_text;
 
-        public bool _to_flag;
+        public bool _awaiting_ack;
 
         public UniversalBootLoader(RemoteUnit r)
         {
@@ -200,7 +200,7 @@ namespace WpfApp3
                         }
                         flashTrace.Text = stat_text + bl_st._offset.ToString() + " / " + bl_st.virtual_max_address.ToString() + ticker;
                         flash_ack_count++;
-                        _to_flag = false;
+                        _awaiting_ack = false;
                         if(flash_ack_count == flash_block_size)
                         {
                             if (bl_st._offset > bl_st.virtual_max_address)
@@ -211,7 +211,7 @@ namespace WpfApp3
                             }
                             else
                             {
-                                _to_flag = false;
+                                _awaiting_ack = false;
                                 cts.Cancel();
                                 task_check_for_bootloader_timeout();
                                 bl_state_handler(BL_STATE_T.BL_FLASHING);
@@ -360,7 +360,7 @@ namespace WpfApp3
                     bl_state = BL_STATE_T.BL_FLASHING;
                     if (bl_st._offset <= bl_st.virtual_max_address)
                     {
-                        _to_flag = true;
+                        _awaiting_ack = true;
                         bl_st.send_hex_block_v2(flash_block_size);
                     }
                     break;
@@ -490,10 +490,10 @@ namespace WpfApp3
         {
                 var c = new CancellationTokenSource();
                 Interlocked.Exchange(ref cts, c).Cancel();
-                await Task.Run(() => DoLongThing(c.Token), c.Token);
+                await Task.Run(() => resend_after_timeout(c.Token), c.Token);
         }
 
-        private async Task DoLongThing(CancellationToken token)
+        private async Task resend_after_timeout(CancellationToken token)
         {
             try {
                 for (int i = 0; i < 900000000; i++)
@@ -503,7 +503,7 @@ namespace WpfApp3
                 };
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (_to_flag && !token.IsCancellationRequested)
+                    if (_awaiting_ack && !token.IsCancellationRequested)
                     {
                         task_check_for_bootloader_timeout();
                         bl_st.re_send_v2_frame();
