@@ -82,16 +82,14 @@ using System.Windows;
         FlashTrace _f;
         public PICUtils()
         {
-            MainWindow mw = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
         }
 
         public void setBootIP(string bootIP)
         {
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                MainWindow mw = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = mw;
+                _m = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             }
 ));
             _bootIP = bootIP;
@@ -228,7 +226,7 @@ using System.Windows;
             }
 
             //add crc
-            crc = (ushort)CalculateCrc(txTempBuff, txDataindex);
+            crc = CalculateCrc(txTempBuff, txDataindex);
             txTempBuff[txDataindex++] = (byte)(crc); //crclo
             txTempBuff[txDataindex++] = (byte)(crc >> 8); //crchi
 

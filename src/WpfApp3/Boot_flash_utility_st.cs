@@ -34,7 +34,7 @@ namespace WpfApp3
 
             // Application.Current.Windows may only be read on the UI thread, so the lookup is
             // marshalled there.
-            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => { MainWindow x = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault(); _m = x; }));
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => { _m = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault(); }));
             // Bytes that no data record covers stay 0xFF and are hashed as 0xFF.
             for (int i = 0; i < VirtualFlash.Length; i++)
             {
@@ -245,7 +245,7 @@ namespace WpfApp3
 
             byte[] b = new byte[_s];
 
-            System.Array.Copy(v._raw_cmd, 0, b, 0, (int)v._ptr);
+            System.Array.Copy(v._raw_cmd, 0, b, 0, v._ptr);
 
             GalnoTor.mdnsListener mdns = new GalnoTor.mdnsListener(_r.ip, 18700, false, "");
             mdns.sendBytes(b, _r.ip, 18700);

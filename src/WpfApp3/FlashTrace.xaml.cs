@@ -17,15 +17,14 @@ namespace WpfApp3
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                this._m = _m;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             }));
         }
 
         private void restart(object sender, RoutedEventArgs e)
         {
             _m.pic.commandIndex = 0;
-            _m.pic.sendCommand(_m.pic.commandSequence[(int)_m.pic.commandIndex]);
+            _m.pic.sendCommand(_m.pic.commandSequence[_m.pic.commandIndex]);
         }
     }
 }

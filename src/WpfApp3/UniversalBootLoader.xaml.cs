@@ -87,8 +87,7 @@ namespace WpfApp3
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var w = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = w;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             }));
             this._r = r;
             currentFile.Text = strFileName;
@@ -523,7 +522,7 @@ namespace WpfApp3
             if (updateinprogress)
             {
                 _m.pic.commandIndex = 0;
-                _m.pic.sendCommand(_m.pic.commandSequence[(int)_m.pic.commandIndex]);
+                _m.pic.sendCommand(_m.pic.commandSequence[_m.pic.commandIndex]);
             }
         }
 

@@ -60,8 +60,7 @@ namespace WpfApp3
             Console.WriteLine("LEN:{0}", VirtualFlash.Length);
 
             Application.Current.Dispatcher.Invoke(() => {
-                MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = _m_;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             });
             _r = r;
             if ((_r.model == "D-NMC1R") || (_r.model == "D-NLC1R") || (_r.model == "BOOT"))
@@ -262,10 +261,9 @@ namespace WpfApp3
                 case BL_STATE_T.BL_FLASH_START:
                     bl_state = BL_STATE_T.BL_FLASHING;
                     parseInputFile();
-                    ulong fh = fnv_hash(0, fileHash_size);
-                    fileHash = fh; 
+                    fileHash = fnv_hash(0, fileHash_size);
                     curline = 0;
-                    Console.WriteLine("{0:X}", fh);
+                    Console.WriteLine("{0:X}", fileHash);
                     send_next_line();
                     break;
                 case BL_STATE_T.BL_FLASHING:
@@ -329,7 +327,7 @@ namespace WpfApp3
         {
             for (int i = 0; i < VirtualFlash.Length; i++)
             {
-                VirtualFlash[i] = (byte)0xff;
+                VirtualFlash[i] = 0xff;
             }
             fileStream = File.OpenRead(strFileName);
             lineno = 0;
@@ -411,7 +409,7 @@ namespace WpfApp3
             if (updateinprogress)
             {
                 _m.pic.commandIndex = 0;
-                _m.pic.sendCommand(_m.pic.commandSequence[(int)_m.pic.commandIndex]);
+                _m.pic.sendCommand(_m.pic.commandSequence[_m.pic.commandIndex]);
             }
         }
 

@@ -387,7 +387,7 @@ namespace WpfApp3
 			if (updateinprogress == true)
 			{
 				_m.pic.commandIndex = 0;
-				_m.pic.sendCommand(_m.pic.commandSequence[(int)_m.pic.commandIndex]);
+				_m.pic.sendCommand(_m.pic.commandSequence[_m.pic.commandIndex]);
 			}
 
 

@@ -28,8 +28,7 @@ namespace WpfApp3
             this.InitializeComponent();
             Application.Current.Dispatcher.Invoke(() =>
             {
-                MainWindow wnd = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = wnd;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             });
 
 

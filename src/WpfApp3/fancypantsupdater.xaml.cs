@@ -21,8 +21,7 @@ namespace WpfApp3
         {
             this.InitializeComponent();
             Application.Current.Dispatcher.Invoke(() => {
-                MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = _m_;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             });
             _r = r;
         }
