@@ -424,7 +424,7 @@ namespace WpfApp3
 
 		void send_bl_run_app(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -433,14 +433,14 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 
 		void send_bl_hash_app(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -449,13 +449,13 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 		void send_bl_hash_bak(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -464,13 +464,13 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 		void send_bl_save_hash(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -479,13 +479,13 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 		void send_bl_save_app(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -494,14 +494,14 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 
 		void send_bl_erase_app(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -510,14 +510,14 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 
 		void send_bl_erase_bak(Object sender, RoutedEventArgs e)
 		{
-			int TCP_FLASH_PORT = 18700;
+			int FLASH_PORT = 18700;
 
 			rn_v2_packet_builder p = new rn_v2_packet_builder();
 			p.build_header();
@@ -526,8 +526,8 @@ namespace WpfApp3
 
 			Byte[] data = new byte[p._ptr];
 			Array.Copy(p._raw_cmd, 0, data, 0, p._ptr);
-			mdnsListener ml2 = new mdnsListener(_r.ip, TCP_FLASH_PORT, false, "");
-			ml2.sendBytes(data, _r.ip, TCP_FLASH_PORT);
+			mdnsListener ml2 = new mdnsListener(_r.ip, FLASH_PORT, false, "");
+			ml2.sendBytes(data, _r.ip, FLASH_PORT);
 			ml2.Dispose();
 		}
 
