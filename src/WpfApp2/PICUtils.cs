@@ -32,7 +32,7 @@ using System.Windows;
         private MulticastClient mcc;
 
         public MainWindow _m = null;
-        public WpfApp3.ControlUpdate _me;
+        public WpfApp3.ControlUpdate _controlUpdate;
 
         public string _bootIP;
 
@@ -82,16 +82,14 @@ using System.Windows;
         FlashTrace _f;
         public PICUtils()
         {
-            MainWindow mw = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
         }
 
         public void setBootIP(string bootIP)
         {
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                MainWindow mw = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                _m = mw;
+                _m = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             }
 ));
             _bootIP = bootIP;
@@ -103,7 +101,7 @@ using System.Windows;
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 FlashTrace mw = System.Windows.Application.Current.Windows.OfType<FlashTrace>().FirstOrDefault();
-                updateFlashThingy("Boot Loader Ready...",true);
+                appendFlashTrace("Boot Loader Ready...",true);
 
             }));
 
@@ -127,7 +125,7 @@ using System.Windows;
                 case COMMANDS.MSG_1:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Programming Step One",true);
+                        appendFlashTrace("Programming Step One",true);
 
                     }));
                     commandIndex++;
@@ -139,7 +137,7 @@ using System.Windows;
                 case COMMANDS.MSG_2:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Programming Step Two",true);
+                        appendFlashTrace("Programming Step Two",true);
 
                     }));
                     commandIndex++;
@@ -151,7 +149,7 @@ using System.Windows;
                 case COMMANDS.MSG_3:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Restarting Unit",true);
+                        appendFlashTrace("Restarting Unit",true);
 
 
                     }));
@@ -221,14 +219,14 @@ using System.Windows;
                     if (ProgramTickSkip++ % 100 == 0)
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            updateFlashThingy(" .", false);
+                            appendFlashTrace(" .", false);
 
                         }));
                     break;
             }
 
             //add crc
-            crc = (ushort)CalculateCrc(txTempBuff, txDataindex);
+            crc = CalculateCrc(txTempBuff, txDataindex);
             txTempBuff[txDataindex++] = (byte)(crc); //crclo
             txTempBuff[txDataindex++] = (byte)(crc >> 8); //crchi
 
@@ -247,11 +245,11 @@ using System.Windows;
 
             return true;
         }
-        public void updateFlashThingy(string msg, bool newln)
+        public void appendFlashTrace(string msg, bool newln)
         {   
-            _me.flashTrace.Text = _me.flashTrace.Text + msg + (newln==true? Environment.NewLine:"");
+            _controlUpdate.flashTrace.Text = _controlUpdate.flashTrace.Text + msg + (newln==true? Environment.NewLine:"");
         }
-        public void closeFlashThingy()
+        public void closeFlashTrace()
         {
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -305,7 +303,7 @@ using System.Windows;
 
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Bootloader v" + RxData[1] + "." + RxData[2] + " ready.", true);
+                        appendFlashTrace("Bootloader v" + RxData[1] + "." + RxData[2] + " ready.", true);
                     }));
 
                     commandIndex++;
@@ -330,7 +328,7 @@ using System.Windows;
 
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        updateFlashThingy("Flash Erased", true);
+                        appendFlashTrace("Flash Erased", true);
                     }));
 
                     break;
@@ -354,7 +352,7 @@ using System.Windows;
 
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            updateFlashThingy(" Complete", true);
+                            appendFlashTrace(" Complete", true);
                         }));
                         commandIndex++;
 
