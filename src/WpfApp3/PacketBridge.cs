@@ -20,7 +20,7 @@ namespace WpfApp3
     /// <summary>
     /// One entry of the token table: the token, its length and the handlers of its command, NAK and ACK forms
     /// </summary>
-    public class zzx
+    public class RNToken
     {
         public string tok;
         public int len;
@@ -30,9 +30,9 @@ namespace WpfApp3
         public nak_handler nak;
         public ack_handler ack;
 
-        public zzx() { }
+        public RNToken() { }
 
-        public zzx(string tok, int len, rnState_t _type, cmd_handler cmd, nak_handler nak, ack_handler ack, int opt_len)
+        public RNToken(string tok, int len, rnState_t _type, cmd_handler cmd, nak_handler nak, ack_handler ack, int opt_len)
         {
             this.tok = tok;
             this.len = len;
@@ -60,7 +60,7 @@ namespace WpfApp3
     /// </summary>
     public class PacketBridge
     {
-        public List<zzx> Tokens = new List<zzx>();
+        public List<RNToken> Tokens = new List<RNToken>();
 
         /// <summary>
         /// A queued command: its bytes, how often to send it and how long to wait for the unit's ACK or NAK each time
@@ -101,7 +101,7 @@ namespace WpfApp3
             {
                 rnState_t state = rnState_t.RN_CMD;
                 int pos = 0;
-                zzx pre = Tokens.FirstOrDefault(t => (t._type == rnState_t.RN_ACK || t._type == rnState_t.RN_NAK) && tokMatch(t, data, 0));
+                RNToken pre = Tokens.FirstOrDefault(t => (t._type == rnState_t.RN_ACK || t._type == rnState_t.RN_NAK) && tokMatch(t, data, 0));
                 if (pre != null)
                 {
                     state = pre._type;
@@ -121,8 +121,8 @@ namespace WpfApp3
                     }
                 }
 
-                zzx tok = null;
-                foreach (zzx t in Tokens)
+                RNToken tok = null;
+                foreach (RNToken t in Tokens)
                 {
                     if (t._type == rnState_t.RN_CMD && (tok == null || t.len > tok.len) && tokMatch(t, data, pos))
                     {
@@ -154,7 +154,7 @@ namespace WpfApp3
             }
         }
 
-        private static bool tokMatch(zzx t, byte[] data, int pos)
+        private static bool tokMatch(RNToken t, byte[] data, int pos)
         {
             if (pos + t.len > data.Length)
             {

@@ -12,67 +12,67 @@ namespace WpfApp3
     {
         public static void pb_initialization (this PacketBridge p)
         {
-            p.Tokens.Add(new zzx("PLAYSTAT", 8, rnState_t.RN_CMD, null, null, updateBTPlayStat, 0));
-            p.Tokens.Add(new zzx("V2", 2, rnState_t.RN_CMD, handleV2, v2_nak, handleV2, 0));
-            p.Tokens.Add(new zzx("SL", 2, rnState_t.RN_CMD, updateSetLevels, null, null, 0));
-            p.Tokens.Add(new zzx("SLA", 3, rnState_t.RN_CMD, updateSetLevelsAll, null, null, 0));
-            p.Tokens.Add(new zzx("QC", 2, rnState_t.RN_CMD, updateCapabilities, null, null, 0));
+            p.Tokens.Add(new RNToken("PLAYSTAT", 8, rnState_t.RN_CMD, null, null, updateBTPlayStat, 0));
+            p.Tokens.Add(new RNToken("V2", 2, rnState_t.RN_CMD, handleV2, v2_nak, handleV2, 0));
+            p.Tokens.Add(new RNToken("SL", 2, rnState_t.RN_CMD, updateSetLevels, null, null, 0));
+            p.Tokens.Add(new RNToken("SLA", 3, rnState_t.RN_CMD, updateSetLevelsAll, null, null, 0));
+            p.Tokens.Add(new RNToken("QC", 2, rnState_t.RN_CMD, updateCapabilities, null, null, 0));
 
-            p.Tokens.Add(new zzx("ACK", 3, rnState_t.RN_ACK, null, null, null, 0));
+            p.Tokens.Add(new RNToken("ACK", 3, rnState_t.RN_ACK, null, null, null, 0));
 
-            p.Tokens.Add(new zzx("NAK", 3, rnState_t.RN_NAK, null, killnak, null, 0));
-
-
-            p.Tokens.Add(new zzx("QL", 2, rnState_t.RN_CMD, updateQueryLevels, null, null, 0));
-            p.Tokens.Add(new zzx("QML", 3, rnState_t.RN_CMD, updateQueryMixLevels, null, null, 1));
-            p.Tokens.Add(new zzx("QG", 2, rnState_t.RN_CMD, updateQueryGains, null, null, 0));
-            p.Tokens.Add(new zzx("QP", 2, rnState_t.RN_CMD, updateQueryPhantoms, null, null, 0));
-            p.Tokens.Add(new zzx("SG", 2, rnState_t.RN_CMD, updateSetGains, null, null, 1));
-            p.Tokens.Add(new zzx("SP", 2, rnState_t.RN_CMD, updateSetPhantoms, null, null, 0));
-            p.Tokens.Add(new zzx("MP", 2, rnState_t.RN_CMD, updatePreIndex, null, null, 0));
-            p.Tokens.Add(new zzx("MR", 2, rnState_t.RN_CMD, ackcm, null, null, 0));
-
-            p.Tokens.Add(new zzx("DS", 2, rnState_t.RN_CMD, updateBTDeviceState, null, null, 1));
-            p.Tokens.Add(new zzx("QDS", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
-
-            p.Tokens.Add(new zzx("SRCSEL", 6, rnState_t.RN_CMD, null, null, null, 1));
-            p.Tokens.Add(new zzx("ARTIST", 6, rnState_t.RN_CMD, null, null, updateBTArtist, 0));
-            p.Tokens.Add(new zzx("TITLE", 5, rnState_t.RN_CMD, null, null, updateBTTitle, 0));
-            p.Tokens.Add(new zzx { tok = "PEERNAME", len = 8, opt_len = 0, _type = rnState_t.RN_CMD, cmd = updateBTPeername, ack = null });
-            p.Tokens.Add(new zzx { tok = "PAIR", len = 4, opt_len = 0, _type = rnState_t.RN_CMD, cmd = updateBTPairing, ack = null });
-            p.Tokens.Add(new zzx("SM", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
-            p.Tokens.Add(new zzx("SB", 2, rnState_t.RN_CMD, updateBTStatus, null, null, 1));
-            p.Tokens.Add(new zzx("CB", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
-            p.Tokens.Add(new zzx { tok = "IF0", len = 3, opt_len = 0, _type = rnState_t.RN_CMD, cmd = null, ack = updateVADFilter });
-            p.Tokens.Add(new zzx { tok = "SR", len = 2, opt_len = 1, _type = rnState_t.RN_CMD, cmd = null, ack = updateSetRoute });
-            p.Tokens.Add(new zzx { tok = "QR", len = 2, opt_len = 0, _type = rnState_t.RN_CMD, cmd = null, ack = updateQueryRoute });
-            p.Tokens.Add(new zzx("ML", 2, rnState_t.RN_CMD, updateQueryMixLevels, null, null, 0));
-            p.Tokens.Add(new zzx("VOL", 3, rnState_t.RN_CMD, updateVOutOverrideLevels, null, null, 0));  // this is the query 
-            p.Tokens.Add(new zzx("VRR", 3, rnState_t.RN_CMD, updateVADReleaseRamp, null, null, 0));
-            p.Tokens.Add(new zzx("VPC", 3, rnState_t.RN_CMD, updateVADPriorityChan, null, null, 0));
-            p.Tokens.Add(new zzx("VTH", 3, rnState_t.RN_CMD, updateVADThreshold, null, null, 0));
-            p.Tokens.Add(new zzx("VRT", 3, rnState_t.RN_CMD, updateVADReleaseTime, null, null, 0));
-            p.Tokens.Add(new zzx("SVRT", 4, rnState_t.RN_CMD, null, null, null, 1));
-            p.Tokens.Add(new zzx("VMO", 3, rnState_t.RN_CMD, updateVADMXOverride, null, null, 0));
-            p.Tokens.Add(new zzx("VOO", 3, rnState_t.RN_CMD, updateVADOutOverride, null, null, 0));
-            p.Tokens.Add(new zzx("VVM", 3, rnState_t.RN_CMD, updateVADMXLevels, null, null, 1));
-            p.Tokens.Add(new zzx("VMO", 3, rnState_t.RN_CMD, updateVADMXLevels, null, null, 0));
-            p.Tokens.Add(new zzx("VAD", 3, rnState_t.RN_CMD, updateVADState, null, null, 0));
-            p.Tokens.Add(new zzx("PLV", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
-            p.Tokens.Add(new zzx("PMX", 3, rnState_t.RN_CMD, ackcm, null, null, 2));
-            p.Tokens.Add(new zzx("PME", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
-            p.Tokens.Add(new zzx("CM", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
-
-            p.Tokens.Add(new zzx("ID", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
+            p.Tokens.Add(new RNToken("NAK", 3, rnState_t.RN_NAK, null, killnak, null, 0));
 
 
-            p.Tokens.Add(new zzx("VUO", 3, rnState_t.RN_CMD, updateMeters, null, null, 0));
+            p.Tokens.Add(new RNToken("QL", 2, rnState_t.RN_CMD, updateQueryLevels, null, null, 0));
+            p.Tokens.Add(new RNToken("QML", 3, rnState_t.RN_CMD, updateQueryMixLevels, null, null, 1));
+            p.Tokens.Add(new RNToken("QG", 2, rnState_t.RN_CMD, updateQueryGains, null, null, 0));
+            p.Tokens.Add(new RNToken("QP", 2, rnState_t.RN_CMD, updateQueryPhantoms, null, null, 0));
+            p.Tokens.Add(new RNToken("SG", 2, rnState_t.RN_CMD, updateSetGains, null, null, 1));
+            p.Tokens.Add(new RNToken("SP", 2, rnState_t.RN_CMD, updateSetPhantoms, null, null, 0));
+            p.Tokens.Add(new RNToken("MP", 2, rnState_t.RN_CMD, updatePreIndex, null, null, 0));
+            p.Tokens.Add(new RNToken("MR", 2, rnState_t.RN_CMD, ackcm, null, null, 0));
 
-            p.Tokens.Add(new zzx("OUTMODE", 7, rnState_t.RN_CMD, updateOutAttens, null, null, 0));
+            p.Tokens.Add(new RNToken("DS", 2, rnState_t.RN_CMD, updateBTDeviceState, null, null, 1));
+            p.Tokens.Add(new RNToken("QDS", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
+
+            p.Tokens.Add(new RNToken("SRCSEL", 6, rnState_t.RN_CMD, null, null, null, 1));
+            p.Tokens.Add(new RNToken("ARTIST", 6, rnState_t.RN_CMD, null, null, updateBTArtist, 0));
+            p.Tokens.Add(new RNToken("TITLE", 5, rnState_t.RN_CMD, null, null, updateBTTitle, 0));
+            p.Tokens.Add(new RNToken { tok = "PEERNAME", len = 8, opt_len = 0, _type = rnState_t.RN_CMD, cmd = updateBTPeername, ack = null });
+            p.Tokens.Add(new RNToken { tok = "PAIR", len = 4, opt_len = 0, _type = rnState_t.RN_CMD, cmd = updateBTPairing, ack = null });
+            p.Tokens.Add(new RNToken("SM", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
+            p.Tokens.Add(new RNToken("SB", 2, rnState_t.RN_CMD, updateBTStatus, null, null, 1));
+            p.Tokens.Add(new RNToken("CB", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
+            p.Tokens.Add(new RNToken { tok = "IF0", len = 3, opt_len = 0, _type = rnState_t.RN_CMD, cmd = null, ack = updateVADFilter });
+            p.Tokens.Add(new RNToken { tok = "SR", len = 2, opt_len = 1, _type = rnState_t.RN_CMD, cmd = null, ack = updateSetRoute });
+            p.Tokens.Add(new RNToken { tok = "QR", len = 2, opt_len = 0, _type = rnState_t.RN_CMD, cmd = null, ack = updateQueryRoute });
+            p.Tokens.Add(new RNToken("ML", 2, rnState_t.RN_CMD, updateQueryMixLevels, null, null, 0));
+            p.Tokens.Add(new RNToken("VOL", 3, rnState_t.RN_CMD, updateVOutOverrideLevels, null, null, 0));  // this is the query 
+            p.Tokens.Add(new RNToken("VRR", 3, rnState_t.RN_CMD, updateVADReleaseRamp, null, null, 0));
+            p.Tokens.Add(new RNToken("VPC", 3, rnState_t.RN_CMD, updateVADPriorityChan, null, null, 0));
+            p.Tokens.Add(new RNToken("VTH", 3, rnState_t.RN_CMD, updateVADThreshold, null, null, 0));
+            p.Tokens.Add(new RNToken("VRT", 3, rnState_t.RN_CMD, updateVADReleaseTime, null, null, 0));
+            p.Tokens.Add(new RNToken("SVRT", 4, rnState_t.RN_CMD, null, null, null, 1));
+            p.Tokens.Add(new RNToken("VMO", 3, rnState_t.RN_CMD, updateVADMXOverride, null, null, 0));
+            p.Tokens.Add(new RNToken("VOO", 3, rnState_t.RN_CMD, updateVADOutOverride, null, null, 0));
+            p.Tokens.Add(new RNToken("VVM", 3, rnState_t.RN_CMD, updateVADMXLevels, null, null, 1));
+            p.Tokens.Add(new RNToken("VMO", 3, rnState_t.RN_CMD, updateVADMXLevels, null, null, 0));
+            p.Tokens.Add(new RNToken("VAD", 3, rnState_t.RN_CMD, updateVADState, null, null, 0));
+            p.Tokens.Add(new RNToken("PLV", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
+            p.Tokens.Add(new RNToken("PMX", 3, rnState_t.RN_CMD, ackcm, null, null, 2));
+            p.Tokens.Add(new RNToken("PME", 3, rnState_t.RN_CMD, ackcm, null, null, 1));
+            p.Tokens.Add(new RNToken("CM", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
+
+            p.Tokens.Add(new RNToken("ID", 2, rnState_t.RN_CMD, ackcm, null, null, 1));
 
 
-            p.Tokens.Add(new zzx("GetProps{", 9, rnState_t.RN_CMD, updatePropData, null, null, 0));
-            p.Tokens.Add(new zzx("Var", 3, rnState_t.RN_CMD, updateVarData, null, null, 0));
+            p.Tokens.Add(new RNToken("VUO", 3, rnState_t.RN_CMD, updateMeters, null, null, 0));
+
+            p.Tokens.Add(new RNToken("OUTMODE", 7, rnState_t.RN_CMD, updateOutAttens, null, null, 0));
+
+
+            p.Tokens.Add(new RNToken("GetProps{", 9, rnState_t.RN_CMD, updatePropData, null, null, 0));
+            p.Tokens.Add(new RNToken("Var", 3, rnState_t.RN_CMD, updateVarData, null, null, 0));
 
         }
 
