@@ -291,7 +291,7 @@ namespace DanteUtilities
             dev_pos2 = danteGet16bitInt(user_pos + 4, message);
             name2 = danteGetString(dev_pos2, message);
             rn.userSuppliedName = name1;
-            setUnitFlag(rn, 256ul);
+            setUnitFlag(rn, RNAudioProperties.UNITFLAG_DANTENAME_RECEIVED);
             dev_pos1 = danteGet16bitInt(16, message);
             rn.dantemodel = danteGetString(dev_pos1, message);
         }

@@ -92,9 +92,9 @@ namespace WpfApp3
                 if (String.IsNullOrEmpty(item.Value.userSuppliedName)) item.Value.userSuppliedName = "";
                 if (this.unitName.Text.ToUpper() == item.Value.userSuppliedName.ToUpper())
                 {
-                    if (_m.DU.checkUnitFlag(item.Value, 2048ul)) { _wt = 0; key = item.Key; found = item.Value; }
-                    if ((_m.DU.checkUnitFlag(item.Value, 2ul)) && !(_m.DU.checkUnitFlag(item.Value, 2048ul))) { _wt = 1; key = item.Key; found = item.Value; }
-                    if ((_m.DU.checkUnitFlag(item.Value, 1ul)) && !(_m.DU.checkUnitFlag(item.Value, 2ul))) { _wt = 2; key = item.Key; found = item.Value; }
+                    if (_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL)) { _wt = 0; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))) { _wt = 1; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_DANTE)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN))) { _wt = 2; key = item.Key; found = item.Value; }
                     foreach (Window win in Application.Current.Windows)
                     {
                         if (win.Name == key)

@@ -59,8 +59,7 @@ namespace WpfApp3
             MainWindow main = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             foreach (KeyValuePair<string, RemoteUnit> unit in main.units.OrderBy(d => d.Value.userSuppliedName.ToUpper()))
             {
-                // 2ul is bit 1 and 2048ul is bit 11 (1 << 11).
-                if (du.checkUnitFlag(unit.Value, 2ul) && !du.checkUnitFlag(unit.Value, 2048ul))
+                if (du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_RN) && !du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))
                 {
                     RNDescription desc = new RNDescription()
                     {
@@ -104,10 +103,10 @@ namespace WpfApp3
             MainWindow main = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             foreach (KeyValuePair<string, RemoteUnit> unit in main.units.OrderBy(d => d.Value.userSuppliedName.ToUpper()))
             {
-                // 1ul is bit 0. The three refresh filters never overlap: a unit passing the 2048
-                // check shows only in the remote list, and one passing the 2 check shows only in
+                // The three refresh filters never overlap: a unit passing the IS_CONTROL
+                // check shows only in the remote list, and one passing the IS_RN check shows only in
                 // the maker's list. A unit that passes none of the checks appears in no list.
-                if (du.checkUnitFlag(unit.Value, 1ul) && !du.checkUnitFlag(unit.Value, 2ul) && !du.checkUnitFlag(unit.Value, 2048ul))
+                if (du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_DANTE) && !du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_RN) && !du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))
                 {
                     RNDescription desc = new RNDescription() { unitName = unit.Value.userSuppliedName, unitIp = unit.Value.ip, unitModel = unit.Value.model, unitMFR = unit.Value.mfr };
                     DanteDescriptions.Add(desc);
@@ -145,7 +144,7 @@ namespace WpfApp3
             MainWindow main = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             foreach (KeyValuePair<string, RemoteUnit> unit in main.units.OrderBy(d => d.Value.hostName))
             {
-                if (du.checkUnitFlag(unit.Value, 2048ul))
+                if (du.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))
                 {
                     RNDescription desc = new RNDescription() { unitName = unit.Value.userSuppliedName, unitIp = unit.Value.ip, unitModel = unit.Value.model, unitMFR = unit.Value.mfr };
                     RemoteDescriptions.Add(desc);
