@@ -309,7 +309,7 @@ namespace DanteUtilities
             if (!hasBytes(message, 11, 1))
                 return;
 
-            numTx = (int)message[11];                    // num channels in message at byte 11
+            numTx = message[11];                    // num channels in message at byte 11
             blockstart = 18;                             // start of channel info block - first at 18
             blocklen = 8;                                // each channel info block is 8 bytes long
             numTx = Math.Min(numTx, r.inNames.Count());

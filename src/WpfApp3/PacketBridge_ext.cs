@@ -190,7 +190,7 @@ namespace WpfApp3
                 {
                     byte[] ba = new byte[4];
                     rn._m.pic.ConvertAsciiToHex(cv_args[1], ba);
-                    rn._bl_version = (int)rn._m.DU.danteGet32bitInt(0, ba);
+                    rn._bl_version = rn._m.DU.danteGet32bitInt(0, ba);
                     if (rn._bl_version == 0x00ff0000)
                     {
                         rn._bl_version = -1;
@@ -586,7 +586,7 @@ namespace WpfApp3
             EventArgs ea;
             String t_val = "";
             byte[] bArr = System.Text.Encoding.ASCII.GetBytes(rc.data);
-            byte b = (byte)bArr[0];
+            byte b = bArr[0];
             switch (b)
             {
                 case 1:

@@ -62,7 +62,7 @@ namespace WpfApp3 {
             // the event to refresh the interface.
 
             rn._m.Dispatcher.BeginInvoke(new Action(() => {
-                MainWindow _m = (MainWindow)Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+                MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
                 ushort prop_id;
                 ushort prop_len;
@@ -75,7 +75,7 @@ namespace WpfApp3 {
                     prop_len = (ushort)rn._m.DU.danteGet16bitInt(ptr, d);
                     ptr += 2;
                     v2_update_rn_properties(rn, prop_id, prop_len, ptr, d);
-                    ptr += (int)prop_len;
+                    ptr += prop_len;
                 }
                 Console.Write("Hello");
             }));
@@ -141,10 +141,10 @@ namespace WpfApp3 {
 
                 case 1024: // levels
                     if (!has_bytes(_d, _ptr, 8)) break;
-                    _r._l[0] = (int)_d[_ptr + 1];
-                    _r._l[1] = (int)_d[_ptr + 3];
-                    _r._l[2] = (int)_d[_ptr + 5];
-                    _r._l[3] = (int)_d[_ptr + 7];
+                    _r._l[0] = _d[_ptr + 1];
+                    _r._l[1] = _d[_ptr + 3];
+                    _r._l[2] = _d[_ptr + 5];
+                    _r._l[3] = _d[_ptr + 7];
                     _r.OnLevelUpdated(EventArgs.Empty);
                     break;
 

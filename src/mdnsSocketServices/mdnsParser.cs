@@ -169,7 +169,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxClass);
-			q.pclass = (int)BitConverter.ToUInt16(mboxClass, 0);
+			q.pclass = BitConverter.ToUInt16(mboxClass, 0);
 
 			
             que.Add(q);
@@ -209,7 +209,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxClass);
-			a.pclass = (int)BitConverter.ToUInt16(mboxClass, 0);
+			a.pclass = BitConverter.ToUInt16(mboxClass, 0);
 
 			
 			mboxExpiryTimeStamp[0] = msg[offset];
@@ -222,7 +222,7 @@ public class mdnsParser
 			offset++;
 
 			Array.Reverse(mboxExpiryTimeStamp);
-			a.ttl = (int)BitConverter.ToUInt16(mboxExpiryTimeStamp, 0);
+			a.ttl = BitConverter.ToUInt16(mboxExpiryTimeStamp, 0);
 
 			
 			
@@ -231,7 +231,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxDataLen);
-			a.length = (int)BitConverter.ToUInt16(mboxDataLen, 0);
+			a.length = BitConverter.ToUInt16(mboxDataLen, 0);
 			if (offset + a.length > msg.Length)
 			{
 				return msg.Length;
