@@ -409,8 +409,7 @@ namespace DanteUtilities
             Array.Reverse(len1);
             byte[] len2 = BitConverter.GetBytes((Int16)(hdr.Length + ch.Length + flag.Length + str_len.Length + str_hdr.Length + str_srcChannel.Length + str_srcDevice.Length));
             Array.Reverse(len2);
-            byte[] len = len1;
-            Buffer.BlockCopy(len, 0, str_len, 0, len.Length);
+            Buffer.BlockCopy(len1, 0, str_len, 0, len1.Length);
             byte[] set_packet = new byte[hdr.Length + ch.Length + flag.Length + str_len.Length + str_hdr.Length + str_srcChannel.Length + str_srcDevice.Length];
             int tot = 0;
             Buffer.BlockCopy(hdr, 0, set_packet, 0, hdr.Length);

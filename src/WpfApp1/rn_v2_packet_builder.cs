@@ -40,8 +40,7 @@ public class rn_v2_packet_builder
     /// </summary>
     public void set_len(ushort len)
     {
-        byte[] tmp = new byte[2];
-        tmp = BitConverter.GetBytes(len);
+        byte[] tmp = BitConverter.GetBytes(len);
         _raw_cmd[8] = tmp[1];
         _raw_cmd[9] = tmp[0];
     }
@@ -63,12 +62,10 @@ public class rn_v2_packet_builder
     /// </summary>
     public void add_cmd_frame(ushort cmd, byte[] cmd_dat)
     {
-        byte[] tmp = new byte[2];
-        tmp = BitConverter.GetBytes(cmd);
+        byte[] tmp = BitConverter.GetBytes(cmd);
         Array.Reverse(tmp, 0, tmp.Length);
 
-        byte[] tmpLen = new byte[2];
-        tmpLen = BitConverter.GetBytes((ushort)(cmd_dat.Length + 4));
+        byte[] tmpLen = BitConverter.GetBytes((ushort)(cmd_dat.Length + 4));
         Array.Reverse(tmpLen, 0, tmpLen.Length);
 
         Array.Copy(tmp, 0, _raw_cmd, _ptr, tmp.Length); _ptr += (ushort)tmp.Length;

@@ -62,7 +62,6 @@ namespace WpfApp3 {
             // the event to refresh the interface.
 
             rn._m.Dispatcher.BeginInvoke(new Action(() => {
-                MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
                 ushort prop_id;
                 ushort prop_len;

@@ -44,8 +44,7 @@ namespace WpfApp3
         {
             InitializeComponent();
             this.Cursor = Cursors.Hand;
-            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
-            _m = _mm;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             this.Name = "ddddd";
         }
         public UnitDisplayPanel(RemoteUnit rn)
@@ -53,8 +52,7 @@ namespace WpfApp3
             InitializeComponent();
             this.Cursor = Cursors.Hand;
             string _imageName = "";
-            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
-            _m = _mm;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             if (rn == null) return;
 
@@ -62,7 +60,6 @@ namespace WpfApp3
 
 
             {
-                Image myImage = this.myImage;
                 try
                 {
                     myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + _imageName + ".png"));
@@ -178,7 +175,6 @@ namespace WpfApp3
             
 
             {
-                Image myImage = this.myImage;
                 try
                 {
                     myImage.Source = new BitmapImage(new Uri("pack://application:,,,/" + _imageName + ".png"));

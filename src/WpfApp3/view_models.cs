@@ -33,7 +33,6 @@ namespace WpfApp3
 
         public RNViewModel()
         {
-            new danteUtils();
             RNDescriptions = new ObservableCollection<RNDescription>();
             // FirstOrDefault yields null when no MainWindow is open, and main.units then throws.
             // These lists must be built after the main window exists.
@@ -83,7 +82,6 @@ namespace WpfApp3
 
         public DanteViewModel()
         {
-            new danteUtils();
             DanteDescriptions = new ObservableCollection<RNDescription>();
             MainWindow main = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             foreach (KeyValuePair<string, RemoteUnit> unit in main.units.OrderBy(d => d.Value.userSuppliedName.ToUpper()))
@@ -124,7 +122,6 @@ namespace WpfApp3
 
         public RemoteViewModel()
         {
-            new danteUtils();
             RemoteDescriptions = new ObservableCollection<RNDescription>();
             MainWindow main = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             foreach (KeyValuePair<string, RemoteUnit> unit in main.units.OrderBy(d => d.Value.hostName.ToUpper()))

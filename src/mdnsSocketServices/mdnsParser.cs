@@ -33,7 +33,6 @@ public class mdnsParser
 			flags[1] = dnsMessage[3];
 			Array.Reverse(flags);
 
-			UInt16 no = BitConverter.ToUInt16(flags, 0);
 			if ((flags[1] & 0b10000000) == 0b10000000)
 			{
 				responseFlag = 1;
@@ -142,9 +141,6 @@ public class mdnsParser
 
 			byte[] mboxType = new byte[2];
 			byte[] mboxClass = new byte[2];
-			byte[] mboxExpiryTimeStamp = new byte[4];
-			byte[] mboxDataLen = new byte[2];
-			byte[] mboxSerialNo = new byte[4];
 
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
@@ -161,7 +157,6 @@ public class mdnsParser
 			Array.Reverse(mboxType);
 			q.Type = BitConverter.ToUInt16(mboxType, 0);
 
-			pTYPE pt = (pTYPE)q.Type;
 		
 
 			mboxClass[0] = msg[offset];
@@ -184,7 +179,6 @@ public class mdnsParser
 			byte[] mboxClass = new byte[2];
 			byte[] mboxExpiryTimeStamp = new byte[4];
 			byte[] mboxDataLen = new byte[2];
-			byte[] mboxSerialNo = new byte[4];
 
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
@@ -248,13 +242,13 @@ public class mdnsParser
 			if (pt.ToString() == "PTR")
 			{
 
-				int off = getLabel(msg, offset, ref a.data);
+				getLabel(msg, offset, ref a.data);
 
 			}
 
 			if (pt.ToString() == "SRV")
 			{
-				int off = getLabel(msg, offset + 6, ref a.data);
+				getLabel(msg, offset + 6, ref a.data);
 			}
 			if (pt.ToString() == "TXT")
 			{
