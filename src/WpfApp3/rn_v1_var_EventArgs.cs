@@ -25,9 +25,9 @@ namespace WpfApp3
 
         
 
-        public rn_v1_var_EventArgs(string var_name, string var_val,RemoteUnit remoteEndPoint)
+        public rn_v1_var_EventArgs(string var_name, string var_val,RemoteUnit rn)
         {
-            _rn = remoteEndPoint;
+            _rn = rn;
             Var_Name = var_name;
             Var_Val = var_val;
         }

@@ -13,10 +13,10 @@ namespace WpfApp3
         public UInt16 V2_Length { get; set; }
         public UInt16 V2_Command { get; set; }
 
-        public rn_v2_EventArgs(UInt16 v2_cmd, UInt16 v2_len, RemoteUnit remoteEndPoint, byte[] message)
+        public rn_v2_EventArgs(UInt16 v2_cmd, UInt16 v2_len, RemoteUnit rn, byte[] message)
         {
             Message = message;
-            _rn = remoteEndPoint;
+            _rn = rn;
             V2_Command = v2_cmd;
             V2_Length = v2_len;
         }
