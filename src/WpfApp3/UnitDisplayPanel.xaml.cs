@@ -78,25 +78,25 @@ namespace WpfApp3
 
         private void OpenDeviceConfig(object sender, RoutedEventArgs e)
         {
-            int _wt = 99;
+            int _windowType = 99;
             e.Handled = true;
             RemoteUnit found = new RemoteUnit();
             string key = "";
-            bool _openw = true;
+            bool _openWindow = true;
 
             foreach (var item in _m.units)
             {
                 if (String.IsNullOrEmpty(item.Value.userSuppliedName)) item.Value.userSuppliedName = "";
                 if (this.unitName.Text.ToUpper() == item.Value.userSuppliedName.ToUpper())
                 {
-                    if (_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL)) { _wt = 0; key = item.Key; found = item.Value; }
-                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))) { _wt = 1; key = item.Key; found = item.Value; }
-                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_DANTE)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN))) { _wt = 2; key = item.Key; found = item.Value; }
+                    if (_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL)) { _windowType = 0; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))) { _windowType = 1; key = item.Key; found = item.Value; }
+                    if ((_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_DANTE)) && !(_m.DU.checkUnitFlag(item.Value, RNAudioProperties.UNITFLAG_IS_RN))) { _windowType = 2; key = item.Key; found = item.Value; }
                     foreach (Window win in Application.Current.Windows)
                     {
                         if (win.Name == key)
                         {
-                            _openw = false;
+                            _openWindow = false;
                             win.Show();
                             win.Activate();
                             win.BringIntoView();
@@ -104,17 +104,17 @@ namespace WpfApp3
                     }
                 }
             }
-            if (_openw)
-                switch (_wt)
+            if (_openWindow)
+                switch (_windowType)
                 {
                     case 0:
-                        ControlProperties _props = new ControlProperties(found); _props.Name = key; _props.Title = key; _props.Show();
+                        ControlProperties _controlProps = new ControlProperties(found); _controlProps.Name = key; _controlProps.Title = key; _controlProps.Show();
                         break;
                     case 1:
-                        RNAudioProperties _props1 = new RNAudioProperties(found); _props1.Name = key; _props1.Title = key; _props1.Show();
+                        RNAudioProperties _rnProps = new RNAudioProperties(found); _rnProps.Name = key; _rnProps.Title = key; _rnProps.Show();
                         break;
                     case 2:
-                        DanteAudioProperties _props2 = new DanteAudioProperties(found); _props2.Name = key; _props2.Title = key; _props2.Show();
+                        DanteAudioProperties _danteProps = new DanteAudioProperties(found); _danteProps.Name = key; _danteProps.Title = key; _danteProps.Show();
                         break;
                 }
 
@@ -188,7 +188,7 @@ namespace WpfApp3
 
         }
 
-        private void OpenDeviceConfig_1(object sender, MouseButtonEventArgs e)
+        private void OpenDeviceConfigOnMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton == MouseButton.Right) return;
             OpenDeviceConfig(sender, e);
