@@ -43,29 +43,29 @@ public class mdnsParser
 			}
 
 			//Get number of questions
-			byte[] mboxType2 = new byte[2];
-			mboxType2[0] = dnsMessage[4];
-			mboxType2[1] = dnsMessage[5];
-			Array.Reverse(mboxType2);
-			questions = BitConverter.ToUInt16(mboxType2, 0);
+			byte[] mboxCount = new byte[2];
+			mboxCount[0] = dnsMessage[4];
+			mboxCount[1] = dnsMessage[5];
+			Array.Reverse(mboxCount);
+			questions = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of answers
-			mboxType2[0] = dnsMessage[6];
-			mboxType2[1] = dnsMessage[7];
-			Array.Reverse(mboxType2);
-			answers = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[6];
+			mboxCount[1] = dnsMessage[7];
+			Array.Reverse(mboxCount);
+			answers = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of authority records
-			mboxType2[0] = dnsMessage[8];
-			mboxType2[1] = dnsMessage[9];
-			Array.Reverse(mboxType2);
-			authority = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[8];
+			mboxCount[1] = dnsMessage[9];
+			Array.Reverse(mboxCount);
+			authority = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of additional records
-			mboxType2[0] = dnsMessage[10];
-			mboxType2[1] = dnsMessage[11];
-			Array.Reverse(mboxType2);
-			additional = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[10];
+			mboxCount[1] = dnsMessage[11];
+			Array.Reverse(mboxCount);
+			additional = BitConverter.ToUInt16(mboxCount, 0);
 
 			int offset = 12;//flag= 2 bytes, transaction id= 2bytes, number of questions (2bytes), answers, authority, additional record (2+2+2)+ 2=12
 
