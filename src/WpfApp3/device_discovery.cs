@@ -60,7 +60,7 @@ namespace WpfApp3
         public const ushort RN_V2_PHANTOM_SET = 772;
         public const ushort RN_V2_PHANTOM_GET = 773;
         public const ushort RN_V2_LINEOUT_ATTEN_SET = 774;
-        public const ushort RV_V2_LINEOUT_ATTEN_GET = 775;
+        public const ushort RN_V2_LINEOUT_ATTEN_GET = 775;
         public const ushort RN_V2_MIXER_SET = 776;
         public const ushort RN_V2_REPORT_MIXER_STATUS = 777;
         /// <summary>
