@@ -111,7 +111,7 @@ namespace WpfApp3 {
                     _r.OnLimitersUpdated(EventArgs.Empty);
                     break;
 
-                case 1088: // inverters
+                case (ushort)_app_parameter_dictionary.PROP_ID_CHAN_LIN_SIGN: // inverters
                     if (!has_bytes(_d, _ptr, 8)) break;
                     _r._inverter[0] = _d[_ptr + 1];
                     _r._inverter[1] = _d[_ptr + 3];
@@ -120,7 +120,7 @@ namespace WpfApp3 {
                     _r.OnInvertersUpdated(EventArgs.Empty);
                     break;
 
-                case 1029: // output attenuation
+                case (ushort)_app_parameter_dictionary.PROP_ID_CHAN_PRE_FADER_ATT: // output attenuation
                     if (!has_bytes(_d, _ptr, 8)) break;
                     _r._oa[0] = _d[_ptr + 1];
                     _r._oa[1] = _d[_ptr + 3];
