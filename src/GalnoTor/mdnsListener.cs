@@ -81,7 +81,7 @@ namespace GalnoTor
             {
                 client.Client.Bind(this.localEp);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // If binding fails, it is retried on the wildcard address. A second failure
                 // propagates out of the constructor.
@@ -188,7 +188,7 @@ namespace GalnoTor
             {
                 client.BeginReceive(new AsyncCallback(recv), newState);
             }
-            catch (Exception error)
+            catch (Exception)
             {
             }
         }
