@@ -12,8 +12,8 @@ namespace WpfApp3
     /// </summary>
     public enum Unit_Status_Flags : ulong
     {
-        KN_TRIM = 0x80,
-        MX = 0x40000,
+        RN_CAP_RECEIVED = 0x80,
+        LEVEL_IS_STALE = 0x40000,
         BT_FUNCTION = 0x100000,
     }
 

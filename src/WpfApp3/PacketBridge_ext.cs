@@ -160,7 +160,7 @@ namespace WpfApp3
         {
             int numLevels = (rc.data.Length + 1) / 3;
 
-            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.MX);
+            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.LEVEL_IS_STALE);
 
             for (int i = 0; i < numLevels; i++)
             {
@@ -207,7 +207,7 @@ namespace WpfApp3
         {
             rn._preset_active = 0;
             int idx = Convert.ToInt16(rc.data.Substring(0, 1));
-            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.MX);
+            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.LEVEL_IS_STALE);
             rn._l[idx] = Convert.ToInt16(rc.data.Substring(1));
             rn.OnLevelUpdated(EventArgs.Empty);
             rn.OnPresetUpdated(EventArgs.Empty);
@@ -225,7 +225,7 @@ namespace WpfApp3
                         return;
                     }
 
-                    mw.DU.setUnitFlag(rn, (ulong)Unit_Status_Flags.KN_TRIM);
+                    mw.DU.setUnitFlag(rn, (ulong)Unit_Status_Flags.RN_CAP_RECEIVED);
 
                     string[] qc_args = rc.data.Split(':');
                     if ((qc_args[0] == "D-BTN44") || (qc_args[0] == "DD-BTN44"
@@ -349,7 +349,7 @@ namespace WpfApp3
             int idx;
             int numLevels = rc.data.Length / 6;
 
-            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.MX);
+            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.LEVEL_IS_STALE);
             for (idx = 0; idx < numLevels; idx++)
             {
                 rn._l[idx] = Convert.ToInt16(rc.data.Substring(3 + 6 * idx, 3));
@@ -374,7 +374,7 @@ namespace WpfApp3
                 string cmd_resp = rc.data.Substring(2);
                 int numLevels = cmd_resp.Length / 6;
 
-                rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.MX);
+                rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.LEVEL_IS_STALE);
                 for (idx = 0; idx < numLevels; idx++)
                 {
                     rn._mix[vout_idx, idx] = Convert.ToInt16(cmd_resp.Substring(3 + 6 * idx, 3));
@@ -691,7 +691,7 @@ namespace WpfApp3
             int idx;
             int numLevels = rc.data.Length / 6;
 
-            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.MX);
+            rn._m.DU.clearUnitFlag(rn, (ulong)Unit_Status_Flags.LEVEL_IS_STALE);
             for (idx = 0; idx < numLevels; idx++)
             {
                 rn._pre_out_lv[5, idx] = Convert.ToInt16(rc.data.Substring(3 + 6 * idx, 3));
