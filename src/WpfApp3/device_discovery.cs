@@ -29,9 +29,9 @@ namespace WpfApp3
     {
         /// <summary>
         /// RN_ACK is 0, so a field of this type that was never assigned reads as RN_ACK, not
-        /// RN_INVAID. Set RN_INVAID explicitly wherever an unknown state is meant.
+        /// RN_INVALID. Set RN_INVALID explicitly wherever an unknown state is meant.
         /// </summary>
-        RN_INVAID = -1,
+        RN_INVALID = -1,
         RN_ACK = 0,
         RN_CMD = 1,
         RN_OPT = 2,
