@@ -335,7 +335,7 @@ namespace DanteUtilities
             int i;              // index var
             int dst;            // position of params within channel block
             int src;            // position of src channel name within message
-            byte isSubscribed;
+            byte rxCount;
             int len = 5;
             int srcUnit = 7;
 
@@ -345,9 +345,9 @@ namespace DanteUtilities
             if (!hasBytes(message, 11, 1))
                 return;
 
-            isSubscribed = message[11]; // offset only works if no error
-            numRx = isSubscribed;       // num of params in message
-            r.inChans = isSubscribed;   // number of RX channels on device
+            rxCount = message[11]; // offset only works if no error
+            numRx = rxCount;       // num of params in message
+            r.inChans = rxCount;   // number of RX channels on device
 
             numRx = Math.Min(numRx, Math.Min(r.outNames.Count(), r.receiverMaps.Count()));
             for (i = 0; i < numRx; i++)
