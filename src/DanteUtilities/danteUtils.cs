@@ -291,7 +291,7 @@ namespace DanteUtilities
             dev_pos2 = danteGet16bitInt(user_pos + 4, message);
             name2 = danteGetString(dev_pos2, message);
             rn.userSuppliedName = name1;
-            setUnitFlag(rn, 256ul);
+            setUnitFlag(rn, RNAudioProperties.UNITFLAG_DANTENAME_RECEIVED);
             dev_pos1 = danteGet16bitInt(16, message);
             rn.dantemodel = danteGetString(dev_pos1, message);
         }
@@ -309,7 +309,7 @@ namespace DanteUtilities
             if (!hasBytes(message, 11, 1))
                 return;
 
-            numTx = (int)message[11];                    // num channels in message at byte 11
+            numTx = message[11];                    // num channels in message at byte 11
             blockstart = 18;                             // start of channel info block - first at 18
             blocklen = 8;                                // each channel info block is 8 bytes long
             numTx = Math.Min(numTx, r.inNames.Count());
@@ -335,7 +335,7 @@ namespace DanteUtilities
             int i;              // index var
             int dst;            // position of params within channel block
             int src;            // position of src channel name within message
-            byte isSubscribed;
+            byte rxCount;
             int len = 5;
             int srcUnit = 7;
 
@@ -345,9 +345,9 @@ namespace DanteUtilities
             if (!hasBytes(message, 11, 1))
                 return;
 
-            isSubscribed = message[11]; // offset only works if no error
-            numRx = isSubscribed;       // num of params in message
-            r.inChans = isSubscribed;   // number of RX channels on device
+            rxCount = message[11]; // offset only works if no error
+            numRx = rxCount;       // num of params in message
+            r.inChans = rxCount;   // number of RX channels on device
 
             numRx = Math.Min(numRx, Math.Min(r.outNames.Count(), r.receiverMaps.Count()));
             for (i = 0; i < numRx; i++)
@@ -409,8 +409,7 @@ namespace DanteUtilities
             Array.Reverse(len1);
             byte[] len2 = BitConverter.GetBytes((Int16)(hdr.Length + ch.Length + flag.Length + str_len.Length + str_hdr.Length + str_srcChannel.Length + str_srcDevice.Length));
             Array.Reverse(len2);
-            byte[] len = len1;
-            Buffer.BlockCopy(len, 0, str_len, 0, len.Length);
+            Buffer.BlockCopy(len1, 0, str_len, 0, len1.Length);
             byte[] set_packet = new byte[hdr.Length + ch.Length + flag.Length + str_len.Length + str_hdr.Length + str_srcChannel.Length + str_srcDevice.Length];
             int tot = 0;
             Buffer.BlockCopy(hdr, 0, set_packet, 0, hdr.Length);

@@ -29,9 +29,9 @@ namespace WpfApp3
     {
         /// <summary>
         /// RN_ACK is 0, so a field of this type that was never assigned reads as RN_ACK, not
-        /// RN_INVAID. Set RN_INVAID explicitly wherever an unknown state is meant.
+        /// RN_INVALID. Set RN_INVALID explicitly wherever an unknown state is meant.
         /// </summary>
-        RN_INVAID = -1,
+        RN_INVALID = -1,
         RN_ACK = 0,
         RN_CMD = 1,
         RN_OPT = 2,
@@ -60,7 +60,7 @@ namespace WpfApp3
         public const ushort RN_V2_PHANTOM_SET = 772;
         public const ushort RN_V2_PHANTOM_GET = 773;
         public const ushort RN_V2_LINEOUT_ATTEN_SET = 774;
-        public const ushort RV_V2_LINEOUT_ATTEN_GET = 775;
+        public const ushort RN_V2_LINEOUT_ATTEN_GET = 775;
         public const ushort RN_V2_MIXER_SET = 776;
         public const ushort RN_V2_REPORT_MIXER_STATUS = 777;
         /// <summary>

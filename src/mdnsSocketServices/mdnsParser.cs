@@ -33,7 +33,6 @@ public class mdnsParser
 			flags[1] = dnsMessage[3];
 			Array.Reverse(flags);
 
-			UInt16 no = BitConverter.ToUInt16(flags, 0);
 			if ((flags[1] & 0b10000000) == 0b10000000)
 			{
 				responseFlag = 1;
@@ -44,29 +43,29 @@ public class mdnsParser
 			}
 
 			//Get number of questions
-			byte[] mboxType2 = new byte[2];
-			mboxType2[0] = dnsMessage[4];
-			mboxType2[1] = dnsMessage[5];
-			Array.Reverse(mboxType2);
-			questions = BitConverter.ToUInt16(mboxType2, 0);
+			byte[] mboxCount = new byte[2];
+			mboxCount[0] = dnsMessage[4];
+			mboxCount[1] = dnsMessage[5];
+			Array.Reverse(mboxCount);
+			questions = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of answers
-			mboxType2[0] = dnsMessage[6];
-			mboxType2[1] = dnsMessage[7];
-			Array.Reverse(mboxType2);
-			answers = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[6];
+			mboxCount[1] = dnsMessage[7];
+			Array.Reverse(mboxCount);
+			answers = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of authority records
-			mboxType2[0] = dnsMessage[8];
-			mboxType2[1] = dnsMessage[9];
-			Array.Reverse(mboxType2);
-			authority = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[8];
+			mboxCount[1] = dnsMessage[9];
+			Array.Reverse(mboxCount);
+			authority = BitConverter.ToUInt16(mboxCount, 0);
 
 			//Get number of additional records
-			mboxType2[0] = dnsMessage[10];
-			mboxType2[1] = dnsMessage[11];
-			Array.Reverse(mboxType2);
-			additional = BitConverter.ToUInt16(mboxType2, 0);
+			mboxCount[0] = dnsMessage[10];
+			mboxCount[1] = dnsMessage[11];
+			Array.Reverse(mboxCount);
+			additional = BitConverter.ToUInt16(mboxCount, 0);
 
 			int offset = 12;//flag= 2 bytes, transaction id= 2bytes, number of questions (2bytes), answers, authority, additional record (2+2+2)+ 2=12
 
@@ -142,9 +141,6 @@ public class mdnsParser
 
 			byte[] mboxType = new byte[2];
 			byte[] mboxClass = new byte[2];
-			byte[] mboxExpiryTimeStamp = new byte[4];
-			byte[] mboxDataLen = new byte[2];
-			byte[] mboxSerialNo = new byte[4];
 
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
@@ -161,7 +157,6 @@ public class mdnsParser
 			Array.Reverse(mboxType);
 			q.Type = BitConverter.ToUInt16(mboxType, 0);
 
-			pTYPE pt = (pTYPE)q.Type;
 		
 
 			mboxClass[0] = msg[offset];
@@ -169,7 +164,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxClass);
-			q.pclass = (int)BitConverter.ToUInt16(mboxClass, 0);
+			q.pclass = BitConverter.ToUInt16(mboxClass, 0);
 
 			
             que.Add(q);
@@ -184,7 +179,6 @@ public class mdnsParser
 			byte[] mboxClass = new byte[2];
 			byte[] mboxExpiryTimeStamp = new byte[4];
 			byte[] mboxDataLen = new byte[2];
-			byte[] mboxSerialNo = new byte[4];
 
 			string data = "";
 			offset = getLabel(msg, offset, ref data);
@@ -209,7 +203,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxClass);
-			a.pclass = (int)BitConverter.ToUInt16(mboxClass, 0);
+			a.pclass = BitConverter.ToUInt16(mboxClass, 0);
 
 			
 			mboxExpiryTimeStamp[0] = msg[offset];
@@ -222,7 +216,7 @@ public class mdnsParser
 			offset++;
 
 			Array.Reverse(mboxExpiryTimeStamp);
-			a.ttl = (int)BitConverter.ToUInt16(mboxExpiryTimeStamp, 0);
+			a.ttl = BitConverter.ToUInt16(mboxExpiryTimeStamp, 0);
 
 			
 			
@@ -231,7 +225,7 @@ public class mdnsParser
 			offset++;
 			offset++;
 			Array.Reverse(mboxDataLen);
-			a.length = (int)BitConverter.ToUInt16(mboxDataLen, 0);
+			a.length = BitConverter.ToUInt16(mboxDataLen, 0);
 			if (offset + a.length > msg.Length)
 			{
 				return msg.Length;
@@ -248,13 +242,13 @@ public class mdnsParser
 			if (pt.ToString() == "PTR")
 			{
 
-				int off = getLabel(msg, offset, ref a.data);
+				getLabel(msg, offset, ref a.data);
 
 			}
 
 			if (pt.ToString() == "SRV")
 			{
-				int off = getLabel(msg, offset + 6, ref a.data);
+				getLabel(msg, offset + 6, ref a.data);
 			}
 			if (pt.ToString() == "TXT")
 			{
