@@ -1,489 +1,881 @@
+using MahApps.Metro.Controls;
+using MahApps.Metro.IconPacks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using WpfApp3.Properties;
-
-using MahApps.Metro.Controls;
+using r_ComboBoxItem = WpfApp3.RuleEditor_2.r_ComboBoxItem;
 
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for RuleEditor_2.xaml
+    /// RuleEditor.xaml  の相互作用ロジック
     /// </summary>
-    public partial class RuleEditor_2 : MetroWindow
+
+    public partial class RuleEditor : MetroWindow
     {
-        public string rn_string;
-        public string[,] _rn_map = 
-                {
-                    { "SML",                "Mixer" },
-                    { "CB",                 "BlueTooth" },
-                    { "SG",                 "Gain" },
-                };
+
+        public string[,] _rn_map = {
+        {"SML","Mixer"},
+        {"CB","BlueTooth"},
+        {"SG","Gain" }
+        };
+
         public UInt16 _rule_id;
         private MainWindow _m;
         private RemoteUnit _r;
-        public action_edit _ai;
 
+        private action_edit _ai;
         private nxc1rPresetEditor _pree;
 
         public List<nxc1r_pre_clr_dante> danteClr = new List<nxc1r_pre_clr_dante>();
         public List<nxc1r_pre_set_dante> danteSet = new List<nxc1r_pre_set_dante>();
-        public List<object> rn_widgets = new List<object>();
+
+        public int _pre_dante_clear;
+        public int _pre_dante_set;
+        public int _pre_rn_bt;
+        public int _pre_rn_mixers;
+        public int _pre_rn_levels;
+        public int _pre_rn_gains;
+        public int _pre_rn_phtm;
+        public int _pre_rn_ctrls;
+
+        public List<Object> rn_widgets = new List<Object>();
+
+        public bool stale;
 
 
-        public int _pre_dante_clear, _pre_dante_set;
-        public int _pre_rn_bt,_pre_rn_nmc, _pre_rn_mixers, _pre_rn_levels, _pre_rn_gains,_pre_rn_gains_mini, _pre_rn_phtm, _pre_rn_remotes;
 
-       
-        
-        public RuleEditor_2( action_edit ai , nxc1rPresetEditor pree)
+        public RuleEditor(action_edit ai,nxc1rPresetEditor pree)
         {
+            MainWindow _mm = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             InitializeComponent();
+            _m = _mm;
 
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = m;
             _rule_id = ai.get_rule_id();
             _ai = ai;
             _pree = pree;
+            int b = _m.DU.danteGet16bitInt(0,_ai.raw_data);
+            pre_select.setBtnPattern((uint)b);
+            
 
-            int t=_m.DU.danteGet16bitInt(0, _ai.raw_data);
-            pre_select.setBtnPattern((uint)t);
 
-            bool new_d = true;
-            string d=_m.DU.danteGetString(20, _ai.raw_data);
 
-            foreach (KeyValuePair<string, RemoteUnit> entry in _m.units.OrderBy(u=>u.Value.hostName))
+            // build dynamic combdo boxes
+            // build combo boxes
+            r_ComboBoxItem c;
+            foreach (KeyValuePair<String, RemoteUnit> unit in _m.units)
             {
-                if (_m.DU.checkUnitFlag(entry.Value, 1ul) || _m.DU.checkUnitFlag(entry.Value, 2048ul))
+                if (_m.DU.checkUnitFlag(unit.Value, 1) == true)
                 {
-
-                    if (entry.Value.hostName == d || entry.Value.userSuppliedName == d)
-                    {
-                        new_d = false;
-                    }
-                    r_ComboBoxItem t1 = new r_ComboBoxItem()
-                    {
-                        Text = entry.Value.userSuppliedName,
-                        Value = entry.Value.hostName
-                    };
-                    cbdest_dev.Items.Add(t1);
-
+                    c = new r_ComboBoxItem();
+                    c.Text = unit.Value.userSuppliedName;
+                    c.Value = unit.Value.hostName;
+                    this.cbdest_dev.Items.Add(c);
+                    cbsrc_dev_1.Items.Add(c);
+                    cbsrc_dev_2.Items.Add(c);
                 }
             }
-            if (new_d)
+            //
+            for(int id=1; id<5; id++)
             {
-                r_ComboBoxItem t1 = new r_ComboBoxItem()
-                {
-                    Text = d,
-                    Value = d
-                };
-                cbdest_dev.Items.Add(t1);
-                Console.WriteLine("adding {0}", d);
+                c = new r_ComboBoxItem();
+                c.Text = id.ToString();
+                c.Value = id.ToString(); ;
 
+                this.cbdest_chan_id_1.Items.Add(c);
+                this.cbdest_chan_id_2.Items.Add(c);
+                this.cbdest_chan_id_3.Items.Add(c);
+                this.cbdest_chan_id_4.Items.Add(c);
             }
 
-            rule_num.Content = _rule_id.ToString();
-            pre_select.enableButtons(255);
-            r_ComboBoxItem t2 = new r_ComboBoxItem();
+            this.rule_num.Content = _rule_id.ToString();
+            c = new r_ComboBoxItem();
+            c.Text = "Set Dante Routing";
+            c.Value = "0002";
+            this.rule_type.Items.Add(c);
+            c = new r_ComboBoxItem();
+            c.Text = "Clear Dante Routing";
+            c.Value = "0003";
+            this.rule_type.Items.Add(c);
+            c = new r_ComboBoxItem();
+            c.Text = "ELRIVEL Config Commands";
+            c.Value = "0001";
+            this.rule_type.Items.Add(c);
+            this.pre_select.enableButtons(0xff);
+            c = new r_ComboBoxItem();
+            c.Text = "Local ELRIVEL Config Commands";
+            c.Value = "0004";
+            this.rule_type.Items.Add(c);
+            this.pre_select.enableButtons(0xff);
 
-            t2 = new r_ComboBoxItem
-            {
-                Text = "ELRIVEL Config Commands",
-                Value = "0001",
-
-            };
-            rule_type.Items.Add(t2);
-            t2 = new r_ComboBoxItem
-            {
-                Text = "Set Dante Routing",
-                Value = "0002",
-
-            };
-            rule_type.Items.Add(t2);
-
-            t2 = new r_ComboBoxItem
-            {
-                Text = "Clear Dante Routing",
-                Value = "0003",
-
-            };
-            rule_type.Items.Add(t2);
-
-
-            do_rule_process(_ai.raw_data);
 
         }
 
+        public void messageHandler(object s, EventArgs e)
+        {
+            byte[] _find = _m.cmdQ.str2Byte("ACKGetRule");  // get rule
+            byte[] _event = (e as GalnoTor.MessageEventArgs).Message;
+            Dispatcher.BeginInvoke((Action)(() =>
+            {
+                if (_m.DU.byteCompare(_find, _event, 7) == true)
+                {
+                    do_rule_process(_event);
+                }
+            }), null);
+        }
+
+
+        // rule types
+        // 01 - elrivel commands
+        // 02 - dante routing
+        // 03 - clear dante
+        // 04 - local elrivel
+        public void _update_rn_proerty_pane(StackPanel pane, RemoteUnit _t)
+        {
+            if (_t == null)
+            {
+                return;
+            }
+            // update view to correct model
+            if (_t.model == "D-BTN21" || _t.model == "DD-BTN44")
+            {
+                _pre_rn_bt = 1;
+                _pre_rn_levels = 2; // 2
+                _pre_rn_mixers = 0;
+                _pre_rn_gains = 0;
+            }
+            if (_t.model == "RU-NMP44")
+            {
+                _pre_rn_bt = 0;   // 0
+                _pre_rn_levels = 6;  // 6
+                _pre_rn_mixers = 6;  // 6
+                _pre_rn_gains = 0;
+            }
+            if (_t.model == "DD-RN31")
+            {
+                _pre_rn_bt = 0;   // 0
+                _pre_rn_levels = 2;  // 2
+                _pre_rn_mixers = 0;  // 0
+                _pre_rn_gains = 2;   // 2
+            }
+
+
+
+            for (int c = 0; c < _pre_rn_bt; c++)
+            {
+                nxc1r_pre_rn_bt pre_rn_bt = new nxc1r_pre_rn_bt(null);
+                pane.Children.Add(pre_rn_bt);
+                rn_widgets.Add(pre_rn_bt);
+            }
+
+            for (int c = 0; c < _pre_rn_mixers; c++)
+            {
+                nxc1r_pre_rn_mixer pre_rn_mix = new nxc1r_pre_rn_mixer(_ai,c);
+                pre_rn_mix.set_instance(c);
+                pane.Children.Add(pre_rn_mix);
+                rn_widgets.Add(pre_rn_mix);
+            }
+
+            for (int c = 0; c < _pre_rn_gains; c++)
+            {
+                nxc1r_pre_rn_gain pre_rn_gain = new nxc1r_pre_rn_gain(_ai,c);
+                pre_rn_gain.set_instance(c);  // set instance
+                pane.Children.Add(pre_rn_gain);
+                rn_widgets.Add(pre_rn_gain);
+            }
+
+        }
 
         public void do_rule_process(byte[] a)
         {
-           
-           
-                string t=_m.DU.danteGetString(20, a);
-                _m.set_combo_box(cbdest_dev, t);
-
-                int rt = _m.DU.danteGet16bitInt(18, a);
-                rule_type.SelectedIndex = rt - 1;
+            switch (_ai.get_rule_type())
+            {
+                case 1:
+                    set_tab(1);
+                    rule_type.SelectedIndex = 2;
+                    do_rn_setup(a);
+                    break;
+                case 2:
+                    set_tab(2);
+                    rule_type.SelectedIndex = 0;
+                    do_dante_route_setup(a);
+                    break;
+                case 3:
+                    set_tab(3);
+                    rule_type.SelectedIndex = 1;
+                    do_dante_route_clear(a);
+                    break;
+                case 4:
+                    set_tab(4);
+                    rule_type.SelectedIndex = 3;
+                    do_rn_setup(a);
+                    break;
+                default:
+                    break;
+            }
 
         }
 
-        public void set_combo_box_ex2(ComboBox b, string s)
+        public void set_tab(int t)
         {
-            foreach (r_ComboBoxItem t in b.Items)
+
+            pre_dan_clr.Visibility = Visibility.Hidden;
+            pre_dan_set.Visibility = Visibility.Hidden;
+            pre_rn_cmd.Visibility = Visibility.Hidden;
+
+            switch (t)
             {
-                if (t.Text.ToString().ToLower() == s.ToLower())
+                case 1:
+                case 4:
+                    pre_rn_cmd.Children.Clear();  // clear all
+                    rn_widgets.Clear();
+                    pre_rn_cmd.Visibility = Visibility.Visible;
+                    break;
+                case 2:
+                    pre_dan_set.Visibility = Visibility.Visible;
+                    break;
+                case 3:
+                    pre_dan_clr.Visibility = Visibility.Visible;
+                    break;
+                default:
+                    break;
+            }
+
+        }
+
+        public void do_rn_setup(byte[] a)
+        {
+            do_rn_enable_clear();
+            RemoteUnit _t;
+
+            int _pre_pattern = _m.DU.danteGet16bitInt(0, a);
+            String _pre_dest;
+            String _pre_data;
+            int _pre_count;
+
+            _pre_dest = _m.DU.danteGetString(20, a);
+            _pre_data = _m.DU.danteGetString(54, a);
+            _t = _m.GetUnitByName(_pre_dest);
+            _pre_count = _m.DU.danteGet16bitInt(52, a);
+
+            pre_select.setBtnPattern((uint)_pre_pattern);
+            set_combo_box_ex(cbdest_dev, _pre_dest);
+
+            _update_rn_proerty_pane(pre_rn_cmd, _t);
+
+            if (_pre_data.Length > 0 &&
+                _pre_data.Substring(_pre_data.Length - 1) == ";")
+            {
+                _pre_data = _pre_data.Substring(0, _pre_data.Length - 1);
+            }
+
+            rn_cmd_data.Text = _pre_data;
+            rn_cmd_cnt.Text = _pre_count.ToString();
+
+            do_rn_data_parse();
+
+        }
+        public void do_rn_data_parse()
+        {
+            String[] _s = rn_cmd_data.Text.Split(';');
+
+
+            do_update_from_rn_array(_s);
+
+
+
+
+
+
+
+
+        }
+
+        public string get_rn_mode(string c)
+        {
+            int len = c.Length;
+            int res_len;
+            int max;
+
+            for (int i = 0; i < _rn_map.GetLength(0); i++)
+            {
+                res_len = _rn_map[i, 0].Length;
+                max = res_len < len ? res_len : len;
+                if (c.Substring(0, max) == _rn_map[i, 0].Substring(0, max))
                 {
-                    b.SelectedItem = t;
+                    return _rn_map[i, 1];
                 }
+            }
+
+            return null;
+
+        }
+
+        public void do_update_from_rn_array(String[] s)
+        {
+            String _a;
+            foreach (String t in s)
+            {
+                _a = get_rn_mode(t);
+                // look at command and update panels
+                if (!String.IsNullOrEmpty(_a))
+                {
+                    rn_preset_dispatch_update(_a, t);
+                }
+            }
+        }
+
+        public void rn_preset_dispatch_update(String m, String _c)
+        {
+
+            switch (m)
+            {
+                case "Mixer":
+                    rn_preset_dispatch_update_mixer(m,_c);
+                    break;
+                case "BlueTooth":
+                    rn_preset_dispatch_update_bt(m, _c);
+                    break;
+                case "Gain":
+                    rn_preset_dispatch_update_gain(m, _c);
+                    break;
+                default:
+                    break;
+            }
+
+
+        }
+
+        public void rn_preset_dispatch_update_bt(String mode, String _c)
+        {
+            if (!String.IsNullOrEmpty(_c))
+            {
+                var _b = System.Text.Encoding.ASCII.GetBytes(_c);
+
+                // check to see if we have are widget in the current configured unit
+
+                var bt_ctrls = pre_rn_cmd.Children.OfType<nxc1r_pre_rn_bt>().ToList();
+                if (bt_ctrls.Count > 0)
+                {
+                    bt_ctrls[0].btInitPair.IsChecked = true;
+
+                }
+
+
 
             }
         }
-        
+
+
+        public void rn_preset_dispatch_update_mixer(String mode, String _c)
+        {
+            if (!String.IsNullOrEmpty(_c))
+            {
+                int m = Convert.ToInt32(_c.Substring(3, 1));
+                nxc1r_pre_rn_mixer p = null;
+                var mixer_ctrls = pre_rn_cmd.Children.OfType<nxc1r_pre_rn_mixer>().ToList();
+                foreach(nxc1r_pre_rn_mixer mx in mixer_ctrls)
+                {
+                    if(mx._instance == m)
+                    {
+                        p = mx;
+                        break;
+                    }
+                }
+
+
+                if (p != null)
+                {
+                    p._preset_update_display(_c);
+                }
+
+
+            }
+        }
+
+        public void rn_preset_dispatch_update_gain(String mode, String _c)
+        {
+
+
+
+
+
+
+
+
+        }
+
+
+        public void do_dante_route_setup(byte[] a)
+        {
+            do_dante_route_enable_setup();
+
+            int _pre_pattern = _m.DU.danteGet16bitInt(0, a);
+            String _pre_dest_dev = _m.DU.danteGetString(20, a);
+            String _pre_src_dev = _m.DU.danteGetString(52, a);
+            String _pre_dest_chan1 = _m.DU.danteGet16bitInt(84, a).ToString();
+            String _pre_src_chan1 = _m.DU.danteGetString(86, a);
+            String _src_dev = _m.DU.danteGetString(118, a);
+            String _pre_dest_chan2 = _m.DU.danteGet16bitInt(150, a).ToString();
+            String _pre_src_chan2 = _m.DU.danteGetString(152, a);
+
+            pre_select.setBtnPattern((uint)_pre_pattern);
+            set_combo_box_ex(cbdest_dev, _pre_dest_dev);
+            set_combo_box_ex(cbdest_chan_id_1, _pre_dest_chan1);
+            set_combo_box_ex(cbdest_chan_id_2, _pre_dest_chan2);
+            set_combo_box_ex(cbsrc_dev_1, _pre_src_dev);
+            set_combo_box_ex(cbsrc_dev_2, _src_dev);
+            set_combo_box_ex(cbsrc_chan_1, _pre_src_chan1);
+            set_combo_box_ex(cbsrc_chan_2, _pre_src_chan2);
+        }
+        public void do_dante_route_clear(byte[] a)
+        {
+
+            do_dante_route_enable_clear();
+
+            int _pre_pattern = _m.DU.danteGet16bitInt(0, a);
+            String _pre_dest_dev = _m.DU.danteGetString(20, a);
+
+
+            set_combo_box_ex(cbdest_dev, _pre_dest_dev);
+
+            int _pre_dest_chan1 = _m.DU.danteGet16bitInt(84, a);
+            int _pre_dest_chan2 = _m.DU.danteGet16bitInt(150, a);
+            int _pre_dest_chan3 = _m.DU.danteGet16bitInt(184, a);
+            int _pre_dest_chan4 = _m.DU.danteGet16bitInt(186, a);
+            this.C1.IsChecked = false;
+            this.C2.IsChecked = false;
+            this.C3.IsChecked = false;
+            this.C4.IsChecked = false;
+
+            pre_select.setBtnPattern((uint)_pre_pattern);
+
+            if (_pre_dest_chan1 > 0)
+            {
+                this.C1.IsChecked = true;
+            }
+            if (_pre_dest_chan2 > 0)
+            {
+                this.C2.IsChecked = true;
+            }
+            if (_pre_dest_chan3 > 0)
+            {
+                this.C3.IsChecked = true;
+            }
+            if (_pre_dest_chan4 > 0)
+            {
+                this.C4.IsChecked = true;
+            }
+            
+        }
+
+        public void do_rn_enable_clear()
+        {
+
+            this.rule_type.SelectedItem = "0001";
+
+
+        }
+        public void do_dante_route_enable_setup()
+        {
+            this.cbdest_dev.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_1.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_2.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_3.Visibility = Visibility.Hidden;
+            this.cbdest_chan_id_4.Visibility = Visibility.Hidden;
+            this.rn_cmd_cnt.Visibility = Visibility.Hidden;
+            this.rn_cmd_data.Visibility = Visibility.Hidden;
+
+            this.cbsrc_dev_1.Visibility = Visibility.Visible;
+            this.cbsrc_dev_2.Visibility = Visibility.Visible;
+            this.cbsrc_chan_1.Visibility = Visibility.Visible;
+            this.cbsrc_chan_2.Visibility = Visibility.Visible;
+        }
+        public void do_dante_route_enable_clear()
+        {
+            set_combo_box_ex(this.rule_type, "Clear Dante Routing");
+
+            this.cbdest_dev.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_1.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_2.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_3.Visibility = Visibility.Visible;
+            this.cbdest_chan_id_4.Visibility = Visibility.Visible;
+            this.rn_cmd_cnt.Visibility = Visibility.Hidden;
+            this.rn_cmd_data.Visibility = Visibility.Hidden;
+
+            this.cbsrc_dev_1.Visibility = Visibility.Hidden;
+            this.cbsrc_dev_2.Visibility = Visibility.Hidden;
+            this.cbsrc_chan_1.Visibility = Visibility.Hidden;
+            this.cbsrc_chan_2.Visibility = Visibility.Hidden;
+        }
+
+        public void set_combo_box_ex(ComboBox b, String s)
+        {
+            foreach (r_ComboBoxItem i in b.Items)
+            {
+                if (i.Text.ToString().ToLower() == s.ToLower())
+                {
+                    b.SelectedItem = i;
+                }
+            }
+        }
+
+        private void update_src_chans(object sender, SelectionChangedEventArgs e)
+        {
+            var _t = ((ComboBox)(sender)).Tag.ToString();
+            switch (_t)
+            {
+                case "1":
+                    set_src_chans(((ComboBox)(sender)).SelectedItem.ToString(), this.cbsrc_chan_1);
+                    break;
+                case "2":
+                    set_src_chans(((ComboBox)(sender)).SelectedItem.ToString(), this.cbsrc_chan_2);
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        private void set_src_chans(String hostname, ComboBox idx)
+        {
+            RemoteUnit _t = _m.GetUnitByAssignedName(hostname);
+            idx.Items.Clear();
+            for (int i = 0; i < _t.inChans; i++)
+            {
+                r_ComboBoxItem c = new r_ComboBoxItem();
+                c.Text = _t.inNames[i];
+                c.Value = _t.inNames[i];
+                idx.Items.Add(c);
+            }
+        }
+        public int do_form_2_data_rn()
+        {
+            int _count = 0;
+            byte[] reply;
+
+            // do flag
+            reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)pre_select.getBtnPattern()));
+            _ai.raw_data[_count++] = reply[0];
+            _ai.raw_data[_count++] = reply[1];
+
+            // do clear 
+            for (int i = 0; i < 16; i++)
+            {
+                _ai.raw_data[_count++] = 0xef;
+            }
+
+            // command type
+            Int16 _command = Convert.ToInt16(((r_ComboBoxItem)rule_type.SelectedItem).Value);
+
+            reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(_command));
+            _ai.raw_data[_count++] = reply[0];
+            _ai.raw_data[_count++] = reply[1];
+
+
+            if (cbdest_dev.SelectedItem != null)
+            {
+                var _a = System.Text.Encoding.ASCII.GetBytes(cbdest_dev.SelectedItem.ToString());
+                _m.DU.danteSetBlock(_count, _ai.raw_data, 0, 32);
+                Buffer.BlockCopy(_a, 0, _ai.raw_data, _count, 32 > _a.Length ? _a.Length : 32);
+            }
+            _count += 32;
+
+            return 0;
+        }
 
         private void clk_bt_save_rule(object sender, RoutedEventArgs e)
         {
-
-            rn_string = "";
-            if (cbdest_dev.SelectedItem != null )
+            if (rule_type.SelectedIndex == 2 || rule_type.SelectedIndex == 3)
             {
-                string d = ((r_ComboBoxItem)cbdest_dev.SelectedItem).Value.ToString() ;
-                _m.DU.danteSetBlock(20, _ai.raw_data,0, 32);
-                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(d);
-                Buffer.BlockCopy(bytes, 0, _ai.raw_data, 20, bytes.Length);
+                String all_data = "";
+
+                foreach(Object _c in rn_widgets)
+                {
+                    if (_c.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_bt")
+                    {
+                        all_data += ((nxc1r_pre_rn_bt)_c).form_2_data();
+                    }
+                    if (_c.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_mixer")
+                    {
+                        all_data += ((nxc1r_pre_rn_mixer)_c).form_2_data();
+                    }
+                    if (_c.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_gain")
+                    {
+                        all_data += ((nxc1r_pre_rn_gain)_c).form_2_data();
+                    }
+
+                }
+
+                rn_cmd_data.Text = all_data;
+                rn_cmd_cnt.Text = all_data.Split(';').Length.ToString();
+
+                // do the last part
+                do_form_2_data();
+                _ai.save_rule();
+
+                _pree.init_preset();
+                this.Close();
             }
 
+            if (rule_type.SelectedIndex == 1) // clear dante
+            {
+                do_form_2_data_clear();
+                _ai.save_rule();
+
+                _pree.init_preset();
+                this.Close();
+            }
             if (rule_type.SelectedIndex == 0)
             {
-                int t = 0;
-                foreach (object o in rn_widgets)
-                {
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_bt")
-                    {
-                       rn_string += (o as nxc1r_pre_rn_bt).form_2_data();
-
-                    }
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_mixer")
-                    {
-                       rn_string += (o as nxc1r_pre_rn_mixer).form_2_data();
-                    }
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_gain")
-                    {
-                        rn_string += (o as nxc1r_pre_rn_gain).form_2_data();
-
-                    }                    
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_gain_mini")
-                    {
-                        rn_string += (o as nxc1r_pre_rn_gain_mini).form_2_data();
-
-                    }
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_nmc1r")
-                    {
-                        rn_string += (o as nxc1r_pre_rn_nmc1r).form_2_data();
-                    }
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_rn_level")
-                    {
-                        rn_string += (o as nxc1r_pre_rn_level).form_2_data();
-                    }
-
-
-                }
-
-                t = rn_string.Split(';').Length; //this is the HOW MANY field of pre-struct
-
-                _m.DU.danteSetBlock(54, _ai.raw_data,0, _ai.raw_data.Length - 54);
-                _m.DU.danteSetString(54, _ai.raw_data, System.Text.Encoding.ASCII.GetBytes(rn_string).Take(_ai.raw_data.Length - 54).ToArray());
-                _m.DU.danteSet16bitInt(52, _ai.raw_data, (UInt16)t);
-                
-                do_form_2_data();
-
-                _ai.save_rule();
-                _pree?.init_preset();
-                this.Close();
-
-                
-            }
-            if (rule_type.SelectedIndex == 2)
-            {
-                foreach (object o in rule_detail.Children)
-                {
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_clr_dante")
-                    {
-                        (o as nxc1r_pre_clr_dante).form_2_data();
-                    }
-
-
-                }
                 do_form_2_data();
                 _ai.save_rule();
-                _pree?.init_preset();
-                this.Close();
-            }
-            if (rule_type.SelectedIndex == 1)
-            {
-                foreach (object o in rule_detail.Children)
-                {
-                    if (o.GetType().ToString() == "WpfApp3.nxc1r_pre_set_dante")
-                    {
-                        (o as nxc1r_pre_set_dante).form_2_data();
-                    }
-                }
 
-                do_form_2_data();
-                _ai.save_rule();
-                _pree?.init_preset();
+                _pree.init_preset();
                 this.Close();
 
             }
             this.Close();
         }
+
         public int do_form_2_data_clear()
         {
-            
+            uint _pattern;
+
+            _pattern = this.pre_select.getBtnPattern();
+            _m.DU.danteSet16bitInt(0, _ai.raw_data, (UInt16)_pattern);
+            _m.DU.danteSetBlock(2, _ai.raw_data, 0xef, 16);
+            _m.DU.danteSet16bitInt(18, _ai.raw_data, (UInt16)3);
+
+            // clear device name
+            if (cbdest_dev.SelectedItem != null)
+            {
+                _m.DU.danteSetBlock(20, _ai.raw_data, 0, 32);
+                var _a = System.Text.Encoding.ASCII.GetBytes(cbdest_dev.SelectedItem.ToString());
+                Buffer.BlockCopy(_a, 0, _ai.raw_data, 20, 32 > _a.Length ? _a.Length : 32);
+            }
+
+            if (this.C1.IsChecked == true)
+            {
+                _m.DU.danteSet16bitInt(84, _ai.raw_data, (UInt16)1);
+            }
+            else
+            {
+                _m.DU.danteSet16bitInt(84, _ai.raw_data, (UInt16)0);
+            }
+
+
+            if (this.C2.IsChecked == true)
+            {
+                _m.DU.danteSet16bitInt(150, _ai.raw_data, (UInt16)2);
+            }
+            else
+            {
+                _m.DU.danteSet16bitInt(150, _ai.raw_data, (UInt16)0);
+            }
+
+
+            if (this.C3.IsChecked == true)
+            {
+                _m.DU.danteSet16bitInt(184, _ai.raw_data, (UInt16)3);
+            }
+            else
+            {
+                _m.DU.danteSet16bitInt(184, _ai.raw_data, (UInt16)0);
+            }
+
+
+            if (this.C4.IsChecked == true)
+            {
+                _m.DU.danteSet16bitInt(186, _ai.raw_data, (UInt16)4);
+            }
+            else
+            {
+                _m.DU.danteSet16bitInt(186, _ai.raw_data, (UInt16)0);
+            }
+
             return 0;
         }
 
         public int do_form_2_data()
         {
-            string d = ((r_ComboBoxItem)cbdest_dev.SelectedItem).Value.ToString();
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(d);
+            int _count = 0;
+            byte[] reply;
 
-            
+            // first 18 bytes controlled by our control
+            // do flag
+            reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)pre_select.getBtnPattern()));
+            _ai.raw_data[_count++] = reply[0];
+            _ai.raw_data[_count++] = reply[1];
 
-            _m.DU.danteSet16bitInt(0, _ai.raw_data, (UInt16)pre_select.getBtnPattern());
-            _m.DU.danteSetBlock(2, _ai.raw_data, 0xEF, 16); //we reset all to be safe
-            _m.DU.danteSetBlock(20, _ai.raw_data, 0, 32);
-            _m.DU.danteSetString(20, _ai.raw_data, bytes);
-            _m.DU.danteSet16bitInt(18, _ai.raw_data, (UInt16)(rule_type.SelectedIndex+1));
+            // do clear 
+            _m.DU.danteSetBlock(2, _ai.raw_data, 0xef, 16);
 
-            
-            return 0;
-        }
-       
+            _count += 16;
 
-        private void close_rule_editor_no_save(object sender, RoutedEventArgs e) //cancel
-        {
-            
+            // command type
+            Int16 _command = Convert.ToInt16(((r_ComboBoxItem)rule_type.SelectedItem).Value);
 
-        }
+            reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(_command));
+            _ai.raw_data[_count++] = reply[0];
+            _ai.raw_data[_count++] = reply[1];
 
-        private void do_form_update_target(object sender, SelectionChangedEventArgs e)
-        {
-            string t = "";
-            string r = "";
+            // setup dante set
+
             if (cbdest_dev.SelectedItem != null)
             {
-                t = cbdest_dev.SelectedValue.ToString();
+                byte[] hostname = new byte[32];
+                var _a = System.Text.Encoding.ASCII.GetBytes(cbdest_dev.SelectedItem.ToString());
+                Buffer.BlockCopy(_a, 0, hostname, 0, hostname.Length > _a.Length ? _a.Length : hostname.Length);
+                Buffer.BlockCopy(hostname, 0, _ai.raw_data, _count, hostname.Length);
             }
-           
-            if (rule_type.SelectedItem != null)
+            _count += 32;
+
+            if (_command == 0x01 || _command == 0x04)
             {
-
-                r = ((r_ComboBoxItem)rule_type.SelectedItem).Value.ToString();
-            }
-            if (string.IsNullOrEmpty(t) || string.IsNullOrEmpty(r))
-            {
-                return;                
-            }
-            do_form_update(t, r);
-
-
-        }
-        private void do_form_update(string _target,string _type)
-        {
-
-            RemoteUnit _rn = _m.GetUnitByAssignedName(_target);
-
-            if (_rn.model == "D-BTN44")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 1; _pre_rn_levels = 0; _pre_rn_mixers = 0; _pre_rn_remotes = 0; _pre_rn_gains_mini = 0; _pre_rn_gains = 0;
-            }
-            if ((_rn.model == "D-BTN21") || (_rn.model =="EU-BTN21"))
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 1; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_remotes = 0; _pre_rn_gains_mini = 0; _pre_rn_gains = 0;
-            }
-            if (_rn.model == "RU-NMP44")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 6; _pre_rn_mixers = 6; _pre_rn_gains = 0; _pre_rn_gains_mini = 0 ; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "D-RN12")
-            {
-                 _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 1; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "D-RN22")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 2; _pre_rn_remotes = 0; _pre_rn_gains_mini = 0;
-            }
-            if (_rn.model == "D-RN02")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 0; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "D-RN2ML")
-            {
-                 _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 1; _pre_rn_gains_mini = 1; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "DD-RN40")
-            {
-                 _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0;  _pre_rn_gains = 4; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "DD-RN42")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 4; _pre_rn_mixers = 0; _pre_rn_gains = 2; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-            if (_rn.model == "DD-RN31")
-            {
-                _pre_rn_nmc = 0; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 2; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-            if ((_rn.model == "D-NMC1R") || (_rn.model=="D-NLC1R"))
-            {
-                _pre_rn_nmc = 1; _pre_rn_bt = 0; _pre_rn_levels = 0; _pre_rn_mixers = 0; _pre_rn_gains = 0; _pre_rn_gains_mini = 0; _pre_rn_remotes = 1;
-            }
-            if ((_rn.model == "D-NVC2"))
-            {
-                _pre_rn_nmc = 1; _pre_rn_bt = 0; _pre_rn_levels = 2; _pre_rn_mixers = 0; _pre_rn_gains = 0; _pre_rn_gains_mini = 0; _pre_rn_remotes = 0;
-            }
-
-
-
-            string s = _type2form(_rn, _type);
-
-            rule_detail.Children.Clear();
-            rn_widgets.Clear();
-
-            switch (s)
-            {
-                case "rn_bt":
-                    nxc1r_pre_rn_bt bt = new nxc1r_pre_rn_bt(_ai);
-                    rule_detail.Children.Add(bt);
-                    rn_widgets.Add(bt);
-
-                    for (int i = 0; i < _pre_rn_levels; i++)
-                    {
-                        nxc1r_pre_rn_level wlmb = new nxc1r_pre_rn_level(_ai,i);
-                        rule_detail.Children.Add(wlmb);
-                        rn_widgets.Add(wlmb);
-
-                    }
-
-                    break;
-
-                case "rn_mixer":
-                    for (int i = 0; i < 6; i++)
-                    {
-                        nxc1r_pre_rn_mixer d = new nxc1r_pre_rn_mixer(_ai,i);
-                        d.set_instance(i);
-                        rule_detail.Children.Add(d);
-                        rn_widgets.Add(d);
-                    }
-
-
-                    for (int i = 0; i < _pre_rn_levels; i++)
-                    {
-                        nxc1r_pre_rn_level wlmb = new nxc1r_pre_rn_level(_ai,i);
-                        rule_detail.Children.Add(wlmb);
-                        rn_widgets.Add(wlmb);
-
-                    }
-                    break;
-                case "rn_rn":
-                    
-                    if (_pre_rn_nmc > 0)
-                    {
-                        nxc1r_pre_rn_nmc1r nr = new nxc1r_pre_rn_nmc1r(_ai);
-                        rule_detail.Children.Add(nr);
-                        rn_widgets.Add(nr);
-                    }
-
-                    for (int i = 0; i < _pre_rn_gains; i++)
-                    {
-                        nxc1r_pre_rn_gain sg = new nxc1r_pre_rn_gain(_ai, i);
-                        rule_detail.Children.Add(sg);
-                        rn_widgets.Add(sg);
-                    }
-                    for (int i = 0; i < _pre_rn_gains_mini; i++)
-                    {
-                        nxc1r_pre_rn_gain_mini sg_m = new nxc1r_pre_rn_gain_mini(_ai, i+1);
-                        rule_detail.Children.Add(sg_m);
-                        rn_widgets.Add(sg_m);
-                    }
-                    for (int i = 0; i < _pre_rn_levels; i++)
-                    {
-                        nxc1r_pre_rn_level wlmb = new nxc1r_pre_rn_level(_ai,i);
-                        rule_detail.Children.Add(wlmb);
-                        rn_widgets.Add(wlmb);
-
-                    }
-                    break;
-
-                case "dante_set":
-                    nxc1r_pre_set_dante sd = new nxc1r_pre_set_dante(_ai);
-                    rule_detail.Children.Add(sd);
-                    rn_widgets.Add(sd);
-                    break;
-                case "dante_clear":
-                    nxc1r_pre_clr_dante dc = new nxc1r_pre_clr_dante(_ai);
-                    rule_detail.Children.Add(dc);
-                    rn_widgets.Add(dc);
-                    break;
-                case "rn_nmc1r":
-                case "rn_nlc1r":
-                    nxc1r_pre_rn_nmc1r nr1 = new nxc1r_pre_rn_nmc1r(_ai);
-                    rule_detail.Children.Add(nr1);
-                    rn_widgets.Add(nr1);
-                    break;
-            }
-
-
-
-
-
-
-        }
-        private string _type2form(RemoteUnit _rn, string _type)
-        {
-            string _form = "na~dante_set~dante_clear";
-            int _t = Convert.ToInt32(_type);
-
-            string[][] tt = new string[][]
-            {
-                //target                //forms
-               new string[]{"RU-NMP44","rn_mixer~dante_set~dante_clear"},
-
-               new string[]{"DD-RN31","rn_rn~dante_set~dante_clear"},
-               new string[]{"DD-RN40","rn_rn~dante_set~dante_clear"},
-               new string[]{"DD-RN42","rn_rn~dante_set~dante_clear"},
-
-               new string[]{"D-RN22","rn_rn~dante_set~dante_clear"},
-               new string[]{"D-RN12","rn_rn~dante_set~dante_clear"},
-               new string[]{"D-RN2ML","rn_rn~dante_set~dante_clear"},
-               new string[]{"D-NVC2","rn_rn~dante_set~dante_clear"},
-               new string[]{"D-RN02","rn_rn~dante_set~dante_clear"},
-
-               new string[]{"D-BTN44","rn_bt~dante_set~dante_clear"},
-               new string[]{"D-BTN21","rn_bt~dante_set~dante_clear"},
-               new string[]{"EU-BTN21","rn_bt~dante_set~dante_clear"},
-               new string[]{"D-NMC1R","rn_rn~na~na~rn_nmc1r"},
-               new string[]{"D-NLC1R","rn_rn~na~na~rn_rn"},
-
-            };
-            for (int i = 0; i < tt.Length; i++)
-            {
-                
-                if (tt[i][0] == _rn.model)
+                if (!String.IsNullOrEmpty(rn_cmd_cnt.Text))
                 {
-                    _form = tt[i][1];
-                    break;
-                }
+                    _command = Convert.ToInt16(rn_cmd_cnt.Text);
+                    reply = BitConverter.GetBytes(_command);
 
+                    if (reply.Length != 0)
+                    {
+                        _ai.raw_data[_count] = reply[1];
+                        _ai.raw_data[_count + 1] = reply[0];
+                    }
+                    _count += 2; // move this off
+
+                    byte[] cmd = System.Text.Encoding.ASCII.GetBytes(rn_cmd_data.Text);
+                    _m.DU.danteSetBlock(_count, _ai.raw_data, 0, _ai.raw_data.Length - _count);
+                    Buffer.BlockCopy(cmd, 0, _ai.raw_data, _count, _ai.raw_data.Length - _count > cmd.Length ? cmd.Length : _ai.raw_data.Length - _count);
+                }
             }
-            return _form.Split('~')[_t-1];
+            else
+            {
+                // 
+                // setup dante set
+                if (cbsrc_dev_1.SelectedItem != null &&
+                    System.Text.Encoding.ASCII.GetBytes(cbsrc_dev_1.SelectedItem.ToString()).Length != 0)
+                {
+                    byte[] hostname = new byte[32];
+
+                    var _a = System.Text.Encoding.ASCII.GetBytes(cbsrc_dev_1.SelectedItem.ToString());
+                    Buffer.BlockCopy(_a, 0, hostname, 0, hostname.Length > _a.Length ? _a.Length : hostname.Length);
+
+                    Buffer.BlockCopy(hostname, 0, _ai.raw_data, _count, hostname.Length);
+                }
+                _count += 32;
+
+                if (cbdest_chan_id_1.SelectedItem != null)
+                {
+                    _command = Convert.ToInt16(((r_ComboBoxItem)cbdest_chan_id_1.SelectedItem).Value);
+                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)_command));
+                    if (reply.Length != 0)
+                    {
+                        _ai.raw_data[_count] = reply[0];
+                        _ai.raw_data[_count + 1] = reply[1];
+                    }
+                }
+                _count += 2; // move this off
+                if (cbsrc_chan_1.SelectedItem != null)
+                {
+                    byte[] chan_name = System.Text.Encoding.ASCII.GetBytes(cbsrc_chan_1.SelectedItem.ToString());
+
+                    if (chan_name.Length != 0)
+                    {
+                        byte[] name = new byte[32];
+                        var _a = System.Text.Encoding.ASCII.GetBytes(cbsrc_chan_1.SelectedItem.ToString());
+                        Buffer.BlockCopy(_a, 0, name, 0, name.Length > _a.Length ? _a.Length : name.Length);
+                        Buffer.BlockCopy(name, 0, _ai.raw_data, _count, name.Length);
+                    }
+                }
+                _count += 32;
+
+                // 
+                // setup dante set
+                if (cbsrc_dev_2.SelectedItem != null &&
+                    System.Text.Encoding.ASCII.GetBytes(cbsrc_dev_2.SelectedItem.ToString()).Length != 0)
+                {
+                    byte[] hostname = new byte[32];
+
+                    var _a = System.Text.Encoding.ASCII.GetBytes(cbsrc_dev_2.SelectedItem.ToString());
+                    Buffer.BlockCopy(_a, 0, hostname, 0, hostname.Length > _a.Length ? _a.Length : hostname.Length);
+
+                    Buffer.BlockCopy(hostname, 0, _ai.raw_data, _count, hostname.Length);
+                }
+                _count += 32;
+
+                // 
+                // destination 2
+                if (cbdest_chan_id_2.SelectedItem != null)
+                {
+                    _command = Convert.ToInt16(cbdest_chan_id_2.SelectedItem.ToString());
+                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)_command));
+                    if (reply.Length != 0)
+                    {
+                        _ai.raw_data[_count] = reply[0];
+                        _ai.raw_data[_count + 1] = reply[1];
+                    }
+                }
+                _count += 2; // move this off
+                             // destination 2
+                if (cbsrc_chan_2.SelectedItem != null &&
+                    System.Text.Encoding.ASCII.GetBytes(cbsrc_chan_2.SelectedItem.ToString()).Length != 0)
+                {
+                    byte[] hostname = new byte[32];
+
+                    var _a = System.Text.Encoding.ASCII.GetBytes(cbsrc_chan_2.SelectedItem.ToString());
+                    Buffer.BlockCopy(_a, 0, hostname, 0, hostname.Length > _a.Length ? _a.Length : hostname.Length);
+
+                    Buffer.BlockCopy(hostname, 0, _ai.raw_data, _count, hostname.Length);
+                }
+                _count += 32;
+
+                // 
+                // dest 3 & 4
+                if (cbdest_chan_id_3.SelectedItem != null)
+                {
+                    _command = Convert.ToInt16(cbdest_chan_id_3.SelectedItem.ToString());
+                    reply = BitConverter.GetBytes(_command);
+                    if (reply.Length != 0)
+                    {
+                        _ai.raw_data[_count] = reply[1];
+                        _ai.raw_data[_count + 1] = reply[0];
+                    }
+                }
+                _count += 2;
+
+                if (cbdest_chan_id_4.SelectedItem != null)
+                {
+                    _command = Convert.ToInt16(cbdest_chan_id_4.SelectedItem.ToString());
+                    reply = BitConverter.GetBytes(_command);
+                    if (reply.Length != 0)
+                    {
+                        _ai.raw_data[_count] = reply[1];
+                        _ai.raw_data[_count + 1] = reply[0];
+                    }
+                }
+                _count += 2;
+                _count += 2;  // blank
+            }
+            return 0;
+        }
+
+        public int do_save_action()
+        {
+
+
+            return 0;
         }
 
 
-        public class r_ComboBoxItem
+
+        public class r_ComboBoxItem_ex
         {
             public string Text { get; set; }
             public object Value { get; set; }
@@ -492,6 +884,80 @@ namespace WpfApp3
             {
                 return Text;
             }
+        }
+
+        private void do_unload(object sender, RoutedEventArgs e)
+        {
+            GC.Collect();
+            Thread.Sleep(250);
+        }
+
+        private void do_form_update(object sender, SelectionChangedEventArgs e)
+        {
+            String _t = ((r_ComboBoxItem)rule_type.SelectedItem).Value.ToString();
+
+
+            switch (_t)
+            {
+                case "0001":
+                    do_rn_enable_clear();
+                    break;
+                case "0002":
+                    do_dante_route_enable_setup();
+                    break;
+                case "0003":
+                    do_dante_route_enable_clear();
+                    break;
+                case "0004":
+                    do_rn_enable_clear();
+                    break;
+
+                default:
+                    break;
+            }
+        }
+        private void do_load(object sender, RoutedEventArgs e)
+        {
+            do_rule_process(_ai.raw_data);
+            _ai.Height = this.Height;
+
+        }
+        private void close_rule_editor_no_save(object sender, RoutedEventArgs e)
+        {
+
+
+        }
+
+        private void x_do_form_update(object sender, SelectionChangedEventArgs e)
+        {
+            r_ComboBoxItem temp = ((r_ComboBoxItem)(sender as ComboBox).SelectedItem);
+
+
+
+
+
+
+        }
+
+        private void do_form_update_target(object sender, SelectionChangedEventArgs e)
+        {
+            if (_ai._rule_id != 99)
+            {
+                stale = true;
+            }
+            Dispatcher.BeginInvoke((Action)(() =>
+            {
+                do_form_2_data();
+
+                do_rule_process(_ai.raw_data);
+
+            }), null);
+
+
+
+
+
+
 
         }
     }
