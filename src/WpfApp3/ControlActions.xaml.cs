@@ -25,8 +25,7 @@ namespace WpfApp3
         public ControlActions(RemoteUnit r)
         {
             InitializeComponent();
-            MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = _m_;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _r = r;
             _r.msgReceived += msgReceived;
             Load_actions();

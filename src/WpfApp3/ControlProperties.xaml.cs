@@ -541,8 +541,7 @@ namespace WpfApp3
 
         private void ResetDashboardButtons()
         {
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = m;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             Style s = _m.FindResource("ButtonStyle99") as Style;
 
             foreach (Button b in PropertyMenu.Children)

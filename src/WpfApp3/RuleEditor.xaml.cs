@@ -53,9 +53,8 @@ namespace WpfApp3
 
         public RuleEditor(action_edit ai,nxc1rPresetEditor pree)
         {
-            MainWindow _mm = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             InitializeComponent();
-            _m = _mm;
 
             _rule_id = ai.get_rule_id();
             _ai = ai;

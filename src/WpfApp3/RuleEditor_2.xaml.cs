@@ -44,8 +44,7 @@ namespace WpfApp3
         {
             InitializeComponent();
 
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = m;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _rule_id = ai.get_rule_id();
             _ai = ai;
             _pree = pree;

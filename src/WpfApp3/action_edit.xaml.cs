@@ -31,9 +31,8 @@ namespace WpfApp3
     public action_edit(RemoteUnit r)
     {
       InitializeComponent();
-      MainWindow p = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+      _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
-      _m = p;
       _r = r;
 
       description.Content = pretty_print();

@@ -27,8 +27,7 @@ namespace WpfApp3
 		{
 			_r = r;
 			this.InitializeComponent();
-			MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-			_m = mw;
+			_m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 			
 		}
 

@@ -20,9 +20,8 @@ namespace WpfApp3
         public nvc2ConfigSettings(RemoteUnit r)
         {
             InitializeComponent();
-            MainWindow currWin = (MainWindow)Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
-            _m = currWin;
             _r = r;
 
             foreach (var u in _m.units.OrderBy(d => d.Value.hostName))

@@ -20,8 +20,7 @@ namespace WpfApp3
         public nxc1rPresetEditor(int presetId, RemoteUnit controller)
         {
             InitializeComponent();
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _preset = presetId;
             _c = controller;
             presetName.Content = "Preset " + presetId.ToString();

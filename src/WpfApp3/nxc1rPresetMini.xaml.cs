@@ -38,8 +38,7 @@ namespace WpfApp3
         public nxc1rPresetMini(RemoteUnit r, RemoteUnit c, action_edit ae, nxc1rPresetEditor pree )
         {
             InitializeComponent();
-            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
-            _m = _mm;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _r = r;
             _c = c;
             _ae = ae;

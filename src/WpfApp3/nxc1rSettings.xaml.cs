@@ -45,9 +45,8 @@ namespace WpfApp3
     {
       InitializeComponent();
 
-      MainWindow p = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+      _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
-      _m = p;
       _r = r;
       init_timeout_menu();
 

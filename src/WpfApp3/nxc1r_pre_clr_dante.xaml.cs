@@ -18,8 +18,7 @@ namespace WpfApp3
 
         public nxc1r_pre_clr_dante(action_edit ai)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             InitializeComponent();
             _ai = ai;

@@ -21,8 +21,7 @@ namespace WpfApp3
         {
             _ai = ai;
             _instance = instance;
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             InitializeComponent();
             ruleEN.state = false;
             set_instance(instance);

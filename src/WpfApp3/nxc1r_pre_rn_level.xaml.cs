@@ -22,8 +22,7 @@ namespace WpfApp3
         public Attenuator at;
         public nxc1r_pre_rn_level(action_edit ai, int instance)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _ai = ai;
             _instance = instance;
             InitializeComponent();

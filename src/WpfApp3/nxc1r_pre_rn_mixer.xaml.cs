@@ -19,8 +19,7 @@ namespace WpfApp3
         private List<ComboBox> _inp_levels = new List<ComboBox>();
         public nxc1r_pre_rn_mixer(action_edit ai, int instance)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _ai = ai;
             _instance = instance;
 

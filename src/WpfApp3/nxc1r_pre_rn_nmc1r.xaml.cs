@@ -18,8 +18,7 @@ namespace WpfApp3
 
         public nxc1r_pre_rn_nmc1r(action_edit ai)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _mw = mw;
+            _mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _ai = ai;
             InitializeComponent();
             cmd_2_array();

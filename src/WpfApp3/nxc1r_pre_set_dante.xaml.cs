@@ -27,8 +27,7 @@ namespace WpfApp3
 
         public nxc1r_pre_set_dante(action_edit ai)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             InitializeComponent();
 
