@@ -375,7 +375,7 @@ namespace WpfApp3
             {
                 switch (e.V2_Command)
                 {
-                    case 0x8501:
+                    case (ushort)rn_v2_cmd_type.cmd_get_device_amp_zones:
                         Byte zone = e.Message[0];
                         reset_zone_toggles();
                         set_zone_toggle(zone);

@@ -70,7 +70,7 @@ namespace WpfApp3
             r_ComboBoxItem c;
             foreach (KeyValuePair<String, RemoteUnit> unit in _m.units)
             {
-                if (_m.DU.checkUnitFlag(unit.Value, 1) == true)
+                if (_m.DU.checkUnitFlag(unit.Value, RNAudioProperties.UNITFLAG_IS_DANTE) == true)
                 {
                     c = new r_ComboBoxItem();
                     c.Text = unit.Value.userSuppliedName;

@@ -57,7 +57,7 @@ namespace WpfApp3
 
             foreach (KeyValuePair<string, RemoteUnit> entry in _m.units.OrderBy(u=>u.Value.hostName))
             {
-                if (_m.DU.checkUnitFlag(entry.Value, 1ul) || _m.DU.checkUnitFlag(entry.Value, 2048ul))
+                if (_m.DU.checkUnitFlag(entry.Value, RNAudioProperties.UNITFLAG_IS_DANTE) || _m.DU.checkUnitFlag(entry.Value, RNAudioProperties.UNITFLAG_IS_CONTROL))
                 {
 
                     if (entry.Value.hostName == d || entry.Value.userSuppliedName == d)

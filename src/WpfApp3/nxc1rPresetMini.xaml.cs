@@ -45,7 +45,7 @@ namespace WpfApp3
             _pree = pree;
             unitName.Text = _r.userSuppliedName;
             ruleName.Text = ae.get_rule_type_string();
-            if (_m.DU.checkUnitFlag(_r, 1ul)) { _pre_dante_clear = 1; _pre_dante_set = 1; }
+            if (_m.DU.checkUnitFlag(_r, RNAudioProperties.UNITFLAG_IS_DANTE)) { _pre_dante_clear = 1; _pre_dante_set = 1; }
             if (_r.model == "RU-NMP44") { _pre_rn_mixers = 6; _pre_rn_levels = 1; }
             if (_r.model == "D-BTN44" || _r.model == "D-BTN21") { _pre_rn_bt = 1; }
 

@@ -43,7 +43,7 @@ namespace WpfApp3
             //LOOKS UP DANTE DEVICE AND POPULATES THIS BOX
             foreach (KeyValuePair<string, RemoteUnit> entry in _m.units)
             {
-                if (_m.DU.checkUnitFlag(entry.Value, 1ul))
+                if (_m.DU.checkUnitFlag(entry.Value, RNAudioProperties.UNITFLAG_IS_DANTE))
                 {
                     RuleEditor_2.r_ComboBoxItem i4 = new RuleEditor_2.r_ComboBoxItem();
                     i4.Text = entry.Value.userSuppliedName;
