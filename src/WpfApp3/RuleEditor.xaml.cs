@@ -649,7 +649,7 @@ namespace WpfApp3
             _pattern = this.pre_select.getBtnPattern();
             _m.DU.danteSet16bitInt(0, _ai.raw_data, (UInt16)_pattern);
             _m.DU.danteSetBlock(2, _ai.raw_data, 0xef, 16);
-            _m.DU.danteSet16bitInt(18, _ai.raw_data, (UInt16)3);
+            _m.DU.danteSet16bitInt(18, _ai.raw_data, 3);
 
             // clear device name
             if (cbdest_dev.SelectedItem != null)
@@ -661,41 +661,41 @@ namespace WpfApp3
 
             if (this.C1.IsChecked == true)
             {
-                _m.DU.danteSet16bitInt(84, _ai.raw_data, (UInt16)1);
+                _m.DU.danteSet16bitInt(84, _ai.raw_data, 1);
             }
             else
             {
-                _m.DU.danteSet16bitInt(84, _ai.raw_data, (UInt16)0);
+                _m.DU.danteSet16bitInt(84, _ai.raw_data, 0);
             }
 
 
             if (this.C2.IsChecked == true)
             {
-                _m.DU.danteSet16bitInt(150, _ai.raw_data, (UInt16)2);
+                _m.DU.danteSet16bitInt(150, _ai.raw_data, 2);
             }
             else
             {
-                _m.DU.danteSet16bitInt(150, _ai.raw_data, (UInt16)0);
+                _m.DU.danteSet16bitInt(150, _ai.raw_data, 0);
             }
 
 
             if (this.C3.IsChecked == true)
             {
-                _m.DU.danteSet16bitInt(184, _ai.raw_data, (UInt16)3);
+                _m.DU.danteSet16bitInt(184, _ai.raw_data, 3);
             }
             else
             {
-                _m.DU.danteSet16bitInt(184, _ai.raw_data, (UInt16)0);
+                _m.DU.danteSet16bitInt(184, _ai.raw_data, 0);
             }
 
 
             if (this.C4.IsChecked == true)
             {
-                _m.DU.danteSet16bitInt(186, _ai.raw_data, (UInt16)4);
+                _m.DU.danteSet16bitInt(186, _ai.raw_data, 4);
             }
             else
             {
-                _m.DU.danteSet16bitInt(186, _ai.raw_data, (UInt16)0);
+                _m.DU.danteSet16bitInt(186, _ai.raw_data, 0);
             }
 
             return 0;
@@ -773,7 +773,7 @@ namespace WpfApp3
                 if (cbdest_chan_id_1.SelectedItem != null)
                 {
                     _command = Convert.ToInt16(((r_ComboBoxItem)cbdest_chan_id_1.SelectedItem).Value);
-                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)_command));
+                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(_command));
                     if (reply.Length != 0)
                     {
                         _ai.raw_data[_count] = reply[0];
@@ -814,7 +814,7 @@ namespace WpfApp3
                 if (cbdest_chan_id_2.SelectedItem != null)
                 {
                     _command = Convert.ToInt16(cbdest_chan_id_2.SelectedItem.ToString());
-                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)_command));
+                    reply = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(_command));
                     if (reply.Length != 0)
                     {
                         _ai.raw_data[_count] = reply[0];

@@ -97,7 +97,7 @@ namespace WpfApp3
         public void form_2_data()
         {
             _m.DU.danteSetString(0x14, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(this._r.hostName));
-            _m.DU.danteSet16bitInt(0x12, _ae.raw_data, (UInt16)1);
+            _m.DU.danteSet16bitInt(0x12, _ae.raw_data, 1);
             _m.DU.danteSet16bitInt(0x34, _ae.raw_data, (UInt16)rn_recs);
             _m.DU.danteSetString(0x36, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(res));
         }

@@ -36,7 +36,7 @@ namespace WpfApp3
             {
                 if (_ai.raw_data[54 + i] != 0x3B)
                 {
-                    rule_cmd[j] = (byte)_ai.raw_data[54 + i];
+                    rule_cmd[j] = _ai.raw_data[54 + i];
                     j++;
                 }
                 else
@@ -51,14 +51,14 @@ namespace WpfApp3
         }
         public void process_cmds(List<byte[]> c)
         {
-            byte[] init_pair = new byte[3] { (byte)67, (byte)66, (byte)1 };
-            byte[] clear_pair = new byte[3] { (byte)67, (byte)66, (byte)3 };
+            byte[] init_pair = new byte[3] { 67, 66, 1 };
+            byte[] clear_pair = new byte[3] { 67, 66, 3 };
 
             //media commands
-            byte[] cmd_prev = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x11 };
-            byte[] cmd_pause = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x06 };
-            byte[] cmd_play = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x05 };
-            byte[] cmd_fwd = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x10 };
+            byte[] cmd_prev = new byte[4] { 67, 77, 1, 0x11 };
+            byte[] cmd_pause = new byte[4] { 67, 77, 1, 0x06 };
+            byte[] cmd_play = new byte[4] { 67, 77, 1, 0x05 };
+            byte[] cmd_fwd = new byte[4] { 67, 77, 1, 0x10 };
             foreach (byte[] cmd in c)
             {
                 if (_mw.byteCompare(init_pair, cmd, 3))
@@ -92,14 +92,14 @@ namespace WpfApp3
         }
         public string form_2_data()
         {
-            byte[] init_pair = new byte[3] { (byte)67, (byte)66, (byte)1 };
-            byte[] clear_pair = new byte[3] { (byte)67, (byte)66, (byte)3 };
+            byte[] init_pair = new byte[3] { 67, 66, 1 };
+            byte[] clear_pair = new byte[3] { 67, 66, 3 };
 
             //media commands
-            byte[] cmd_prev = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x11 };
-            byte[] cmd_pause = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x06 };
-            byte[] cmd_play = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x05 };
-            byte[] cmd_fwd = new byte[4] { (byte)67, (byte)77, (byte)1, (byte)0x10 };
+            byte[] cmd_prev = new byte[4] { 67, 77, 1, 0x11 };
+            byte[] cmd_pause = new byte[4] { 67, 77, 1, 0x06 };
+            byte[] cmd_play = new byte[4] { 67, 77, 1, 0x05 };
+            byte[] cmd_fwd = new byte[4] { 67, 77, 1, 0x10 };
 
             string payload = "";
 
@@ -129,7 +129,7 @@ namespace WpfApp3
                 payload += Encoding.ASCII.GetString(cmd_fwd) + ";";
             }
 
-            _mw.DU.danteSet16bitInt((ushort)52, _ai.raw_data, (ushort)1);
+            _mw.DU.danteSet16bitInt(52, _ai.raw_data, 1);
 
             return payload;
         }

@@ -51,7 +51,7 @@ namespace WpfApp3
             {
                 if (_ai.raw_data[54 + i] != 0x3B)
                 {
-                    rule_cmd[j] = (byte)_ai.raw_data[54 + i];
+                    rule_cmd[j] = _ai.raw_data[54 + i];
                     j++;
                 }
                 else
@@ -67,8 +67,8 @@ namespace WpfApp3
 
         public void process_cmds(List<byte[]> c)
         {
-            byte[] sgain = new byte[2] { (byte)83, (byte)71 };
-            byte[] sphan = new byte[2] { (byte)83, (byte)80 };
+            byte[] sgain = new byte[2] { 83, 71 };
+            byte[] sphan = new byte[2] { 83, 80 };
 
             foreach (byte[] cmd in c)
             {

@@ -42,7 +42,7 @@ namespace WpfApp3
             {
                 if (_ai.raw_data[54 + i] != 0x3B)
                 {
-                    rule_cmd[j] = (byte)_ai.raw_data[54 + i];
+                    rule_cmd[j] = _ai.raw_data[54 + i];
                     j++;
                 }
                 else
@@ -58,7 +58,7 @@ namespace WpfApp3
 
         public void process_cmds(List<byte[]> c)
         {
-            byte[] level = new byte[3] { (byte)83, (byte)77, (byte)76 };
+            byte[] level = new byte[3] { 83, 77, 76 };
 
             foreach (byte[] cmd in c)
             {

@@ -102,7 +102,7 @@ namespace WpfApp3
 
             if (nmc1rInitZone4.IsChecked == true)
             {
-                cmdByteRaw[4] = 3 + (byte)'0';
+                cmdByteRaw[4] = (byte)'3';
                 ret += System.Text.Encoding.ASCII.GetString(cmdByteRaw) + ";";
             }
             _mw.DU.danteSet16bitInt(52, _ai.raw_data, 1);

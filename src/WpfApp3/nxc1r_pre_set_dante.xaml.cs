@@ -130,10 +130,10 @@ namespace WpfApp3
 
         public void form_2_data()
         {
-            _m.DU.danteSetBlock(2, _ai.raw_data, (byte)239, 16);
+            _m.DU.danteSetBlock(2, _ai.raw_data, 239, 16);
 
             //0-31 HOSTNAME src 1
-            _m.DU.danteSetBlock(52, _ai.raw_data, (byte)0, 32);
+            _m.DU.danteSetBlock(52, _ai.raw_data, 0, 32);
             if (cbsrc_dev_1.SelectedItem != null)
             {
                 string source_device_3 = (cbsrc_dev_1.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString();
@@ -147,13 +147,13 @@ namespace WpfApp3
                 _m.DU.danteSet16bitInt(84, _ai.raw_data, (ushort)src_port_id);        //channel id, to
             }
             //86-117 src_chan1 //chan and device can be both 32 bytes
-            _m.DU.danteSetBlock(86, _ai.raw_data, (byte)0, 32);
+            _m.DU.danteSetBlock(86, _ai.raw_data, 0, 32);
             if (cbsrc_chan_1.SelectedItem != null)
             {
                 byte[] sc_buffer = Encoding.ASCII.GetBytes(cbsrc_chan_1.SelectedItem.ToString());
                 System.Buffer.BlockCopy(sc_buffer, 0, _ai.raw_data, 86, (sc_buffer.Length > 32 ? 32 : sc_buffer.Length));
             }
-            _m.DU.danteSetBlock(118, _ai.raw_data, (byte)0, 32);
+            _m.DU.danteSetBlock(118, _ai.raw_data, 0, 32);
             if (cbsrc_dev_2.SelectedItem != null)
             {
                 byte[] sd_buffer3 = Encoding.ASCII.GetBytes((cbsrc_dev_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString());
@@ -164,7 +164,7 @@ namespace WpfApp3
                 int src_port_id = Convert.ToInt16((cbdest_chan_id_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value);
                 _m.DU.danteSet16bitInt(150, _ai.raw_data, (ushort)src_port_id);        //channel id, to
             }
-            _m.DU.danteSetBlock(152, _ai.raw_data, (byte)0, 32);
+            _m.DU.danteSetBlock(152, _ai.raw_data, 0, 32);
             if (cbsrc_chan_2.SelectedItem != null)
             {
                 byte[] sc_buffer = Encoding.ASCII.GetBytes(cbsrc_chan_2.SelectedItem.ToString());
