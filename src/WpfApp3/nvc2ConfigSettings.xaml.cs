@@ -63,24 +63,24 @@ namespace WpfApp3
             byte[] v1 = new byte[2];
             builder_rn_v2.add_cmd_frame(0x0503, v1);
 
-            byte[] PERIODIC_PAYLOAD = new byte[builder_rn_v2._ptr];
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
-            GalnoTor.mdnsListener Ls = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
+            byte[] buffer = new byte[builder_rn_v2._ptr];
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
+            GalnoTor.mdnsListener raw_listener = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
 
             builder_rn_v2.build_header();
 
             builder_rn_v2.add_cmd_frame(0x0501, v1);
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
 
 
             builder_rn_v2.build_header();
             builder_rn_v2.add_cmd_frame(0x0507, v1);
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
 
-            Ls.Dispose();
+            raw_listener.Dispose();
 
         }
 
@@ -106,38 +106,38 @@ namespace WpfApp3
 
         private void save_device(object sender, RoutedEventArgs e)
         {
-            string a0, a1, a2, a3;
+            string zone_0, zone_1, zone_2, zone_3;
 
-            string cmd = (dev_0.SelectedItem == null) ? "" : ((RuleEditor_2.r_ComboBoxItem)dev_0.SelectedItem).Value.ToString();
-            string hd;
+            string hostname = (dev_0.SelectedItem == null) ? "" : ((RuleEditor_2.r_ComboBoxItem)dev_0.SelectedItem).Value.ToString();
+            string dev_state;
             string tagValue = (sender as System.Windows.Controls.Button).Tag.ToString();
-            a0 = tagValue + "0" + this.lvl_0_0_cs.getBtnPattern().ToString("X4");
-            a1 = tagValue + "1" + this.lvl_0_1_cs.getBtnPattern().ToString("X4");
-            a2 = tagValue + "2" + this.lvl_0_2_cs.getBtnPattern().ToString("X4");
-            a3 = tagValue + "3" + this.lvl_0_3_cs.getBtnPattern().ToString("X4");
+            zone_0 = tagValue + "0" + this.lvl_0_0_cs.getBtnPattern().ToString("X4");
+            zone_1 = tagValue + "1" + this.lvl_0_1_cs.getBtnPattern().ToString("X4");
+            zone_2 = tagValue + "2" + this.lvl_0_2_cs.getBtnPattern().ToString("X4");
+            zone_3 = tagValue + "3" + this.lvl_0_3_cs.getBtnPattern().ToString("X4");
 
-            RemoteUnit d = _m.GetUnitByName(cmd);
+            RemoteUnit d = _m.GetUnitByName(hostname);
             if (d != null)
             {
-                hd = "{" + tagValue + "}" + "{" + d.hostName + "}" + "{" + d.mac.Replace(":", "") + "}";
+                dev_state = "{" + tagValue + "}" + "{" + d.hostName + "}" + "{" + d.mac.Replace(":", "") + "}";
             }
             else
             {
-                hd = "{" + tagValue + "}" + "{ }" + "{ }";
+                dev_state = "{" + tagValue + "}" + "{ }" + "{ }";
             }
 
-            Console.WriteLine(hd);
+            Console.WriteLine(dev_state);
 
 
-            _m.cmdQ.add2Q(_r, "DEVADD" + hd, 1, 70) ;
+            _m.cmdQ.add2Q(_r, "DEVADD" + dev_state, 1, 70) ;
             Thread.Sleep(40);
-            _m.cmdQ.add2Q(_r, "DEVZONE" + a0, 1, 70);
+            _m.cmdQ.add2Q(_r, "DEVZONE" + zone_0, 1, 70);
             Thread.Sleep(40);
-            _m.cmdQ.add2Q(_r, "DEVZONE" + a1, 1, 70);
+            _m.cmdQ.add2Q(_r, "DEVZONE" + zone_1, 1, 70);
             Thread.Sleep(40);
-            _m.cmdQ.add2Q(_r, "DEVZONE" + a2, 1, 70);
+            _m.cmdQ.add2Q(_r, "DEVZONE" + zone_2, 1, 70);
             Thread.Sleep(40);
-            _m.cmdQ.add2Q(_r, "DEVZONE" + a3, 1, 70);
+            _m.cmdQ.add2Q(_r, "DEVZONE" + zone_3, 1, 70);
             Thread.Sleep(40);
         }
 
@@ -173,12 +173,12 @@ namespace WpfApp3
 
         private void msgReceived(object s, EventArgs e)
         {
-            string test = System.Text.Encoding.UTF8.GetString(((GalnoTor.MessageEventArgs)e).Message);
+            string status = System.Text.Encoding.UTF8.GetString(((GalnoTor.MessageEventArgs)e).Message);
             this.Dispatcher.BeginInvoke((Action)(() =>
            {
-               if (test.Contains("ACKDEVZONE"))
+               if (status.Contains("ACKDEVZONE"))
                {
-                   updateZoneTable(test);
+                   updateZoneTable(status);
                }
 
            }));
@@ -212,12 +212,12 @@ namespace WpfApp3
             bool j;
             RemoteUnit d = new RemoteUnit();
             string[] split;
-            string SWminusAck, editor_id;
-            SWminusAck = reply.Substring(12);
+            string reply_data, editor_id;
+            reply_data = reply.Substring(12);
             editor_id = reply.Substring(10, 1);//editor number after "ACKDEVZONE"
 
 
-            split = SWminusAck.Split('}');
+            split = reply_data.Split('}');
 
             d = _m.GetUnitByName(split[0].Substring(1));
             var dev_is_RN9KAMP = _m.DU.checkUnitFlag(d, (ulong)MainWindow.device_flags.isRN9KAMP);
@@ -331,24 +331,24 @@ namespace WpfApp3
 
             UTF8Encoding encoding = new UTF8Encoding();
 
-            byte[] PERIODIC_PAYLOAD;
+            byte[] buffer;
             byte[] prefix = Encoding.ASCII.GetBytes("SetRule");
 
-            PERIODIC_PAYLOAD = new byte[264];
-            Array.Clear(PERIODIC_PAYLOAD, 0, PERIODIC_PAYLOAD.Length);
+            buffer = new byte[264];
+            Array.Clear(buffer, 0, buffer.Length);
 
 
-            Buffer.BlockCopy(prefix, 0, PERIODIC_PAYLOAD, ptr, prefix.Length);
+            Buffer.BlockCopy(prefix, 0, buffer, ptr, prefix.Length);
             ptr += prefix.Length;
-            PERIODIC_PAYLOAD[ptr++] = 0x04;//total rules
-            PERIODIC_PAYLOAD[ptr++] = 0x00;//low byte to total rules
-            PERIODIC_PAYLOAD[ptr++] = (byte)4; // confg index
-            for (int i = 0; i < ((16)); i++)
+            buffer[ptr++] = 0x04;//total rules
+            buffer[ptr++] = 0x00;//low byte to total rules
+            buffer[ptr++] = 4; // confg index
+            for (int i = 0; i < 16; i++)
             {
-                PERIODIC_PAYLOAD[ptr++] = 0xEF; //composition
+                buffer[ptr++] = 0xEF; //composition
             }
-            PERIODIC_PAYLOAD[ptr++] = 0x00;
-            PERIODIC_PAYLOAD[ptr++] = 0x02;//rc count
+            buffer[ptr++] = 0x00;
+            buffer[ptr++] = 0x02;//rc count
 
             byte[] d = Encoding.ASCII.GetBytes("RU-NMP44-9a5cae");
             byte[] d1 = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
@@ -356,23 +356,23 @@ namespace WpfApp3
             byte[] zoneH_1 = Encoding.ASCII.GetBytes("Bluetooth R");
             byte[] cmdH = { 0x00, 0x01 }; ;
             byte[] cmdH_1 = { 0x00, 0x02 };
-            Buffer.BlockCopy(d, 0, PERIODIC_PAYLOAD, ptr, d.Length);
+            Buffer.BlockCopy(d, 0, buffer, ptr, d.Length);
             ptr += 16 * 2;
-            Buffer.BlockCopy(d1, 0, PERIODIC_PAYLOAD, ptr, d1.Length);
-            ptr += 16 * 2;
-
-            Buffer.BlockCopy(cmdH, 0, PERIODIC_PAYLOAD, ptr, cmdH.Length);
-            ptr += 2;
-            Buffer.BlockCopy(zoneH, 0, PERIODIC_PAYLOAD, ptr, zoneH.Length);
-            ptr += 16 * 2;
-            Buffer.BlockCopy(d1, 0, PERIODIC_PAYLOAD, ptr, d1.Length);
+            Buffer.BlockCopy(d1, 0, buffer, ptr, d1.Length);
             ptr += 16 * 2;
 
-            Buffer.BlockCopy(cmdH_1, 0, PERIODIC_PAYLOAD, ptr, cmdH_1.Length);
+            Buffer.BlockCopy(cmdH, 0, buffer, ptr, cmdH.Length);
             ptr += 2;
-            Buffer.BlockCopy(zoneH_1, 0, PERIODIC_PAYLOAD, ptr, zoneH_1.Length);
+            Buffer.BlockCopy(zoneH, 0, buffer, ptr, zoneH.Length);
             ptr += 16 * 2;
-            _m.cmdQ.add2Q(_r, PERIODIC_PAYLOAD, 8, 70);
+            Buffer.BlockCopy(d1, 0, buffer, ptr, d1.Length);
+            ptr += 16 * 2;
+
+            Buffer.BlockCopy(cmdH_1, 0, buffer, ptr, cmdH_1.Length);
+            ptr += 2;
+            Buffer.BlockCopy(zoneH_1, 0, buffer, ptr, zoneH_1.Length);
+            ptr += 16 * 2;
+            _m.cmdQ.add2Q(_r, buffer, 8, 70);
 
         }
 
@@ -436,13 +436,13 @@ namespace WpfApp3
             Array.Copy(Encoding.ASCII.GetBytes(Z4_Name.Text), 0, v3, 2, (Z4_Name.Text.Length < 16) ? Z4_Name.Text.Length : 16);
             builder_rn_v2.add_cmd_frame(0x0502, v3);
 
-            byte[] PERIODIC_PAYLOAD = new byte[2 * 64];
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
+            byte[] buffer = new byte[2 * 64];
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
 
 
-            GalnoTor.mdnsListener Ls = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
-            Ls.Dispose();
+            GalnoTor.mdnsListener raw_listener = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
+            raw_listener.Dispose();
         }
 
 
@@ -466,11 +466,11 @@ namespace WpfApp3
             builder_rn_v2.add_cmd_frame(0x0501, v);
 
 
-            byte[] PERIODIC_PAYLOAD = new byte[builder_rn_v2._ptr];
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
-            GalnoTor.mdnsListener Ls = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
-            Ls.Dispose();
+            byte[] buffer = new byte[builder_rn_v2._ptr];
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
+            GalnoTor.mdnsListener raw_listener = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
+            raw_listener.Dispose();
 
 
         }
@@ -497,11 +497,11 @@ namespace WpfApp3
 
 
 
-            byte[] PERIODIC_PAYLOAD = new byte[builder_rn_v2._ptr];
-            Array.Copy(builder_rn_v2._raw_cmd, 0, PERIODIC_PAYLOAD, 0, builder_rn_v2._ptr);
-            GalnoTor.mdnsListener Ls = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
-            Ls.sendBytes(PERIODIC_PAYLOAD, this._r.ip, 18700);
-            Ls.Dispose();
+            byte[] buffer = new byte[builder_rn_v2._ptr];
+            Array.Copy(builder_rn_v2._raw_cmd, 0, buffer, 0, builder_rn_v2._ptr);
+            GalnoTor.mdnsListener raw_listener = new GalnoTor.mdnsListener(this._r.ip, 18700, false, "");
+            raw_listener.sendBytes(buffer, this._r.ip, 18700);
+            raw_listener.Dispose();
 
 
         }
