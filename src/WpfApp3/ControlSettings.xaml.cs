@@ -56,17 +56,17 @@ namespace WpfApp3
             {
                 if (_m.DU.checkUnitFlag(unit.Value, (ulong)Flags.pc_output2) || _m.DU.checkUnitFlag(unit.Value, (ulong)Flags.dante_audiobridge))
                 {
-                    RuleEditor_2.r_ComboBoxItem foo = new RuleEditor_2.r_ComboBoxItem();
-                    foo.Text = unit.Value.userSuppliedName;
-                    foo.Value = unit.Value.hostName;
-                    this.dev_0.Items.Add(foo);
-                    this.dev_1.Items.Add(foo);
-                    this.dev_2.Items.Add(foo);
-                    this.dev_3.Items.Add(foo);
-                    this.dev_4.Items.Add(foo);
-                    this.dev_5.Items.Add(foo);
-                    this.dev_6.Items.Add(foo);
-                    this.dev_7.Items.Add(foo);
+                    RuleEditor_2.r_ComboBoxItem unit_item = new RuleEditor_2.r_ComboBoxItem();
+                    unit_item.Text = unit.Value.userSuppliedName;
+                    unit_item.Value = unit.Value.hostName;
+                    this.dev_0.Items.Add(unit_item);
+                    this.dev_1.Items.Add(unit_item);
+                    this.dev_2.Items.Add(unit_item);
+                    this.dev_3.Items.Add(unit_item);
+                    this.dev_4.Items.Add(unit_item);
+                    this.dev_5.Items.Add(unit_item);
+                    this.dev_6.Items.Add(unit_item);
+                    this.dev_7.Items.Add(unit_item);
                 }
             }
 
