@@ -206,12 +206,12 @@ namespace WpfApp3
         private void HelpMe(object sender, RoutedEventArgs e)
         {
 
-			GarroTro.HelpForm test = Application.Current.Windows
+			GarroTro.HelpForm help_window = Application.Current.Windows
 		   .OfType<GarroTro.HelpForm>()
 		   .Where(w => w.Name.Equals("HelpMe"))
 		   .FirstOrDefault();
 
-			if (test == null)
+			if (help_window == null)
 			{
 
 				Console.WriteLine("openning help");
@@ -223,12 +223,12 @@ namespace WpfApp3
 			}
 			else
 			{
-				test.Activate();
-				test.ProcessHelpMenu("nmc1r-presets");
-				test.HelpTopic("nmc1r-presets");
+				help_window.Activate();
+				help_window.ProcessHelpMenu("nmc1r-presets");
+				help_window.HelpTopic("nmc1r-presets");
 
 				
-				test.WindowState = WindowState.Normal;
+				help_window.WindowState = WindowState.Normal;
 			}
 		}
         
