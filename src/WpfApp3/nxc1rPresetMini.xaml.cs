@@ -51,7 +51,7 @@ namespace WpfApp3
 
         }      
 
-        public void _update_proerty_pane(StackPanel pane)
+        public void _update_property_pane(StackPanel pane)
         {
             pane.Children.Clear();
             danteClr.Clear();
@@ -84,13 +84,13 @@ namespace WpfApp3
                 pane.Children.Add(_temp);
                 bts.Add(_temp);
             }
-            nxc1r_pre_rn_mixer _ttt;
+            nxc1r_pre_rn_mixer mixer;
             for (int _a = 0; _a < _pre_rn_mixers; _a++)
             {
-                _ttt = new nxc1r_pre_rn_mixer(_ae, _a);
-                _ttt.set_instance(_a);
-                pane.Children.Add(_ttt);
-                mixers.Add(_ttt);
+                mixer = new nxc1r_pre_rn_mixer(_ae, _a);
+                mixer.set_instance(_a);
+                pane.Children.Add(mixer);
+                mixers.Add(mixer);
             }
         }
 
