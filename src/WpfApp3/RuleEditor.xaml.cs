@@ -135,7 +135,7 @@ namespace WpfApp3
         // 02 - dante routing
         // 03 - clear dante
         // 04 - local elrivel
-        public void _update_rn_proerty_pane(StackPanel pane, RemoteUnit _t)
+        public void _update_rn_property_pane(StackPanel pane, RemoteUnit _t)
         {
             if (_t == null)
             {
@@ -266,7 +266,7 @@ namespace WpfApp3
             pre_select.setBtnPattern((uint)_pre_pattern);
             set_combo_box_ex(cbdest_dev, _pre_dest);
 
-            _update_rn_proerty_pane(pre_rn_cmd, _t);
+            _update_rn_property_pane(pre_rn_cmd, _t);
 
             if (_pre_data.Length > 0 &&
                 _pre_data.Substring(_pre_data.Length - 1) == ";")
@@ -420,7 +420,7 @@ namespace WpfApp3
             String _pre_src_dev = _m.DU.danteGetString(52, a);
             String _pre_dest_chan1 = _m.DU.danteGet16bitInt(84, a).ToString();
             String _pre_src_chan1 = _m.DU.danteGetString(86, a);
-            String _src_dev = _m.DU.danteGetString(118, a);
+            String _pre_src_dev2 = _m.DU.danteGetString(118, a);
             String _pre_dest_chan2 = _m.DU.danteGet16bitInt(150, a).ToString();
             String _pre_src_chan2 = _m.DU.danteGetString(152, a);
 
@@ -429,7 +429,7 @@ namespace WpfApp3
             set_combo_box_ex(cbdest_chan_id_1, _pre_dest_chan1);
             set_combo_box_ex(cbdest_chan_id_2, _pre_dest_chan2);
             set_combo_box_ex(cbsrc_dev_1, _pre_src_dev);
-            set_combo_box_ex(cbsrc_dev_2, _src_dev);
+            set_combo_box_ex(cbsrc_dev_2, _pre_src_dev2);
             set_combo_box_ex(cbsrc_chan_1, _pre_src_chan1);
             set_combo_box_ex(cbsrc_chan_2, _pre_src_chan2);
         }
@@ -541,16 +541,16 @@ namespace WpfApp3
             }
         }
 
-        private void set_src_chans(String hostname, ComboBox idx)
+        private void set_src_chans(String hostname, ComboBox chan_box)
         {
             RemoteUnit _t = _m.GetUnitByAssignedName(hostname);
-            idx.Items.Clear();
+            chan_box.Items.Clear();
             for (int i = 0; i < _t.inChans; i++)
             {
                 r_ComboBoxItem c = new r_ComboBoxItem();
                 c.Text = _t.inNames[i];
                 c.Value = _t.inNames[i];
-                idx.Items.Add(c);
+                chan_box.Items.Add(c);
             }
         }
         public int do_form_2_data_rn()
