@@ -45,25 +45,25 @@ namespace WpfApp3
             {
                 if (_m.DU.checkUnitFlag(entry.Value, RNAudioProperties.UNITFLAG_IS_DANTE))
                 {
-                    RuleEditor_2.r_ComboBoxItem i4 = new RuleEditor_2.r_ComboBoxItem();
-                    i4.Text = entry.Value.userSuppliedName;
-                    i4.Value = entry.Value.hostName;
+                    RuleEditor_2.r_ComboBoxItem unit_item = new RuleEditor_2.r_ComboBoxItem();
+                    unit_item.Text = entry.Value.userSuppliedName;
+                    unit_item.Value = entry.Value.hostName;
 
-                    cbsrc_dev_1.Items.Add(i4);
-                    cbsrc_dev_2.Items.Add(i4);
+                    cbsrc_dev_1.Items.Add(unit_item);
+                    cbsrc_dev_2.Items.Add(unit_item);
                 }
             }
             cbsrc_dev_1.SelectedIndex = 0;
             cbsrc_dev_2.SelectedIndex = 0;
 
-            for (int i5 = 1; i5 < 5; i5++)
+            for (int id = 1; id < 5; id++)
             {
-                RuleEditor_2.r_ComboBoxItem i6 = new RuleEditor_2.r_ComboBoxItem();
-                i6.Text = i5.ToString();
-                i6.Value = i5.ToString();
+                RuleEditor_2.r_ComboBoxItem chan_item = new RuleEditor_2.r_ComboBoxItem();
+                chan_item.Text = id.ToString();
+                chan_item.Value = id.ToString();
 
-                cbdest_chan_id_1.Items.Add(i6);
-                cbdest_chan_id_2.Items.Add(i6);
+                cbdest_chan_id_1.Items.Add(chan_item);
+                cbdest_chan_id_2.Items.Add(chan_item);
             }
         }
 
@@ -81,7 +81,7 @@ namespace WpfApp3
 
         }
 
-        private void set_src_chans(string hostname, ComboBox idx)
+        private void set_src_chans(string hostname, ComboBox chan_box)
         {
 
             if (String.IsNullOrEmpty(hostname))
@@ -92,23 +92,23 @@ namespace WpfApp3
 
             if (r_tmp == null) { return; }
 
-            idx.Items.Clear();
+            chan_box.Items.Clear();
             for (int i = 0; i < r_tmp.inChans; i++)
             {
                 if (!string.IsNullOrEmpty(r_tmp.inNames[i]))
                 {
-                    RuleEditor_2.r_ComboBoxItem i5 = new RuleEditor_2.r_ComboBoxItem();
-                    i5.Text = r_tmp.inNames[i];
-                    i5.Value = r_tmp.inNames[i];
-                    idx.Items.Add(i5);
+                    RuleEditor_2.r_ComboBoxItem chan_item = new RuleEditor_2.r_ComboBoxItem();
+                    chan_item.Text = r_tmp.inNames[i];
+                    chan_item.Value = r_tmp.inNames[i];
+                    chan_box.Items.Add(chan_item);
                 }
             }
         }
 
         public void _preset_init_fields(action_edit ai)
         {
-            ushort src_chan_id = (ushort)_m.DU.danteGet16bitInt(84, ai.raw_data);
-            ushort src_chan_id_2 = (ushort)_m.DU.danteGet16bitInt(150, ai.raw_data);
+            ushort dest_chan_id = (ushort)_m.DU.danteGet16bitInt(84, ai.raw_data);
+            ushort dest_chan_id_2 = (ushort)_m.DU.danteGet16bitInt(150, ai.raw_data);
 
             ushort dat = (ushort)_m.DU.danteGet16bitInt(184, ai.raw_data);
             ushort dat2 = (ushort)_m.DU.danteGet16bitInt(186, ai.raw_data);
@@ -118,8 +118,8 @@ namespace WpfApp3
             string src_dev2 = _m.DU.danteGetString(118, _ai.raw_data);
             string src_chan2 = _m.DU.danteGetString(152, _ai.raw_data);
 
-            _m.set_combo_box(cbdest_chan_id_1, src_chan_id.ToString());
-            _m.set_combo_box(cbdest_chan_id_2, src_chan_id_2.ToString());
+            _m.set_combo_box(cbdest_chan_id_1, dest_chan_id.ToString());
+            _m.set_combo_box(cbdest_chan_id_2, dest_chan_id_2.ToString());
             _m.set_combo_box(cbsrc_dev_1, src_dev);
             _m.set_combo_box(cbsrc_dev_2, src_dev2);
             _m.set_combo_box(cbsrc_chan_1, src_chan);
@@ -136,15 +136,15 @@ namespace WpfApp3
             _m.DU.danteSetBlock(52, _ai.raw_data, 0, 32);
             if (cbsrc_dev_1.SelectedItem != null)
             {
-                string source_device_3 = (cbsrc_dev_1.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString();
-                byte[] sd_buffer3 = Encoding.ASCII.GetBytes(source_device_3);
-                System.Buffer.BlockCopy(sd_buffer3, 0, _ai.raw_data, 52, (sd_buffer3.Length > 32 ? 32 : sd_buffer3.Length));
+                string source_device = (cbsrc_dev_1.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString();
+                byte[] sd_buffer = Encoding.ASCII.GetBytes(source_device);
+                System.Buffer.BlockCopy(sd_buffer, 0, _ai.raw_data, 52, (sd_buffer.Length > 32 ? 32 : sd_buffer.Length));
             }
             //grab and set src_port1 id = 52 + 32 = 84
             if (cbdest_chan_id_1.SelectedItem != null)
             {
-                int src_port_id = Convert.ToInt16((cbdest_chan_id_1.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value);
-                _m.DU.danteSet16bitInt(84, _ai.raw_data, (ushort)src_port_id);        //channel id, to
+                int dest_chan_id = Convert.ToInt16((cbdest_chan_id_1.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value);
+                _m.DU.danteSet16bitInt(84, _ai.raw_data, (ushort)dest_chan_id);        //channel id, to
             }
             //86-117 src_chan1 //chan and device can be both 32 bytes
             _m.DU.danteSetBlock(86, _ai.raw_data, 0, 32);
@@ -156,13 +156,13 @@ namespace WpfApp3
             _m.DU.danteSetBlock(118, _ai.raw_data, 0, 32);
             if (cbsrc_dev_2.SelectedItem != null)
             {
-                byte[] sd_buffer3 = Encoding.ASCII.GetBytes((cbsrc_dev_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString());
-                System.Buffer.BlockCopy(sd_buffer3, 0, _ai.raw_data, 118, (sd_buffer3.Length > 32 ? 32 : sd_buffer3.Length));
+                byte[] sd_buffer = Encoding.ASCII.GetBytes((cbsrc_dev_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value.ToString());
+                System.Buffer.BlockCopy(sd_buffer, 0, _ai.raw_data, 118, (sd_buffer.Length > 32 ? 32 : sd_buffer.Length));
             }
             if (cbdest_chan_id_2.SelectedItem != null)
             {
-                int src_port_id = Convert.ToInt16((cbdest_chan_id_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value);
-                _m.DU.danteSet16bitInt(150, _ai.raw_data, (ushort)src_port_id);        //channel id, to
+                int dest_chan_id = Convert.ToInt16((cbdest_chan_id_2.SelectedItem as RuleEditor_2.r_ComboBoxItem).Value);
+                _m.DU.danteSet16bitInt(150, _ai.raw_data, (ushort)dest_chan_id);        //channel id, to
             }
             _m.DU.danteSetBlock(152, _ai.raw_data, 0, 32);
             if (cbsrc_chan_2.SelectedItem != null)
