@@ -52,10 +52,10 @@ namespace WpfApp3
         }
         public void process_cmds(List<byte[]> c)
         {
-            byte[] ConMode = new byte[] { 90, 79, 78, 69 }; // ZONE control
+            byte[] zone_cmd = new byte[] { 90, 79, 78, 69 }; // ZONE control
             foreach (byte[] _b in c)
             {
-                if (_mw.byteCompare(ConMode, _b, 4))
+                if (_mw.byteCompare(zone_cmd, _b, 4))
                 {
                     if (_b[4] == '0')
                     {
