@@ -10,7 +10,7 @@ namespace WpfApp3
   using Microsoft.Web.WebView2.Wpf;
 
   /// <summary>
-  /// Interaction logic for action_item.xaml
+  /// Interaction logic for action_edit.xaml
   /// </summary>
 
   public partial class action_edit : UserControl
@@ -44,10 +44,10 @@ namespace WpfApp3
       {
         Thread.Sleep(550);
         refresh(); // make sure we are current 
-        RuleEditor_2 PPwindow = new RuleEditor_2(this, _pree);
-        PPwindow.Closed += (s, ev) => edit_action_item_close_no_save(null, null);
+        RuleEditor_2 editor = new RuleEditor_2(this, _pree);
+        editor.Closed += (s, ev) => edit_action_item_close_no_save(null, null);
 
-        PPwindow.Show();
+        editor.Show();
         rule_descr_holder.Visibility = Visibility.Collapsed;
         rule_edit_holder.Visibility = Visibility.Visible;
 
