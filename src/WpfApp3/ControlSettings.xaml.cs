@@ -1160,29 +1160,29 @@ namespace WpfApp3
             buffer[x++] = 0;
             buffer[x++] = 2; // 2 action sets
 
-            byte[] hostname_0 = Encoding.ASCII.GetBytes("RU-NMP44-9a5cae");
-            byte[] hostname_0_name = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
-            byte[] hostname_1_name = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
-            byte[] hostname_1 = Encoding.ASCII.GetBytes("Bluetooth L");
-            byte[] hostname_2 = Encoding.ASCII.GetBytes("Bluetooth R");
+            byte[] rule_host = Encoding.ASCII.GetBytes("RU-NMP44-9a5cae");
+            byte[] device_0 = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
+            byte[] device_1 = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
+            byte[] chan_label_0 = Encoding.ASCII.GetBytes("Bluetooth L");
+            byte[] chan_label_1 = Encoding.ASCII.GetBytes("Bluetooth R");
 
             byte[] btn_0 = { 0, 1 };
             byte[] btn_1 = { 0, 2 };
 
-            Buffer.BlockCopy(hostname_0, 0, buffer, x, hostname_0.Length);
+            Buffer.BlockCopy(rule_host, 0, buffer, x, rule_host.Length);
             x += 32;
-            Buffer.BlockCopy(hostname_0_name, 0, buffer, x, hostname_0_name.Length);
+            Buffer.BlockCopy(device_0, 0, buffer, x, device_0.Length);
             x += 32;
             Buffer.BlockCopy(btn_0, 0, buffer, x, btn_0.Length);
             x += 2;
-            Buffer.BlockCopy(hostname_1, 0, buffer, x, hostname_1.Length);
+            Buffer.BlockCopy(chan_label_0, 0, buffer, x, chan_label_0.Length);
             x += 32;
-            Buffer.BlockCopy(hostname_1_name, 0, buffer, x, hostname_1_name.Length);
+            Buffer.BlockCopy(device_1, 0, buffer, x, device_1.Length);
             x += 32;
             Buffer.BlockCopy(btn_1, 0, buffer, x, btn_1.Length);
             x += 2;
 
-            Buffer.BlockCopy(hostname_2, 0, buffer, x, hostname_2.Length);
+            Buffer.BlockCopy(chan_label_1, 0, buffer, x, chan_label_1.Length);
             x += 32;
             _m.cmdQ.add2Q(_r, buffer, 8, 70, null);
         }
