@@ -92,22 +92,22 @@ namespace WpfApp3
         public string form_2_data()
         {
             string payload = "";
-            string Gz = "";
+            string gain = "";
 
             foreach (var btn in GainOpts.Children.OfType<Button>())
             {
                 if (btn.Style == FindResource("ButtonStyle4_nc") as Style)
                 {
-                    Gz = btn.Tag.ToString();
+                    gain = btn.Tag.ToString();
                     break;
                 }
             }
 
             if (ruleEN.state)
             {
-                if (!String.IsNullOrEmpty(Gz))
+                if (!String.IsNullOrEmpty(gain))
                 {
-                    payload += "SG" + _instance + Gz + ";";
+                    payload += "SG" + _instance + gain + ";";
                 }
                 payload += "SP" + _instance + (PH.state ? "1" : "0") + ";";
             }

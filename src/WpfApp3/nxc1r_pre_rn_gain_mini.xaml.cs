@@ -110,7 +110,6 @@ namespace WpfApp3
         {
             var p = (sender as ToggleSwitch);
             p.state = !p.state;
-            bool state = (sender as ToggleSwitch).state;
 
 
         }
