@@ -69,7 +69,7 @@ namespace WpfApp3
             {
                 ControlActionMain dev = new ControlActionMain(
                     (UInt16)i,_r, this);
-                dev.preset_name.Content = "Action " + i.ToString();
+                dev.action_name.Content = "Action " + i.ToString();
                 action_holder.Children.Add(dev);
             }
         }
