@@ -557,14 +557,14 @@ namespace WpfApp3
 
         private void HelpMe(object sender, RoutedEventArgs e)
         {
-            string itl = "Controls";
+            string topic = "Controls";
             switch (_r.model)
             {
                 case "D-NMC1":
-                    itl = "D-NMC1";
+                    topic = "D-NMC1";
                     break;
                 case "D-NLC1":
-                    itl = "D-NLC1";
+                    topic = "D-NLC1";
                     break;
 
             }
@@ -576,14 +576,14 @@ namespace WpfApp3
             ).FirstOrDefault();
             if (w == null)
             {
-                var help = new GarroTro.HelpForm(_m, itl);
+                var help = new GarroTro.HelpForm(_m, topic);
                 help.Show();
             }
             else
             {
                 w.Activate();
-                w.ProcessHelpMenu(itl);
-                w.HelpTopic(itl);
+                w.ProcessHelpMenu(topic);
+                w.HelpTopic(topic);
                 w.WindowState = WindowState.Normal;
             }
         }
