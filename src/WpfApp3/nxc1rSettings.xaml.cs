@@ -69,16 +69,16 @@ namespace WpfApp3
       timeoutLED.txt.Text = _r.prop_data[2].ToString();
       timeoutMenu.txt.Text = _r.prop_data[3].ToString();
 
-      byte [] bms = new byte[2];
-      bms[1] = _r.prop_data[8];
-      bms[0] = _r.prop_data[7];
+      byte [] port_bytes = new byte[2];
+      port_bytes[1] = _r.prop_data[8];
+      port_bytes[0] = _r.prop_data[7];
 
-      evtPort.txt.Text = BitConverter.ToUInt16(bms, 0).ToString();
+      evtPort.txt.Text = BitConverter.ToUInt16(port_bytes, 0).ToString();
 
-      bms[1] = _r.prop_data[10];
-      bms[0] = _r.prop_data[9];
+      port_bytes[1] = _r.prop_data[10];
+      port_bytes[0] = _r.prop_data[9];
 
-      cmdPort.txt.Text = BitConverter.ToUInt16(bms, 0).ToString();
+      cmdPort.txt.Text = BitConverter.ToUInt16(port_bytes, 0).ToString();
 
       }));
 
