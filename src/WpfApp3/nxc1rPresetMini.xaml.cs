@@ -38,21 +38,20 @@ namespace WpfApp3
         public nxc1rPresetMini(RemoteUnit r, RemoteUnit c, action_edit ae, nxc1rPresetEditor pree )
         {
             InitializeComponent();
-            MainWindow _mm = (from window in Application.Current.Windows.OfType<MainWindow>() select window).FirstOrDefault();
-            _m = _mm;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _r = r;
             _c = c;
             _ae = ae;
             _pree = pree;
             unitName.Text = _r.userSuppliedName;
             ruleName.Text = ae.get_rule_type_string();
-            if (_m.DU.checkUnitFlag(_r, 1ul)) { _pre_dante_clear = 1; _pre_dante_set = 1; }
+            if (_m.DU.checkUnitFlag(_r, RNAudioProperties.UNITFLAG_IS_DANTE)) { _pre_dante_clear = 1; _pre_dante_set = 1; }
             if (_r.model == "RU-NMP44") { _pre_rn_mixers = 6; _pre_rn_levels = 1; }
             if (_r.model == "D-BTN44" || _r.model == "D-BTN21") { _pre_rn_bt = 1; }
 
         }      
 
-        public void _update_proerty_pane(StackPanel pane)
+        public void _update_property_pane(StackPanel pane)
         {
             pane.Children.Clear();
             danteClr.Clear();
@@ -85,20 +84,20 @@ namespace WpfApp3
                 pane.Children.Add(_temp);
                 bts.Add(_temp);
             }
-            nxc1r_pre_rn_mixer _ttt;
+            nxc1r_pre_rn_mixer mixer;
             for (int _a = 0; _a < _pre_rn_mixers; _a++)
             {
-                _ttt = new nxc1r_pre_rn_mixer(_ae, _a);
-                _ttt.set_instance(_a);
-                pane.Children.Add(_ttt);
-                mixers.Add(_ttt);
+                mixer = new nxc1r_pre_rn_mixer(_ae, _a);
+                mixer.set_instance(_a);
+                pane.Children.Add(mixer);
+                mixers.Add(mixer);
             }
         }
 
         public void form_2_data()
         {
             _m.DU.danteSetString(0x14, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(this._r.hostName));
-            _m.DU.danteSet16bitInt(0x12, _ae.raw_data, (UInt16)1);
+            _m.DU.danteSet16bitInt(0x12, _ae.raw_data, 1);
             _m.DU.danteSet16bitInt(0x34, _ae.raw_data, (UInt16)rn_recs);
             _m.DU.danteSetString(0x36, _ae.raw_data, System.Text.Encoding.ASCII.GetBytes(res));
         }

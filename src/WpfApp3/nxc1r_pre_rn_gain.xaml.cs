@@ -22,8 +22,7 @@ namespace WpfApp3
         {
             _ai = ai;
             _instance = instance;
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             InitializeComponent();
             ruleEN.state = false;
@@ -52,7 +51,7 @@ namespace WpfApp3
             {
                 if (_ai.raw_data[54 + i] != 0x3B)
                 {
-                    rule_cmd[j] = (byte)_ai.raw_data[54 + i];
+                    rule_cmd[j] = _ai.raw_data[54 + i];
                     j++;
                 }
                 else
@@ -68,8 +67,8 @@ namespace WpfApp3
 
         public void process_cmds(List<byte[]> c)
         {
-            byte[] sgain = new byte[2] { (byte)83, (byte)71 };
-            byte[] sphan = new byte[2] { (byte)83, (byte)80 };
+            byte[] sgain = new byte[2] { 83, 71 };
+            byte[] sphan = new byte[2] { 83, 80 };
 
             foreach (byte[] cmd in c)
             {
@@ -93,22 +92,22 @@ namespace WpfApp3
         public string form_2_data()
         {
             string payload = "";
-            string Gz = "";
+            string gain = "";
 
             foreach (var btn in GainOpts.Children.OfType<Button>())
             {
                 if (btn.Style == FindResource("ButtonStyle4_nc") as Style)
                 {
-                    Gz = btn.Tag.ToString();
+                    gain = btn.Tag.ToString();
                     break;
                 }
             }
 
             if (ruleEN.state)
             {
-                if (!String.IsNullOrEmpty(Gz))
+                if (!String.IsNullOrEmpty(gain))
                 {
-                    payload += "SG" + _instance + Gz + ";";
+                    payload += "SG" + _instance + gain + ";";
                 }
                 payload += "SP" + _instance + (PH.state ? "1" : "0") + ";";
             }

@@ -21,8 +21,7 @@ namespace WpfApp3
         {
             _ai = ai;
             _instance = instance;
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             InitializeComponent();
             ruleEN.state = false;
             set_instance(instance);
@@ -111,7 +110,6 @@ namespace WpfApp3
         {
             var p = (sender as ToggleSwitch);
             p.state = !p.state;
-            bool state = (sender as ToggleSwitch).state;
 
 
         }

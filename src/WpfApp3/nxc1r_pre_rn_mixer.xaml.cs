@@ -19,8 +19,7 @@ namespace WpfApp3
         private List<ComboBox> _inp_levels = new List<ComboBox>();
         public nxc1r_pre_rn_mixer(action_edit ai, int instance)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = mw;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _ai = ai;
             _instance = instance;
 
@@ -43,7 +42,7 @@ namespace WpfApp3
             {
                 if (_ai.raw_data[54 + i] != 0x3B)
                 {
-                    rule_cmd[j] = (byte)_ai.raw_data[54 + i];
+                    rule_cmd[j] = _ai.raw_data[54 + i];
                     j++;
                 }
                 else
@@ -59,7 +58,7 @@ namespace WpfApp3
 
         public void process_cmds(List<byte[]> c)
         {
-            byte[] level = new byte[3] { (byte)83, (byte)77, (byte)76 };
+            byte[] level = new byte[3] { 83, 77, 76 };
 
             foreach (byte[] cmd in c)
             {

@@ -18,8 +18,7 @@ namespace WpfApp3
 
         public nxc1r_pre_rn_nmc1r(action_edit ai)
         {
-            MainWindow mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _mw = mw;
+            _mw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _ai = ai;
             InitializeComponent();
             cmd_2_array();
@@ -53,10 +52,10 @@ namespace WpfApp3
         }
         public void process_cmds(List<byte[]> c)
         {
-            byte[] ConMode = new byte[] { 90, 79, 78, 69 }; // ZONE control
+            byte[] zone_cmd = new byte[] { 90, 79, 78, 69 }; // ZONE control
             foreach (byte[] _b in c)
             {
-                if (_mw.byteCompare(ConMode, _b, 4))
+                if (_mw.byteCompare(zone_cmd, _b, 4))
                 {
                     if (_b[4] == '0')
                     {
@@ -103,7 +102,7 @@ namespace WpfApp3
 
             if (nmc1rInitZone4.IsChecked == true)
             {
-                cmdByteRaw[4] = 3 + (byte)'0';
+                cmdByteRaw[4] = (byte)'3';
                 ret += System.Text.Encoding.ASCII.GetString(cmdByteRaw) + ";";
             }
             _mw.DU.danteSet16bitInt(52, _ai.raw_data, 1);

@@ -25,8 +25,7 @@ namespace WpfApp3
         public ControlActions(RemoteUnit r)
         {
             InitializeComponent();
-            MainWindow _m_ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = _m_;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             _r = r;
             _r.msgReceived += msgReceived;
             Load_actions();
@@ -70,7 +69,7 @@ namespace WpfApp3
             {
                 ControlActionMain dev = new ControlActionMain(
                     (UInt16)i,_r, this);
-                dev.preset_name.Content = "Action " + i.ToString();
+                dev.action_name.Content = "Action " + i.ToString();
                 action_holder.Children.Add(dev);
             }
         }

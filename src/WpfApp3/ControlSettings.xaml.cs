@@ -56,17 +56,17 @@ namespace WpfApp3
             {
                 if (_m.DU.checkUnitFlag(unit.Value, (ulong)Flags.pc_output2) || _m.DU.checkUnitFlag(unit.Value, (ulong)Flags.dante_audiobridge))
                 {
-                    RuleEditor_2.r_ComboBoxItem foo = new RuleEditor_2.r_ComboBoxItem();
-                    foo.Text = unit.Value.userSuppliedName;
-                    foo.Value = unit.Value.hostName;
-                    this.dev_0.Items.Add(foo);
-                    this.dev_1.Items.Add(foo);
-                    this.dev_2.Items.Add(foo);
-                    this.dev_3.Items.Add(foo);
-                    this.dev_4.Items.Add(foo);
-                    this.dev_5.Items.Add(foo);
-                    this.dev_6.Items.Add(foo);
-                    this.dev_7.Items.Add(foo);
+                    RuleEditor_2.r_ComboBoxItem unit_item = new RuleEditor_2.r_ComboBoxItem();
+                    unit_item.Text = unit.Value.userSuppliedName;
+                    unit_item.Value = unit.Value.hostName;
+                    this.dev_0.Items.Add(unit_item);
+                    this.dev_1.Items.Add(unit_item);
+                    this.dev_2.Items.Add(unit_item);
+                    this.dev_3.Items.Add(unit_item);
+                    this.dev_4.Items.Add(unit_item);
+                    this.dev_5.Items.Add(unit_item);
+                    this.dev_6.Items.Add(unit_item);
+                    this.dev_7.Items.Add(unit_item);
                 }
             }
 
@@ -375,7 +375,7 @@ namespace WpfApp3
             {
                 switch (e.V2_Command)
                 {
-                    case 0x8501:
+                    case (ushort)rn_v2_cmd_type.cmd_get_device_amp_zones:
                         Byte zone = e.Message[0];
                         reset_zone_toggles();
                         set_zone_toggle(zone);
@@ -1160,29 +1160,29 @@ namespace WpfApp3
             buffer[x++] = 0;
             buffer[x++] = 2; // 2 action sets
 
-            byte[] hostname_0 = Encoding.ASCII.GetBytes("RU-NMP44-9a5cae");
-            byte[] hostname_0_name = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
-            byte[] hostname_1_name = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
-            byte[] hostname_1 = Encoding.ASCII.GetBytes("Bluetooth L");
-            byte[] hostname_2 = Encoding.ASCII.GetBytes("Bluetooth R");
+            byte[] rule_host = Encoding.ASCII.GetBytes("RU-NMP44-9a5cae");
+            byte[] device_0 = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
+            byte[] device_1 = Encoding.ASCII.GetBytes("DD-BTN44-99c392");
+            byte[] chan_label_0 = Encoding.ASCII.GetBytes("Bluetooth L");
+            byte[] chan_label_1 = Encoding.ASCII.GetBytes("Bluetooth R");
 
             byte[] btn_0 = { 0, 1 };
             byte[] btn_1 = { 0, 2 };
 
-            Buffer.BlockCopy(hostname_0, 0, buffer, x, hostname_0.Length);
+            Buffer.BlockCopy(rule_host, 0, buffer, x, rule_host.Length);
             x += 32;
-            Buffer.BlockCopy(hostname_0_name, 0, buffer, x, hostname_0_name.Length);
+            Buffer.BlockCopy(device_0, 0, buffer, x, device_0.Length);
             x += 32;
             Buffer.BlockCopy(btn_0, 0, buffer, x, btn_0.Length);
             x += 2;
-            Buffer.BlockCopy(hostname_1, 0, buffer, x, hostname_1.Length);
+            Buffer.BlockCopy(chan_label_0, 0, buffer, x, chan_label_0.Length);
             x += 32;
-            Buffer.BlockCopy(hostname_1_name, 0, buffer, x, hostname_1_name.Length);
+            Buffer.BlockCopy(device_1, 0, buffer, x, device_1.Length);
             x += 32;
             Buffer.BlockCopy(btn_1, 0, buffer, x, btn_1.Length);
             x += 2;
 
-            Buffer.BlockCopy(hostname_2, 0, buffer, x, hostname_2.Length);
+            Buffer.BlockCopy(chan_label_1, 0, buffer, x, chan_label_1.Length);
             x += 32;
             _m.cmdQ.add2Q(_r, buffer, 8, 70, null);
         }
