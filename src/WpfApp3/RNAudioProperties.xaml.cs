@@ -449,29 +449,29 @@ namespace WpfApp3 {
             propertydefs p = prop_v2_id_to_control("default", 0xFFFF, 0);
             create_control(p);
             
-            byte[] blarp = Encoding.ASCII.GetBytes((_r.hostName == null ? "" : _r.hostName));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            byte[] value = Encoding.ASCII.GetBytes((_r.hostName == null ? "" : _r.hostName));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFE, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.userSuppliedName == null ? "" : _r.userSuppliedName));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.userSuppliedName == null ? "" : _r.userSuppliedName));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFD, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.model == null ? "" : _r.model));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.model == null ? "" : _r.model));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFC, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.version == null ? "" : _r.version));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.version == null ? "" : _r.version));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFB, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.ip == null ? "" : _r.ip));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.ip == null ? "" : _r.ip));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
 
 
 
@@ -480,32 +480,32 @@ namespace WpfApp3 {
             {
                 p = prop_v2_id_to_control("default", 0xFFFA, 0);
                 create_control(p);
-                byte[] blarp2 = Encoding.ASCII.GetBytes((_r.dantemodel == null ? "" : _r.dantemodel));
-                p.len = blarp2.Length;
-                p.load_data_v2(blarp2, 0);
+                byte[] danteModel = Encoding.ASCII.GetBytes((_r.dantemodel == null ? "" : _r.dantemodel));
+                p.len = danteModel.Length;
+                p.load_data_v2(danteModel, 0);
                 p = prop_v2_id_to_control("default", 0xFFF9, 0);
                 create_control(p);
-                byte[] blarp3 = Encoding.ASCII.GetBytes((_r.dantefw == null ? "" : _r.dantefw));
-                p.len = blarp3.Length;
-                p.load_data_v2(blarp3, 0);
+                byte[] danteFirmware = Encoding.ASCII.GetBytes((_r.dantefw == null ? "" : _r.dantefw));
+                p.len = danteFirmware.Length;
+                p.load_data_v2(danteFirmware, 0);
                 p = prop_v2_id_to_control("default", 0xFFF8, 0);
                 create_control(p);
-                byte[] blarp4 = Encoding.ASCII.GetBytes((_r.dantehw == null ? "" : _r.dantehw));
-                p.len = blarp4.Length;
-                p.load_data_v2(blarp4, 0);
+                byte[] danteHardware = Encoding.ASCII.GetBytes((_r.dantehw == null ? "" : _r.dantehw));
+                p.len = danteHardware.Length;
+                p.load_data_v2(danteHardware, 0);
                 p = prop_v2_id_to_control("default", 0xFFF7, 0);
                 create_control(p);
-                byte[] blarp7 = Encoding.ASCII.GetBytes((_r.danteboot == null ? "" : _r.danteboot));
-                p.len = blarp7.Length;
-                p.load_data_v2(blarp7, 0);
+                byte[] danteBoot = Encoding.ASCII.GetBytes((_r.danteboot == null ? "" : _r.danteboot));
+                p.len = danteBoot.Length;
+                p.load_data_v2(danteBoot, 0);
 
             }
 
             p = prop_v2_id_to_control("default", 0xFFF6, 0);
             create_control(p);
-            byte[] blarp6 = Encoding.ASCII.GetBytes((_r.mac == null ? "" : _r.mac));
-            p.len = blarp6.Length;
-            p.load_data_v2(blarp6, 0);
+            byte[] mac = Encoding.ASCII.GetBytes((_r.mac == null ? "" : _r.mac));
+            p.len = mac.Length;
+            p.load_data_v2(mac, 0);
 
 
 
@@ -747,10 +747,10 @@ namespace WpfApp3 {
 
             rn_v2_packet_builder b = new rn_v2_packet_builder();
             b.build_header();
-            byte[] blarp = new byte[2];
+            byte[] noData = new byte[2];
             foreach (UInt16 _cmd in _cmds_1)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
 
             byte[] payload2 = new byte[b._ptr];
@@ -760,7 +760,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_2)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload3 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload3, 0, b._ptr);
@@ -769,7 +769,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_3)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload4 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload4, 0, b._ptr);
@@ -778,7 +778,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_4)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload5 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload5, 0, b._ptr);
@@ -788,9 +788,9 @@ namespace WpfApp3 {
         {
             rn_v2_packet_builder b = new rn_v2_packet_builder();
             b.build_header();
-            byte[] blarp = new byte[2];
+            byte[] noData = new byte[2];
 
-            b.add_cmd_frame(_cmd_param, blarp);
+            b.add_cmd_frame(_cmd_param, noData);
             
             byte[] payload2 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload2, 0, b._ptr);
@@ -1531,10 +1531,6 @@ namespace WpfApp3 {
                     BT_Play.Visibility = Visibility.Visible;
                 }
 
-                string blah1 = _r.bt_led_dim_val.ToString(); if (string.IsNullOrEmpty(blah1)) { }
-                string blah2 = _r.bt_led_dim_timeout.ToString(); if (string.IsNullOrEmpty(blah2)) { }
-                string blah3 = _r.bt_pair_timeout.ToString(); if (string.IsNullOrEmpty(blah3)) { }
-                string blah4 = _r.bt_device_name; if (string.IsNullOrEmpty(blah4)) { }
             }));
         }
 
@@ -1679,7 +1675,7 @@ namespace WpfApp3 {
             _cmds_2.Clear();
             _cmds_3.Clear();
             _cmds_4.Clear();
-            byte[] blarp = new byte[4] { 0x51, 0x44, 0x53, 0xFF };
+            byte[] statusQuery = new byte[4] { 0x51, 0x44, 0x53, 0xFF };
             if (_r.model == "D-BTN44" )
             {
                 Button Exit = new Button();
@@ -1713,7 +1709,7 @@ namespace WpfApp3 {
 
 
                 //normal v1 calls
-                _m.cmdQ.add2Q(_r, blarp, 8, 70, null);
+                _m.cmdQ.add2Q(_r, statusQuery, 8, 70, null);
                 _m.cmdQ.add2Q(_r, "QC", 8, 70, null);
                 _m.cmdQ.add2Q(_r, "QL", 8, 70, null);
                 if (_r.model == "DD-RN31" ||
@@ -1737,8 +1733,8 @@ namespace WpfApp3 {
                 if (_r.model == "D-BTN21" ||
                     _r.model == "EU-BTN21")
                 {
-                    byte[] blarp2 = new byte[3] { 0x53, 0x42, 0x01 };
-                    _m.cmdQ.add2Q(_r, blarp2, 8, 0, null);
+                    byte[] btStatusQuery = new byte[3] { 0x53, 0x42, 0x01 };
+                    _m.cmdQ.add2Q(_r, btStatusQuery, 8, 0, null);
                 }
                 _m.cmdQ.add2Q(_r, "GetVar(blVersion)", 8, 70, null);
             }
@@ -1866,15 +1862,15 @@ namespace WpfApp3 {
         private void clk_bt(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x43; buffer1[1] = 0x4D; buffer1[2] = 0x01; buffer1[3] = Convert.ToByte(blah,16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x43; buffer1[1] = 0x4D; buffer1[2] = 0x01; buffer1[3] = Convert.ToByte(tag,16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 470, null);
         }
         private void clk_bt_con(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x43; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x43; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_get_all_info(object sender, RoutedEventArgs e)
@@ -1888,22 +1884,22 @@ namespace WpfApp3 {
         private void clk_bt_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x53; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(blah,16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x53; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(tag,16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_music_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x53; buffer1[1] = 0x4D; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x53; buffer1[1] = 0x4D; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_mem_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x52; buffer1[1] = 0x44; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x52; buffer1[1] = 0x44; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_bt_name(object sender, RoutedEventArgs e)
@@ -1923,7 +1919,6 @@ namespace WpfApp3 {
         private void handleLinkBack(object sender, RoutedEventArgs e)
         {
             ToggleSwitch s = sender as ToggleSwitch;
-            bool blah = s.state;
             s.state = !s.state;
             if (s.state)
             {
@@ -1939,7 +1934,6 @@ namespace WpfApp3 {
         private void handlePairMode(object sender, RoutedEventArgs e)
         {
             ToggleSwitch s = sender as ToggleSwitch;
-            bool blah = s.state;
             s.state = !s.state;
             if (s.state)
             {
