@@ -670,8 +670,6 @@ namespace WpfApp3 {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     //set a flag so we know to ignore this stuff
-                    string dbg_fwver = _r.nak_v2.ToString();
-                    string dbg_model = _r.model;
                     fireEvent = false;
                     if ((ex as rn_v1_var_EventArgs).Var_Name == "playPosition")
                     {
@@ -1103,20 +1101,20 @@ namespace WpfApp3 {
         public void createInfoLabelFilterSpec_v2(propertydefs _prop)
         {
 
-            txtSaveWidgetipFilterSpec comboBx = new txtSaveWidgetipFilterSpec(_r);
-            _prop._widget = comboBx;
-            comboBx.Name = "PROP_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(); //this is just so that we can find it if needed
-            comboBx.txt_1.Tag = "VAL_" + _prop.prop_id.ToString();
+            txtSaveWidgetipFilterSpec filterWidget = new txtSaveWidgetipFilterSpec(_r);
+            _prop._widget = filterWidget;
+            filterWidget.Name = "PROP_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(); //this is just so that we can find it if needed
+            filterWidget.txt_1.Tag = "VAL_" + _prop.prop_id.ToString();
 
-            comboBx.saveMe.Click += (s, e) =>
+            filterWidget.saveMe.Click += (s, e) =>
             {
                 _prop._ver = 2;
 
                 float t1, t2, t3;
-                if (!float.TryParse(comboBx.txt_2.Text, out t1) || !float.TryParse(comboBx.txt_3.Text, out t2) || !float.TryParse(comboBx.txt_4.Text, out t3)) return;
+                if (!float.TryParse(filterWidget.txt_2.Text, out t1) || !float.TryParse(filterWidget.txt_3.Text, out t2) || !float.TryParse(filterWidget.txt_4.Text, out t3)) return;
 
                 _prop._data[0] = (byte)_prop.instance;
-                _prop._data[1] = (byte)(comboBx._filter_name.SelectedIndex + 1);
+                _prop._data[1] = (byte)(filterWidget._filter_name.SelectedIndex + 1);
                 _r._m.DU.danteSetFloat(2, _prop._data, t1);
                 _r._m.DU.danteSetFloat(6, _prop._data, t2);
                 _r._m.DU.danteSetFloat(10, _prop._data, t3);
@@ -1124,8 +1122,8 @@ namespace WpfApp3 {
                 _prop.send_command_v2(_r);
 
             };
-            infoLabel l1 = new infoLabel("CTL_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(), _prop.label, comboBx, "gg");
-            l1.dat = comboBx;
+            infoLabel l1 = new infoLabel("CTL_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(), _prop.label, filterWidget, "gg");
+            l1.dat = filterWidget;
             name2TabPanel(_prop.att_panel).Children.OfType<StackPanel>().FirstOrDefault().Children.OfType<StackPanel>().FirstOrDefault().Children.Add(l1);
             my_controls.Add(l1);
         }
