@@ -39,38 +39,38 @@ namespace WpfApp3
                 case "Phantom":
                     var pt = new txtToggleBoxWidget(this._parent._r, this);
                     _widget = pt;
-                    ((txtToggleBoxWidget)pt).header.Content = "Phantom";
+                    pt.header.Content = "Phantom";
                     c_def_container.Children.Add(pt);
                     break;
                 case "Gain":
                     var gt = new txtGainBoxWidget(this._parent._r, this);
                     _widget = gt;
-                    ((txtGainBoxWidget)gt).header.Content = "GAIN";
+                    gt.header.Content = "GAIN";
                     c_def_container.Children.Add(gt);
                     break;
                 case "Comp_Lim":
                     var cl = new txtToggleBoxWidget(this._parent._r,this);
                     _widget = cl;
-                    ((txtToggleBoxWidget)cl).header.Content = "C/L";
+                    cl.header.Content = "C/L";
                     c_def_container.Children.Add(cl);
                     break;
                 case "OutAtten":
                     var oa = new txtToggleBoxWidget(this._parent._r, this);
                     _widget = oa;
-                    ((txtToggleBoxWidget)oa).header.Content = "Mic Out";
+                    oa.header.Content = "Mic Out";
                     c_def_container.Children.Add(oa);
                     break;
                 case "Filter":
                     var ft = new txtFilterBoxWidget(this._parent._r, this);
                     _widget = ft;
-                    ((txtFilterBoxWidget)ft).header.Content = "HPF";
+                    ft.header.Content = "HPF";
                     c_def_container.Children.Add(ft);
                     break;
                 case "Polarity":
                     var pol = new txtToggleBoxWidget(this._parent._r, this);
                     _widget = pol;
-                    ((txtToggleBoxWidget)pol).header.Content = "+POL";
-                    ((txtToggleBoxWidget)pol).ts.Width = 30;
+                    pol.header.Content = "+POL";
+                    pol.ts.Width = 30;
                     c_def_container.Children.Add(pol);
                     break;
                 case "Level":
