@@ -18,7 +18,7 @@ namespace WpfApp3
         public ushort _outatten_set_cmd = 0x0306;
         public ushort _polarity_set_cmd = 0x030C;
         public ushort _gain_set_cmd = 0x0302;
-        public ushort _phanton_set_cmd = 0x0304;
+        public ushort _phantom_set_cmd = 0x0304;
         public ushort _limiter_set_cmd = 0x030A;
         public ushort _level_prop_id = 0x0400;
         public ushort _level_set_cmd = 0x0300;
@@ -152,7 +152,7 @@ namespace WpfApp3
                                                                 _phantom_prop_id,
                                                                 _phantom_instance,
                                                                 _phantom_chan);
-                c._prop_ctl_set_cmd = _phanton_set_cmd;
+                c._prop_ctl_set_cmd = _phantom_set_cmd;
                 controls_container.Children.Add(c);
                 _controls.Add(c);
             }

@@ -364,7 +364,7 @@ namespace WpfApp3
             // initial values. Otherwise the first refresh jumps to another channel's value.
             _blocks[4].Channel_def_add(new Channel_def("ch_3_in_1",_r,false,true,false,_blocks[4]) { 
                 hasPhantom = true,
-                _phanton_set_cmd = 772,
+                _phantom_set_cmd = 772,
                 _phantom_prop_id = 1039, 
                 _phantom_chan = 0,
                 _phantom_val  = (ushort)_r._p[0],
@@ -393,7 +393,7 @@ namespace WpfApp3
             _blocks[5].Width = 225;
             _blocks[5].Channel_def_add(new Channel_def("ch_4_in_1", _r, false, true, false, _blocks[5]) { 
                 hasPhantom = true,
-                _phanton_set_cmd = 772,
+                _phantom_set_cmd = 772,
                 _phantom_prop_id = 1039,
                 _phantom_chan = 1,
                 _phantom_val = (ushort)_r._p[1],
@@ -418,7 +418,7 @@ namespace WpfApp3
             _blocks[6].Width = 225;
             _blocks[6].Channel_def_add(new Channel_def("ch_1_in_1", _r, false, true, false, _blocks[6]) {
                 hasPhantom = true,
-                _phanton_set_cmd = 772,
+                _phantom_set_cmd = 772,
                 _phantom_prop_id = 1039,
                 _phantom_chan = 2,
                 _phantom_val = (ushort)_r._p[2],
@@ -443,7 +443,7 @@ namespace WpfApp3
             _blocks[7].Width = 225;
             _blocks[7].Channel_def_add(new Channel_def("ch_2_in_1", _r, false, true, false, _blocks[7]) {
                 hasPhantom = true,
-                _phanton_set_cmd = 772,
+                _phantom_set_cmd = 772,
                 _phantom_prop_id = 1039,
                 _phantom_chan = 3,
                 _phantom_val = (ushort)_r._p[3],

@@ -291,7 +291,7 @@ namespace WpfApp3
             _blocks[4].Width = 225;
             _blocks[4].Channel_def_add( new Channel_def( "ch_3_in_1", _r, false, true, false, _blocks[4] ) 
                 { 
-                    hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 0, _phantom_val = (ushort)_r._p[0], _phantom_instance = 0,
+                    hasPhantom = true, _phantom_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 0, _phantom_val = (ushort)_r._p[0], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 0, _gain_val = (ushort)_r._g[0],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 0, _limiter_val = (ushort)_r._limiter[0], _limiter_instance = 0, 
                     hasFilter = true, _filter_instance = 2
@@ -301,7 +301,7 @@ namespace WpfApp3
             _blocks[5].Width = 225;
             _blocks[5].Channel_def_add( new Channel_def( "ch_4_in_1", _r, false, true, false, _blocks[5] ) 
                 { 
-                    hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 1, _phantom_val = (ushort)_r._p[1], _phantom_instance = 0,
+                    hasPhantom = true, _phantom_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 1, _phantom_val = (ushort)_r._p[1], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 1, _gain_val = (ushort)_r._g[1],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 1, _limiter_val = (ushort)_r._limiter[1], _limiter_instance = 0, 
                     hasFilter = true, _filter_instance = 3
@@ -311,7 +311,7 @@ namespace WpfApp3
             _blocks[6].Width = 225;
             _blocks[6].Channel_def_add( new Channel_def( "ch_1_in_1", _r, false, true, false, _blocks[6] ) 
                 { 
-                    hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 2, _phantom_val = (ushort)_r._p[2], _phantom_instance = 0,
+                    hasPhantom = true, _phantom_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 2, _phantom_val = (ushort)_r._p[2], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 2, _gain_val = (ushort)_r._g[2],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 2, _limiter_val = (ushort)_r._limiter[2], _limiter_instance = 0, 
                     hasFilter = true, _filter_instance = 0
@@ -321,7 +321,7 @@ namespace WpfApp3
             _blocks[7].Width = 225;
             _blocks[7].Channel_def_add( new Channel_def( "ch_2_in_1", _r, false, true, false, _blocks[7] ) 
                 { 
-                    hasPhantom = true, _phanton_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 3, _phantom_val = (ushort)_r._p[3], _phantom_instance = 0,
+                    hasPhantom = true, _phantom_set_cmd = 0x0304, _phantom_prop_id = 1039, _phantom_chan = 3, _phantom_val = (ushort)_r._p[3], _phantom_instance = 0,
                     hasGain = true, _gain_instance = 0, _gain_set_cmd = 0x0302, _gain_prop_id = 1034, _gain_chan = 3, _gain_val = (ushort)_r._g[3],
                     hasLimiter = true, _limiter_set_cmd = 0x030A, _limiter_prop_id = 1072, _limiter_chan = 3, _limiter_val = (ushort)_r._limiter[3], _limiter_instance = 0, 
                     hasFilter = true, _filter_instance = 1

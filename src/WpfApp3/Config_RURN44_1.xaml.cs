@@ -402,7 +402,7 @@ namespace WpfApp3
             _blocks[8].Height = 75;
             _blocks[8].Width = 225;
             _blocks[8].Channel_def_add(new Channel_def("ch_3_in_1", _r, false, true, false, _blocks[8]) {
-                hasPhantom = true, _phanton_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 0, _phantom_val = (ushort)_r._p[0], _phantom_instance = 0,
+                hasPhantom = true, _phantom_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 0, _phantom_val = (ushort)_r._p[0], _phantom_instance = 0,
                 hasGain = true, _gain_instance = 0, _gain_set_cmd = 770, _gain_prop_id = 1034, _gain_chan = 0, _gain_val = (ushort)_r._g[0],
                 hasLimiter = true, _limiter_set_cmd = 778, _limiter_prop_id = 1072, _limiter_chan = 0, _limiter_val = (ushort)_r._limiter[0], _limiter_instance = 0,
                 hasFilter = true, _filter_instance = 2 });
@@ -411,7 +411,7 @@ namespace WpfApp3
             _blocks[9].Height = 75;
             _blocks[9].Width = 225;
             _blocks[9].Channel_def_add(new Channel_def("ch_4_in_1", _r, false, true, false, _blocks[9]) {
-                hasPhantom = true, _phanton_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 1, _phantom_val = (ushort)_r._p[1], _phantom_instance = 0,
+                hasPhantom = true, _phantom_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 1, _phantom_val = (ushort)_r._p[1], _phantom_instance = 0,
                 hasGain = true, _gain_instance = 0, _gain_set_cmd = 770, _gain_prop_id = 1034, _gain_chan = 1, _gain_val = (ushort)_r._g[1],
                 hasLimiter = true, _limiter_set_cmd = 778, _limiter_prop_id = 1072, _limiter_chan = 1, _limiter_val = (ushort)_r._limiter[1], _limiter_instance = 0,
                 hasFilter = true, _filter_instance = 3 });
@@ -420,7 +420,7 @@ namespace WpfApp3
             _blocks[10].Height = 75;
             _blocks[10].Width = 225;
             _blocks[10].Channel_def_add(new Channel_def("ch_1_in_1", _r, false, true, false, _blocks[10]) {
-                hasPhantom = true, _phanton_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 2, _phantom_val = (ushort)_r._p[2], _phantom_instance = 0,
+                hasPhantom = true, _phantom_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 2, _phantom_val = (ushort)_r._p[2], _phantom_instance = 0,
                 hasGain = true, _gain_instance = 0, _gain_set_cmd = 770, _gain_prop_id = 1034, _gain_chan = 2, _gain_val = (ushort)_r._g[2],
                 hasLimiter = true, _limiter_set_cmd = 778, _limiter_prop_id = 1072, _limiter_chan = 2, _limiter_val = (ushort)_r._limiter[2], _limiter_instance = 0,
                 hasFilter = true, _filter_instance = 0 });
@@ -429,7 +429,7 @@ namespace WpfApp3
             _blocks[11].Height = 75;
             _blocks[11].Width = 225;
             _blocks[11].Channel_def_add(new Channel_def("ch_2_in_1", _r, false, true, false, _blocks[11]) {
-                hasPhantom = true, _phanton_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 3, _phantom_val = (ushort)_r._p[3], _phantom_instance = 0,
+                hasPhantom = true, _phantom_set_cmd = 772, _phantom_prop_id = 1039, _phantom_chan = 3, _phantom_val = (ushort)_r._p[3], _phantom_instance = 0,
                 hasGain = true, _gain_instance = 0, _gain_set_cmd = 770, _gain_prop_id = 1034, _gain_chan = 3, _gain_val = (ushort)_r._g[3],
                 hasLimiter = true, _limiter_set_cmd = 778, _limiter_prop_id = 1072, _limiter_chan = 3, _limiter_val = (ushort)_r._limiter[3], _limiter_instance = 0,
                 hasFilter = true, _filter_instance = 1 });
