@@ -31,7 +31,7 @@ namespace WpfApp3
         {
             if (disp_fmt == "HEX8")
             {
-                uint _val = (uint)_data[0];
+                uint _val = _data[0];
             }
         }
 

@@ -30,7 +30,7 @@ namespace WpfApp3
 
         public void set_prop_val(byte[] _data, string disp_fmt)
         {
-            uint _val = (uint)_data[0];
+            uint _val = _data[0];
             this.s1.Value = _val;
         }
 
@@ -53,17 +53,17 @@ namespace WpfApp3
         {
             int final_sz = 3;
 
-            byte[] metric2 = new byte[final_sz];
+            byte[] payload = new byte[final_sz];
 
             rn_v2_packet_builder p2 = new rn_v2_packet_builder();
 
             p2.build_header();
-            metric2[0] = (Byte)this._parent._prop_instance;
-            metric2[1] = (Byte)this._parent._prop_chan;
-            metric2[2] = (Byte)(int)this.s1.Value;
-            this._r._mix[this._parent._prop_instance,this._parent._prop_chan] = metric2[2];
+            payload[0] = (Byte)this._parent._prop_instance;
+            payload[1] = (Byte)this._parent._prop_chan;
+            payload[2] = (Byte)(int)this.s1.Value;
+            this._r._mix[this._parent._prop_instance,this._parent._prop_chan] = payload[2];
 
-            p2.add_cmd_frame(0x308, metric2);
+            p2.add_cmd_frame(0x308, payload);
             {
                 byte[] _final_buffer = new byte[p2._ptr];
                 Array.Copy(p2._raw_cmd, 0, _final_buffer, 0, p2._ptr);
@@ -79,18 +79,18 @@ namespace WpfApp3
         {
             int final_sz = 2;
 
-            byte[] metric2 = new byte[final_sz];
+            byte[] payload = new byte[final_sz];
 
             rn_v2_packet_builder p2 = new rn_v2_packet_builder();
 
             p2.build_header();
             
             this._r._l[this._parent._prop_chan] = (int)this.s1.Value;
-            metric2[0] = (Byte)this._parent._prop_chan;
-            metric2[1] = (Byte)this._r._l[this._parent._prop_chan];
+            payload[0] = (Byte)this._parent._prop_chan;
+            payload[1] = (Byte)this._r._l[this._parent._prop_chan];
 
 
-            p2.add_cmd_frame(0x300, metric2);
+            p2.add_cmd_frame(0x300, payload);
             {
                 byte[] _final_buffer = new byte[p2._ptr];
                 Array.Copy(p2._raw_cmd, 0, _final_buffer, 0, p2._ptr);

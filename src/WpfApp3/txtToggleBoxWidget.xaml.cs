@@ -40,7 +40,7 @@ namespace WpfApp3
         {
             if (disp_fmt == "HEX8")
             {
-                uint _val = (uint)_data[0];
+                uint _val = _data[0];
             }
         }
 
@@ -87,18 +87,18 @@ namespace WpfApp3
         {
             int final_sz = 6;
 
-            byte[] metric2 = new byte[final_sz];
+            byte[] payload = new byte[final_sz];
 
             rn_v2_packet_builder p2 = new rn_v2_packet_builder();
 
             p2.build_header();
-            _r._m.DU.danteSet16bitInt(0, metric2, _parent._prop_id); // PropId
-            _r._m.DU.danteSet16bitInt(2, metric2, (UInt16)final_sz);              // byte count remaining
-            metric2[4] = (Byte)_parent._prop_chan;
-            metric2[5] = (Byte)new_state;
+            _r._m.DU.danteSet16bitInt(0, payload, _parent._prop_id); // PropId
+            _r._m.DU.danteSet16bitInt(2, payload, (UInt16)final_sz);              // byte count remaining
+            payload[4] = (Byte)_parent._prop_chan;
+            payload[5] = (Byte)new_state;
 
 
-            p2.add_cmd_frame(261, metric2);
+            p2.add_cmd_frame(261, payload);
             {
                 byte[] _final_buffer = new byte[p2._ptr];
                 Array.Copy(p2._raw_cmd, 0, _final_buffer, 0, p2._ptr);
@@ -114,17 +114,17 @@ namespace WpfApp3
         {
             int final_sz = 2;
 
-            byte[] metric2 = new byte[final_sz];
+            byte[] payload = new byte[final_sz];
 
             rn_v2_packet_builder p2 = new rn_v2_packet_builder();
 
             p2.build_header();
 
-            metric2[0] = (Byte)_parent._prop_chan;
-            metric2[1] = (Byte)new_state;
+            payload[0] = (Byte)_parent._prop_chan;
+            payload[1] = (Byte)new_state;
 
 
-            p2.add_cmd_frame(_parent._prop_ctl_set_cmd, metric2);
+            p2.add_cmd_frame(_parent._prop_ctl_set_cmd, payload);
             {
                 byte[] _final_buffer = new byte[p2._ptr];
                 Array.Copy(p2._raw_cmd, 0, _final_buffer, 0, p2._ptr);
