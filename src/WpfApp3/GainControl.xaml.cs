@@ -86,8 +86,8 @@ namespace WpfApp3
                 {
                     if (childButton.Tag.ToString() == val.ToString())
                     {
-                        var converter = FindResource("ButtonStyle4_nc") as Style;
-                        childButton.Style = converter;
+                        var selectedStyle = FindResource("ButtonStyle4_nc") as Style;
+                        childButton.Style = selectedStyle;
                         if(childButton.Content.ToString().ToUpper().Contains("MIC"))
                         {
                             PH.Visibility = Visibility.Visible;
@@ -123,10 +123,10 @@ namespace WpfApp3
         }
         public void resetButtons()
         {
-            var convert = FindResource("ButtonStyle3_nc") as Style;
+            var normalStyle = FindResource("ButtonStyle3_nc") as Style;
             foreach (Button childButton in (GainOpts.Children.OfType<Button>()))
             {
-                childButton.Style = convert;
+                childButton.Style = normalStyle;
             }
             
         }

@@ -106,8 +106,8 @@ namespace WpfApp3
 
                 if (btn.Tag != null && btn.Tag.ToString() == val.ToString())
                 {
-                    Style butt = FindResource("ButtonStyle4_nc") as Style;
-                    btn.Style = butt;
+                    Style selectedStyle = FindResource("ButtonStyle4_nc") as Style;
+                    btn.Style = selectedStyle;
 
                     if (btn.Content.ToString().ToUpper().Contains("MIC"))
                     {
@@ -158,11 +158,11 @@ namespace WpfApp3
 
         public void resetButtons() {
 
-            Style butt = FindResource("ButtonStyle3_nc") as Style;
+            Style normalStyle = FindResource("ButtonStyle3_nc") as Style;
 
             foreach (Button btn in this.GainOpts.Children.OfType<Button>())
             {
-                btn.Style = butt;        
+                btn.Style = normalStyle;        
 
             }
         
