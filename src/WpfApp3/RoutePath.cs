@@ -30,20 +30,20 @@ namespace WpfApp3
         public DDAudioConnector _a_device;
         public DDAudioConnector _b_device;
         public bool selected = false;
-        public Visibility saveme = Visibility.Hidden;
+        public Visibility savedVisibility = Visibility.Hidden;
 
-        public RoutePath(String name, DDAudioConnector a_name, String a_port, DDAudioConnector b_name, String b_port, Canvas Can)
+        public RoutePath(String name, DDAudioConnector a_device, String a_port, DDAudioConnector b_device, String b_port, Canvas Can)
         {
             Name= name;
             _canvas = Can;
-            _a_name = a_name.Name + "_" + a_port;
-            _b_name = b_name.Name + "_" + b_port;
+            _a_name = a_device.Name + "_" + a_port;
+            _b_name = b_device.Name + "_" + b_port;
             _b_port = b_port;
-            _a_device = a_name;
-            _b_device = b_name;
-            a_jack.device = a_name;
+            _a_device = a_device;
+            _b_device = b_device;
+            a_jack.device = a_device;
             a_jack.port = a_port;
-            b_jack.device = b_name;
+            b_jack.device = b_device;
             b_jack.port = b_port;
             _s = a_jack.getJackCoord(Can);
             _s.X += 12;
@@ -140,8 +140,6 @@ namespace WpfApp3
         public void mapPlug()
         {
             bool pass1 = false;
-            bool pass2 = false;
-            bool pass3 = false;
             int passTotal = 1;
                 pass1 = true;
 
@@ -162,7 +160,7 @@ namespace WpfApp3
                 }
                 if (selectedpath != null)
                 {
-                    saveme = selectedpath.Visibility;
+                    savedVisibility = selectedpath.Visibility;
                     _canvas.Children.Remove(selectedpath);
                     drawRoute();
                 }
