@@ -37,7 +37,7 @@ namespace WpfApp3
             {
                 MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
                 this._m = _m;
-                _d = (ConcurrentDictionary<string, RemoteUnit>)_m.units;
+                _d = _m.units;
 
             }
             catch (Exception ex) { };
@@ -210,7 +210,7 @@ namespace WpfApp3
             {
                 if (ac.Name == name)
                 {
-                    if (_m.DU.checkUnitFlag(ac.ru, 1024ul) == true)
+                    if (_m.DU.checkUnitFlag(ac.ru, RNAudioProperties.UNITFLAG_TIMEOUT2) == true)
                     {
                         return null;
                     }
@@ -261,14 +261,14 @@ namespace WpfApp3
 
                 int channels = 1;
                 DDAudioConnector ddrc2 = new DDAudioConnector(r.hostName.Replace('-','_'),r.userSuppliedName, 2, 2);
-                if ((channels == 0) || _m.DU.checkUnitFlag(r, 1024ul))
+                if ((channels == 0) || _m.DU.checkUnitFlag(r, RNAudioProperties.UNITFLAG_TIMEOUT2))
                 {
 
                 }
                 else
                 {
                     ddrc2.setRemoteUnit(r);
-                    r._ddac = (DDAudioConnector)ddrc2;
+                    r._ddac = ddrc2;
 
                     ddrc2.MouseLeftButtonDown += MouseLeftDown;
                     ddrc2.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
@@ -446,7 +446,7 @@ namespace WpfApp3
             {
                 return;
             }
-            DDAudioConnector src = name2AudioConnector((temp1[1]).ToString());
+            DDAudioConnector src = name2AudioConnector(temp1[1]);
             DDAudioConnector dest = name2AudioConnector(v);
             if (src != null && dest != null)
             {
