@@ -237,7 +237,7 @@ namespace WpfApp3
             Array.Copy(g._raw_cmd, 0, _out, 0, g._ptr);
             using (var m = new GalnoTor.mdnsListener(_p.ip, 18700,false,""))
             {
-                m.sendBytes(_out, _p.ip, (int)18700);
+                m.sendBytes(_out, _p.ip, 18700);
 
             }
         }
@@ -267,7 +267,7 @@ namespace WpfApp3
         }
         private void HelpMe(object sender, RoutedEventArgs e)
         {
-            HelpForm fw = (HelpForm)(Application.Current.Windows.OfType<HelpForm>().Where(w => w.Name.Equals("HelpMe")).FirstOrDefault());
+            HelpForm fw = Application.Current.Windows.OfType<HelpForm>().Where(w => w.Name.Equals("HelpMe")).FirstOrDefault();
             if (fw == null)
             {
                 

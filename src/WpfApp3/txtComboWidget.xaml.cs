@@ -10,7 +10,7 @@ namespace WpfApp3 {
         public txtComboWidget(RemoteUnit r) {
             InitializeComponent();
             _r = r;
-            _m = (MainWindow)Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
         }
 
         public void set_prop_val(byte[] _data, string disp_fmt) {
@@ -21,7 +21,7 @@ namespace WpfApp3 {
 
             switch (disp_fmt) {
                 case "U8":
-                    int val = (int)_data[0];
+                    int val = _data[0];
                     string val_string = val.ToString();
                     int idx = 0;
 

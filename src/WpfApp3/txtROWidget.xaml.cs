@@ -13,7 +13,7 @@ namespace WpfApp3 {
         public txtROWidget(RemoteUnit r) {
             InitializeComponent();
             _r = r;
-            _m = (MainWindow)Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
         }
 
         public void set_prop_val(byte[] _data, string disp_fmt) {
@@ -24,7 +24,7 @@ namespace WpfApp3 {
 
             switch (disp_fmt) {
                 case "U8":
-                    uint valu8 = (uint)_data[0];
+                    uint valu8 = _data[0];
                     txt.Text = valu8.ToString();
                     break;
 

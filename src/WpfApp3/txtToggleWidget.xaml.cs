@@ -13,7 +13,7 @@ namespace WpfApp3 {
         public txtToggleWidget(RemoteUnit r) {
             InitializeComponent();
             _r = r;
-            _m = (MainWindow)Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
         }
 
