@@ -37,7 +37,7 @@ namespace WpfApp3
             }
 
             int i = 0;
-            foreach (DesignerInterface d in p_device.ddd.Children.OfType<DesignerInterface>())
+            foreach (DesignerInterface d in p_device.interfaceStack.Children.OfType<DesignerInterface>())
             {
                 foreach (Canvas c in d.DesignerInt.Children.OfType<Canvas>())
                 {

@@ -90,7 +90,7 @@ namespace WpfApp3
         private void updateTxNames(RemoteUnit r)
         {
                             
-            foreach (DesignerInterface d in ddd.Children.OfType<DesignerInterface>()){
+            foreach (DesignerInterface d in interfaceStack.Children.OfType<DesignerInterface>()){
                 if (d.outCon1.Tag.ToString().Contains("T"))
                 {
                     int actualChannel = Convert.ToInt32(d.outCon1.Tag.ToString().Substring(1))-1;
@@ -104,7 +104,7 @@ namespace WpfApp3
         /// </summary>
         private void updateRxNames(RemoteUnit r) {
           
-            foreach (DesignerInterface d in ddd.Children.OfType<DesignerInterface>())
+            foreach (DesignerInterface d in interfaceStack.Children.OfType<DesignerInterface>())
             {
                 if (d.inCon1.Tag.ToString().Contains("R"))
                 {

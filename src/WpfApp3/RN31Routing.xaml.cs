@@ -279,45 +279,45 @@ namespace WpfApp3
                     DesignerInterface designerint = new DesignerInterface(ddrc2, 1, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 2, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 3, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 4, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
 
                     designerint = new DesignerInterface(ddrc2, 0, 1, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 0,1, 0, 0, "Level 1");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 2, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 3, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 4, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
 
                 }
             }
@@ -349,7 +349,7 @@ namespace WpfApp3
                 designerint.DesignerInt.Width = ddaudioconnector.ActualWidth;
                 designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                 designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                ddaudioconnector.ddd.Children.Add(designerint);
+                ddaudioconnector.interfaceStack.Children.Add(designerint);
             }
 
         }
