@@ -36,37 +36,37 @@ namespace WpfApp3
 
         public Point a_get_coord(Canvas _canvas)
         {
-            Point rodicovskyBlok = new Point(100, 10);
+            Point jackPos = new Point(100, 10);
             Point this_pos = new Point(0, 0);
 
-            rodicovskyBlok.X = Canvas.GetLeft(_parent_def._parent_block);
-            rodicovskyBlok.Y = Canvas.GetTop(_parent_def._parent_block);
+            jackPos.X = Canvas.GetLeft(_parent_def._parent_block);
+            jackPos.Y = Canvas.GetTop(_parent_def._parent_block);
             this_pos.X = Canvas.GetLeft(_parent_def);
             this_pos.Y = Canvas.GetTop(_parent_def);
 
 
             // X and Y add three nested canvas offsets: block, channel definition, jack. E.g. block
             // (100,50), definition (10,20), jack (0,5), Height 20 gives (110,85).
-            rodicovskyBlok.X = Canvas.GetLeft(_parent_def._parent_block) + this_pos.X + Canvas.GetLeft(this);
+            jackPos.X = Canvas.GetLeft(_parent_def._parent_block) + this_pos.X + Canvas.GetLeft(this);
             // Aims at the jack's vertical middle. Height must be set explicitly, since an unset
             // Height is NaN.
-            rodicovskyBlok.Y = Canvas.GetTop(_parent_def._parent_block) + this_pos.Y + Canvas.GetTop(this) + (this.Height / 2);
-            return rodicovskyBlok;
+            jackPos.Y = Canvas.GetTop(_parent_def._parent_block) + this_pos.Y + Canvas.GetTop(this) + (this.Height / 2);
+            return jackPos;
         }
         public Point b_get_coord(Canvas _canvas)
         {
-            Point rodicovskyBlok = new Point(100, 10);
+            Point jackPos = new Point(100, 10);
             Point this_pos = new Point(0, 0);
 
-            rodicovskyBlok.X = Canvas.GetLeft(_parent_def._parent_block);
-            rodicovskyBlok.Y = Canvas.GetTop(_parent_def._parent_block);
+            jackPos.X = Canvas.GetLeft(_parent_def._parent_block);
+            jackPos.Y = Canvas.GetTop(_parent_def._parent_block);
             this_pos.X = Canvas.GetLeft(_parent_def);
             this_pos.Y = Canvas.GetTop(_parent_def);
 
             // B sits on the block's right edge, so X is only block left plus Width.
-            rodicovskyBlok.X = Canvas.GetLeft(_parent_def._parent_block) + _parent_def._parent_block.Width;
-            rodicovskyBlok.Y = Canvas.GetTop(_parent_def._parent_block) + this_pos.Y + Canvas.GetTop(this) + (this.Height / 2);
-            return rodicovskyBlok;
+            jackPos.X = Canvas.GetLeft(_parent_def._parent_block) + _parent_def._parent_block.Width;
+            jackPos.Y = Canvas.GetTop(_parent_def._parent_block) + this_pos.Y + Canvas.GetTop(this) + (this.Height / 2);
+            return jackPos;
         }
         public double Top
         {
