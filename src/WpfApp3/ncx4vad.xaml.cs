@@ -22,14 +22,14 @@ namespace WpfApp3
         public List<System.Windows.Controls.StackPanel> mxoutovrride = new List<StackPanel>();
         public List<ToggleSwitch> mxoutEn = new List<ToggleSwitch>();
         public List<ComboBox> outlevels = new List<ComboBox>();
-        public ComboBox th;
-        public ComboBox cb;
+        public ComboBox threshold;
+        public ComboBox priorityChan;
         public ComboBox ReleaseRamp = new ComboBox();
         public RemoteUnit _r;
         public MainWindow _m;
-        public ncx4filterControl f;
-        public infoLabel pcdl;
-        private System.Windows.Controls.ComboBox rd = new System.Windows.Controls.ComboBox();
+        public ncx4filterControl inputFilter;
+        public infoLabel priorityChanLabel;
+        private System.Windows.Controls.ComboBox releaseDelay = new System.Windows.Controls.ComboBox();
 
         public bool fireEvent = true;
         public bool SVOLfireEvent = true;
@@ -84,22 +84,22 @@ namespace WpfApp3
             outlevels.Add(outset5);
             outlevels.Add(outset6);
 
-            f = new ncx4filterControl(_r, 0, true, _r._inFilters[0]);
-            cb = new System.Windows.Controls.ComboBox();
-            cb.Name = "svpc";
-            cb.Items.Insert(0, "Disabled");
-            cb.Items.Insert(1, _r.outNames[0]);
-            cb.Items.Insert(2, _r.outNames[1]);
-            cb.Items.Insert(3, _r.outNames[2]);
-            cb.Items.Insert(4, _r.outNames[3]);
+            inputFilter = new ncx4filterControl(_r, 0, true, _r._inFilters[0]);
+            priorityChan = new System.Windows.Controls.ComboBox();
+            priorityChan.Name = "svpc";
+            priorityChan.Items.Insert(0, "Disabled");
+            priorityChan.Items.Insert(1, _r.outNames[0]);
+            priorityChan.Items.Insert(2, _r.outNames[1]);
+            priorityChan.Items.Insert(3, _r.outNames[2]);
+            priorityChan.Items.Insert(4, _r.outNames[3]);
             PCLbl1.Content = _r.outNames[0];
             PCLbl2.Content = _r.outNames[1];
             PCLbl3.Content = _r.outNames[2];
             PCLbl4.Content = _r.outNames[3];
-            cb.SelectedIndex = 0;
+            priorityChan.SelectedIndex = 0;
             buildReleaseDelay();
 
-            th = new System.Windows.Controls.ComboBox();
+            threshold = new System.Windows.Controls.ComboBox();
 
            // populate all comboboxes
             for (int i = 0; i < 6; i++)
@@ -113,11 +113,11 @@ namespace WpfApp3
                 int nw = i;
                 outlevels[nw].SelectionChanged += (s, e) =>
                 {
-                    int aba = int.Parse((s as ComboBox).Tag.ToString());
+                    int outNum = int.Parse((s as ComboBox).Tag.ToString());
                     string k = (s as ComboBox).SelectedIndex.ToString("D2");
                     if (SVOLfireEvent)
                     {
-                        _m.cmdQ.add2Q(_r, "SVOL" + aba + k, 0x08, 0);
+                        _m.cmdQ.add2Q(_r, "SVOL" + outNum + k, 0x08, 0);
                     }
                     
                 };
@@ -128,7 +128,7 @@ namespace WpfApp3
             {
                 ComboBoxItem d = new ComboBoxItem();
                 d.Content = "-" + i.ToString() + " dB";
-                th.Items.Add(d);
+                threshold.Items.Add(d);
             }
 
             _r.presetUpdated += presetUpdated;
@@ -162,20 +162,20 @@ namespace WpfApp3
             }
             var o = new infoLabel("dName", "Name", _r.hostName, "hn");
             vadList.Children.Add(o);
-            pcdl = new infoLabel("dPriorityChan", "Priority Channel", cb, "pc");
-            vadList.Children.Add(pcdl);
-            o = new infoLabel("dInpFilter", "Input Filter", f, "if");
+            priorityChanLabel = new infoLabel("dPriorityChan", "Priority Channel", priorityChan, "pc");
+            vadList.Children.Add(priorityChanLabel);
+            o = new infoLabel("dInpFilter", "Input Filter", inputFilter, "if");
             vadList.Children.Add(o);
 
-            o = new infoLabel("dRecoveryDelay", "Recovery Delay", rd, "rt");
+            o = new infoLabel("dRecoveryDelay", "Recovery Delay", releaseDelay, "rt");
             vadList.Children.Add(o);
             o = new infoLabel("dRecoveryRamp", "Recovery Ramp ", ReleaseRamp, "rt");
             vadList.Children.Add(o);
 
-            o = new infoLabel("dThreshold", "Threshold", th, "th");
+            o = new infoLabel("dThreshold", "Threshold", threshold, "th");
             vadList.Children.Add(o);
 
-            rd.Width = 125;
+            releaseDelay.Width = 125;
             ReleaseRamp.SelectionChanged += (s, e) =>
             {
                 try
@@ -196,7 +196,7 @@ namespace WpfApp3
                 }
                 catch (Exception) { }
             };
-            rd.SelectionChanged += (s, e) =>
+            releaseDelay.SelectionChanged += (s, e) =>
             {
                 try
                 {
@@ -204,7 +204,7 @@ namespace WpfApp3
                     {
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            ComboBoxItem rdi = (ComboBoxItem)rd.SelectedItem;
+                            ComboBoxItem rdi = (ComboBoxItem)releaseDelay.SelectedItem;
                             if (rdi != null)
                             {
                                 string s1 = rdi.Tag.ToString();
@@ -216,19 +216,19 @@ namespace WpfApp3
                 }
                 catch (Exception) { }
             };
-            th.SelectionChanged += (e, s) =>
+            threshold.SelectionChanged += (e, s) =>
             {
                 if (fireEvent)
                 {
-                    string po = (th.SelectedIndex + 15).ToString();
+                    string po = (threshold.SelectedIndex + 15).ToString();
                     _m.cmdQ.add2Q(_r, "SVTH" + po, 0x08, 0);
                 }
             };
-            cb.SelectionChanged += (e, s) =>
+            priorityChan.SelectionChanged += (e, s) =>
             {
                 if (fireEvent)
                 {
-                    string ph = cb.SelectedIndex.ToString();
+                    string ph = priorityChan.SelectedIndex.ToString();
                     _m.cmdQ.add2Q(_r, "SVPC" + ph, 0x08, 0);
                 }
             };
@@ -239,7 +239,7 @@ namespace WpfApp3
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                f.updateSelector(_r._inFilters[0]);
+                inputFilter.updateSelector(_r._inFilters[0]);
             }));
         }
 
@@ -280,11 +280,11 @@ namespace WpfApp3
                 {
                     p = 0;
                 }
-                th.SelectedIndex = p;
-                cb.SelectedIndex = _r.vad_priority_chan;
+                threshold.SelectedIndex = p;
+                priorityChan.SelectedIndex = _r.vad_priority_chan;
                 updateMixLabels();
-                rd.SelectedValuePath = "Tag";
-                rd.SelectedValue = _r.vad_release_time.ToString("D3");
+                releaseDelay.SelectedValuePath = "Tag";
+                releaseDelay.SelectedValue = _r.vad_release_time.ToString("D3");
                 ReleaseRamp.SelectedValuePath = "Tag";
                 ReleaseRamp.SelectedValue = _r._releaseRamp.ToString("D3");
                 updateVMXOverrides("");
@@ -299,11 +299,11 @@ namespace WpfApp3
         {
             if (_r.vad_state==1)
             {
-                pcdl.rData.Background = (SolidColorBrush)System.Windows.Application.Current.Resources["GreenButtonBrush"];
+                priorityChanLabel.rData.Background = (SolidColorBrush)System.Windows.Application.Current.Resources["GreenButtonBrush"];
             }
             else
             {
-                pcdl.rData.Background = (SolidColorBrush)System.Windows.Application.Current.Resources["WhiteButtonBrush"];
+                priorityChanLabel.rData.Background = (SolidColorBrush)System.Windows.Application.Current.Resources["WhiteButtonBrush"];
             }
         }
         private void updateMixLabels()
@@ -409,7 +409,7 @@ namespace WpfApp3
                     {
                         if (c != null)
                         {
-                            (c as ComboBox).SelectedIndex = _r._pre_mx_level[5, j, k];
+                            c.SelectedIndex = _r._pre_mx_level[5, j, k];
                         }
                         k++;
                     }
@@ -422,13 +422,13 @@ namespace WpfApp3
 
         public void buildReleaseDelay()
         {
-            rd.Width = 125;
+            releaseDelay.Width = 125;
             for (int i = 5; i < 105; i += 5)
             {
                 ComboBoxItem cbi = new ComboBoxItem();
                 cbi.Tag = i.ToString("D3");
                 cbi.Content = ((double)i / 10).ToString("F1") + " Seconds";
-                rd.Items.Add(cbi);
+                releaseDelay.Items.Add(cbi);
             }
             for (int i = 10; i < 105; i += 10)
             {
@@ -514,7 +514,7 @@ namespace WpfApp3
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                rd.Text = a.Substring(6);
+                releaseDelay.Text = a.Substring(6);
             }));
         }
 
