@@ -25,11 +25,11 @@ namespace WpfApp3 {
                         x = Convert.ToInt16(outeqChan.Text.ToString());
                     }
 
-                    in0.s1.Value = (double)_p._eq[x, 0];
-                    in1.s1.Value = (double)_p._eq[x, 1];
-                    in2.s1.Value = (double)_p._eq[x, 2];
-                    in3.s1.Value = (double)_p._eq[x, 3];
-                    in4.s1.Value = (double)_p._eq[x, 4];
+                    in0.s1.Value = _p._eq[x, 0];
+                    in1.s1.Value = _p._eq[x, 1];
+                    in2.s1.Value = _p._eq[x, 2];
+                    in3.s1.Value = _p._eq[x, 3];
+                    in4.s1.Value = _p._eq[x, 4];
                 }));
             });
 

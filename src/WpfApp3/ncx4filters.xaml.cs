@@ -20,9 +20,9 @@ namespace WpfApp3
             properties_v2.Add(new propertydefs("default", 0x801, 0, "", "txtROWidget", "Dante Name", "FilterList", "ASCII", "ASCII"));
             properties_v2.Add(new propertydefs("default", 0x801, 0x1, "", "txtROWidget", "Dante Friendly Name", "FilterList", "ASCII", "ASCII"));
             properties_v2.Add(new propertydefs("default", 0x801, 2, "", "txtROWidget", "Model", "FilterList", "ASCII", "ASCII"));
-            txtSaveWidgetipFilterSpec wee = new txtSaveWidgetipFilterSpec(_r);
-            wee.set_prop_val(_r._filter_params[0]._raw_bytes, null);
-            FilterList.Children.Add(wee);
+            txtSaveWidgetipFilterSpec filterSpec = new txtSaveWidgetipFilterSpec(_r);
+            filterSpec.set_prop_val(_r._filter_params[0]._raw_bytes, null);
+            FilterList.Children.Add(filterSpec);
         }
         private void saveFilterPreset(object sender, RoutedEventArgs e)
         {
