@@ -15,13 +15,13 @@ namespace WpfApp3
         public propertydefs _prop_def;
         MainWindow _m;        
 
-        public infoLabel(string _n, string l, object t, string tg)
+        public infoLabel(string name, string label, object data, string tag)
         {           
             InitializeComponent();
-            Name = _n;
-            rLabel.Content = l;
-            rData.Content = t;
-            rData.Tag = tg;
+            Name = name;
+            rLabel.Content = label;
+            rData.Content = data;
+            rData.Tag = tag;
             _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
 
