@@ -523,7 +523,7 @@ namespace WpfApp3 {
                 if ((bb & 1) == 1)
                 {
                     Attenuator a = new Attenuator(_r, i);
-                    a.s1.Value = (double)_r._l[i];
+                    a.s1.Value = _r._l[i];
                     a.Width = 95;
                     if (_r.model == "RU-NMP44" ||
                         _r.model == "D-BTN21" )
@@ -1458,7 +1458,7 @@ namespace WpfApp3 {
                 foreach (Attenuator item in this.LevelControls.Children)
                 {
                     item.fireEvent = false;
-                    item.s1.Value = (double)_r._l[i];
+                    item.s1.Value = _r._l[i];
                     
                
                     i++;
@@ -1615,8 +1615,6 @@ namespace WpfApp3 {
 
         private string openFile()
         {
-            string _file_name = String.Empty;
-            string _path_name = String.Empty;
 
             // Configure open file dialog box
             Microsoft.Win32.OpenFileDialog dlg1 = new Microsoft.Win32.OpenFileDialog();
@@ -1676,14 +1674,14 @@ namespace WpfApp3 {
             byte[] statusQuery = new byte[4] { 0x51, 0x44, 0x53, 0xFF };
             if (_r.model == "D-BTN44" )
             {
-                Button Exit = new Button();
-                Exit.Tag = "FF";
-                dev_qry(Exit, null);
-                Exit.Tag = "06";
-                clk_bt_stat(Exit, null);
+                Button tagButton = new Button();
+                tagButton.Tag = "FF";
+                dev_qry(tagButton, null);
+                tagButton.Tag = "06";
+                clk_bt_stat(tagButton, null);
                 System.Threading.Thread.Sleep(20);
-                Exit.Tag = "03";
-                clk_bt_stat(Exit, null);
+                tagButton.Tag = "03";
+                clk_bt_stat(tagButton, null);
             }
 
 
