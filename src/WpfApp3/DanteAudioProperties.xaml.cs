@@ -93,8 +93,6 @@ namespace WpfApp3 {
         }
 
         private string openFile() {
-            string stContents = String.Empty;
-            string stFilePath = String.Empty;
 
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.InitialDirectory = @"c:\";
