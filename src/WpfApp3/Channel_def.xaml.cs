@@ -296,42 +296,42 @@ namespace WpfApp3
         /// <summary>
         /// Accepts 0 or 1; anything else becomes 0.
         /// </summary>
-        public void set_oa_level(UInt16 _ph)
+        public void set_oa_level(UInt16 _oa)
         {
             if (hasOutAtten == true)
             {
-                if (_ph < 0 || _ph > 1)
+                if (_oa < 0 || _oa > 1)
                 {
-                    _ph = 0;
+                    _oa = 0;
                 }
-                _outatten_val = _ph;
+                _outatten_val = _oa;
             }
             foreach (channel_def_control c in _controls)
             {
                 if (c._widget_type == "OutAtten")
                 {
-                    c._set_property_value(_ph.ToString());
+                    c._set_property_value(_oa.ToString());
                 }
             }
         }
         /// <summary>
         /// Gain accepts 0 to 20, and larger values become 0.
         /// </summary>
-        public void set_ga_level(UInt16 _ph)
+        public void set_ga_level(UInt16 _ga)
         {
             if (hasGain == true)
             {
-            if (_ph < 0 || _ph > 20)
+            if (_ga < 0 || _ga > 20)
             {
-                _ph = 0;
+                _ga = 0;
             }
-                _gain_val = _ph;
+                _gain_val = _ga;
             }
             foreach (channel_def_control c in _controls)
             {
                 if (c._widget_type == "Gain")
                 {
-                    c._set_property_value(_ph.ToString());
+                    c._set_property_value(_ga.ToString());
                 }
             }
         }
@@ -360,21 +360,21 @@ namespace WpfApp3
         /// <summary>
         /// Accepts 0 or 1; anything else becomes 0.
         /// </summary>
-        public void set_inv_level(UInt16 _ph)
+        public void set_inv_level(UInt16 _inv)
         {
             if (hasPolarity == true)
             {
-                if(_ph < 0 || _ph > 1)
+                if(_inv < 0 || _inv > 1)
                 {
-                    _ph = 0;
+                    _inv = 0;
                 }
-                _polarity_val = _ph;
+                _polarity_val = _inv;
             }
             foreach (channel_def_control c in _controls)
             {
                 if (c._widget_type == "Polarity")
                 {
-                    c._set_property_value(_ph.ToString());
+                    c._set_property_value(_inv.ToString());
                 }
             }
         }
