@@ -57,7 +57,6 @@ namespace WpfApp3
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
 
-                    int t = routes.Count;
                     foreach (RoutePath r in routes.ToList())
                     {
                         if (r.selected == true)
@@ -386,8 +385,6 @@ namespace WpfApp3
         private void loadRoutes()
         {
             int t1 = 0;
-            int t2 = 0;
-            int c = 0;
             foreach (RemoteUnit r in _d.Values)
             {
                 t1 = 0;
@@ -545,7 +542,6 @@ namespace WpfApp3
             Dispatcher.BeginInvoke((Action)(() =>
             {
 
-                int t = routes.Count;
                 foreach (RoutePath r in routes.ToList())
                 {
                     if (r.selected == true)
