@@ -449,29 +449,29 @@ namespace WpfApp3 {
             propertydefs p = prop_v2_id_to_control("default", 0xFFFF, 0);
             create_control(p);
             
-            byte[] blarp = Encoding.ASCII.GetBytes((_r.hostName == null ? "" : _r.hostName));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            byte[] value = Encoding.ASCII.GetBytes((_r.hostName == null ? "" : _r.hostName));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFE, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.userSuppliedName == null ? "" : _r.userSuppliedName));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.userSuppliedName == null ? "" : _r.userSuppliedName));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFD, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.model == null ? "" : _r.model));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.model == null ? "" : _r.model));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFC, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.version == null ? "" : _r.version));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.version == null ? "" : _r.version));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
             p = prop_v2_id_to_control("default", 0xFFFB, 0);
             create_control(p);
-            blarp = Encoding.ASCII.GetBytes((_r.ip == null ? "" : _r.ip));
-            p.len = blarp.Length;
-            p.load_data_v2(blarp, 0);
+            value = Encoding.ASCII.GetBytes((_r.ip == null ? "" : _r.ip));
+            p.len = value.Length;
+            p.load_data_v2(value, 0);
 
 
 
@@ -480,32 +480,32 @@ namespace WpfApp3 {
             {
                 p = prop_v2_id_to_control("default", 0xFFFA, 0);
                 create_control(p);
-                byte[] blarp2 = Encoding.ASCII.GetBytes((_r.dantemodel == null ? "" : _r.dantemodel));
-                p.len = blarp2.Length;
-                p.load_data_v2(blarp2, 0);
+                byte[] danteModel = Encoding.ASCII.GetBytes((_r.dantemodel == null ? "" : _r.dantemodel));
+                p.len = danteModel.Length;
+                p.load_data_v2(danteModel, 0);
                 p = prop_v2_id_to_control("default", 0xFFF9, 0);
                 create_control(p);
-                byte[] blarp3 = Encoding.ASCII.GetBytes((_r.dantefw == null ? "" : _r.dantefw));
-                p.len = blarp3.Length;
-                p.load_data_v2(blarp3, 0);
+                byte[] danteFirmware = Encoding.ASCII.GetBytes((_r.dantefw == null ? "" : _r.dantefw));
+                p.len = danteFirmware.Length;
+                p.load_data_v2(danteFirmware, 0);
                 p = prop_v2_id_to_control("default", 0xFFF8, 0);
                 create_control(p);
-                byte[] blarp4 = Encoding.ASCII.GetBytes((_r.dantehw == null ? "" : _r.dantehw));
-                p.len = blarp4.Length;
-                p.load_data_v2(blarp4, 0);
+                byte[] danteHardware = Encoding.ASCII.GetBytes((_r.dantehw == null ? "" : _r.dantehw));
+                p.len = danteHardware.Length;
+                p.load_data_v2(danteHardware, 0);
                 p = prop_v2_id_to_control("default", 0xFFF7, 0);
                 create_control(p);
-                byte[] blarp7 = Encoding.ASCII.GetBytes((_r.danteboot == null ? "" : _r.danteboot));
-                p.len = blarp7.Length;
-                p.load_data_v2(blarp7, 0);
+                byte[] danteBoot = Encoding.ASCII.GetBytes((_r.danteboot == null ? "" : _r.danteboot));
+                p.len = danteBoot.Length;
+                p.load_data_v2(danteBoot, 0);
 
             }
 
             p = prop_v2_id_to_control("default", 0xFFF6, 0);
             create_control(p);
-            byte[] blarp6 = Encoding.ASCII.GetBytes((_r.mac == null ? "" : _r.mac));
-            p.len = blarp6.Length;
-            p.load_data_v2(blarp6, 0);
+            byte[] mac = Encoding.ASCII.GetBytes((_r.mac == null ? "" : _r.mac));
+            p.len = mac.Length;
+            p.load_data_v2(mac, 0);
 
 
 
@@ -523,7 +523,7 @@ namespace WpfApp3 {
                 if ((bb & 1) == 1)
                 {
                     Attenuator a = new Attenuator(_r, i);
-                    a.s1.Value = (double)_r._l[i];
+                    a.s1.Value = _r._l[i];
                     a.Width = 95;
                     if (_r.model == "RU-NMP44" ||
                         _r.model == "D-BTN21" )
@@ -670,8 +670,6 @@ namespace WpfApp3 {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     //set a flag so we know to ignore this stuff
-                    string dbg_fwver = _r.nak_v2.ToString();
-                    string dbg_model = _r.model;
                     fireEvent = false;
                     if ((ex as rn_v1_var_EventArgs).Var_Name == "playPosition")
                     {
@@ -747,10 +745,10 @@ namespace WpfApp3 {
 
             rn_v2_packet_builder b = new rn_v2_packet_builder();
             b.build_header();
-            byte[] blarp = new byte[2];
+            byte[] noData = new byte[2];
             foreach (UInt16 _cmd in _cmds_1)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
 
             byte[] payload2 = new byte[b._ptr];
@@ -760,7 +758,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_2)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload3 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload3, 0, b._ptr);
@@ -769,7 +767,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_3)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload4 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload4, 0, b._ptr);
@@ -778,7 +776,7 @@ namespace WpfApp3 {
             b.build_header();
             foreach (UInt16 _cmd in _cmds_4)
             {
-                b.add_cmd_frame(_cmd, blarp);
+                b.add_cmd_frame(_cmd, noData);
             }
             byte[] payload5 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload5, 0, b._ptr);
@@ -788,9 +786,9 @@ namespace WpfApp3 {
         {
             rn_v2_packet_builder b = new rn_v2_packet_builder();
             b.build_header();
-            byte[] blarp = new byte[2];
+            byte[] noData = new byte[2];
 
-            b.add_cmd_frame(_cmd_param, blarp);
+            b.add_cmd_frame(_cmd_param, noData);
             
             byte[] payload2 = new byte[b._ptr];
             Array.Copy(b._raw_cmd, 0, payload2, 0, b._ptr);
@@ -1103,20 +1101,20 @@ namespace WpfApp3 {
         public void createInfoLabelFilterSpec_v2(propertydefs _prop)
         {
 
-            txtSaveWidgetipFilterSpec comboBx = new txtSaveWidgetipFilterSpec(_r);
-            _prop._widget = comboBx;
-            comboBx.Name = "PROP_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(); //this is just so that we can find it if needed
-            comboBx.txt_1.Tag = "VAL_" + _prop.prop_id.ToString();
+            txtSaveWidgetipFilterSpec filterWidget = new txtSaveWidgetipFilterSpec(_r);
+            _prop._widget = filterWidget;
+            filterWidget.Name = "PROP_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(); //this is just so that we can find it if needed
+            filterWidget.txt_1.Tag = "VAL_" + _prop.prop_id.ToString();
 
-            comboBx.saveMe.Click += (s, e) =>
+            filterWidget.saveMe.Click += (s, e) =>
             {
                 _prop._ver = 2;
 
                 float t1, t2, t3;
-                if (!float.TryParse(comboBx.txt_2.Text, out t1) || !float.TryParse(comboBx.txt_3.Text, out t2) || !float.TryParse(comboBx.txt_4.Text, out t3)) return;
+                if (!float.TryParse(filterWidget.txt_2.Text, out t1) || !float.TryParse(filterWidget.txt_3.Text, out t2) || !float.TryParse(filterWidget.txt_4.Text, out t3)) return;
 
                 _prop._data[0] = (byte)_prop.instance;
-                _prop._data[1] = (byte)(comboBx._filter_name.SelectedIndex + 1);
+                _prop._data[1] = (byte)(filterWidget._filter_name.SelectedIndex + 1);
                 _r._m.DU.danteSetFloat(2, _prop._data, t1);
                 _r._m.DU.danteSetFloat(6, _prop._data, t2);
                 _r._m.DU.danteSetFloat(10, _prop._data, t3);
@@ -1124,8 +1122,8 @@ namespace WpfApp3 {
                 _prop.send_command_v2(_r);
 
             };
-            infoLabel l1 = new infoLabel("CTL_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(), _prop.label, comboBx, "gg");
-            l1.dat = comboBx;
+            infoLabel l1 = new infoLabel("CTL_" + _prop.prop_id.ToString() + "_" + _prop.instance.ToString(), _prop.label, filterWidget, "gg");
+            l1.dat = filterWidget;
             name2TabPanel(_prop.att_panel).Children.OfType<StackPanel>().FirstOrDefault().Children.OfType<StackPanel>().FirstOrDefault().Children.Add(l1);
             my_controls.Add(l1);
         }
@@ -1460,7 +1458,7 @@ namespace WpfApp3 {
                 foreach (Attenuator item in this.LevelControls.Children)
                 {
                     item.fireEvent = false;
-                    item.s1.Value = (double)_r._l[i];
+                    item.s1.Value = _r._l[i];
                     
                
                     i++;
@@ -1531,10 +1529,6 @@ namespace WpfApp3 {
                     BT_Play.Visibility = Visibility.Visible;
                 }
 
-                string blah1 = _r.bt_led_dim_val.ToString(); if (string.IsNullOrEmpty(blah1)) { }
-                string blah2 = _r.bt_led_dim_timeout.ToString(); if (string.IsNullOrEmpty(blah2)) { }
-                string blah3 = _r.bt_pair_timeout.ToString(); if (string.IsNullOrEmpty(blah3)) { }
-                string blah4 = _r.bt_device_name; if (string.IsNullOrEmpty(blah4)) { }
             }));
         }
 
@@ -1621,8 +1615,6 @@ namespace WpfApp3 {
 
         private string openFile()
         {
-            string _file_name = String.Empty;
-            string _path_name = String.Empty;
 
             // Configure open file dialog box
             Microsoft.Win32.OpenFileDialog dlg1 = new Microsoft.Win32.OpenFileDialog();
@@ -1679,17 +1671,17 @@ namespace WpfApp3 {
             _cmds_2.Clear();
             _cmds_3.Clear();
             _cmds_4.Clear();
-            byte[] blarp = new byte[4] { 0x51, 0x44, 0x53, 0xFF };
+            byte[] statusQuery = new byte[4] { 0x51, 0x44, 0x53, 0xFF };
             if (_r.model == "D-BTN44" )
             {
-                Button Exit = new Button();
-                Exit.Tag = "FF";
-                dev_qry(Exit, null);
-                Exit.Tag = "06";
-                clk_bt_stat(Exit, null);
+                Button tagButton = new Button();
+                tagButton.Tag = "FF";
+                dev_qry(tagButton, null);
+                tagButton.Tag = "06";
+                clk_bt_stat(tagButton, null);
                 System.Threading.Thread.Sleep(20);
-                Exit.Tag = "03";
-                clk_bt_stat(Exit, null);
+                tagButton.Tag = "03";
+                clk_bt_stat(tagButton, null);
             }
 
 
@@ -1713,7 +1705,7 @@ namespace WpfApp3 {
 
 
                 //normal v1 calls
-                _m.cmdQ.add2Q(_r, blarp, 8, 70, null);
+                _m.cmdQ.add2Q(_r, statusQuery, 8, 70, null);
                 _m.cmdQ.add2Q(_r, "QC", 8, 70, null);
                 _m.cmdQ.add2Q(_r, "QL", 8, 70, null);
                 if (_r.model == "DD-RN31" ||
@@ -1737,8 +1729,8 @@ namespace WpfApp3 {
                 if (_r.model == "D-BTN21" ||
                     _r.model == "EU-BTN21")
                 {
-                    byte[] blarp2 = new byte[3] { 0x53, 0x42, 0x01 };
-                    _m.cmdQ.add2Q(_r, blarp2, 8, 0, null);
+                    byte[] btStatusQuery = new byte[3] { 0x53, 0x42, 0x01 };
+                    _m.cmdQ.add2Q(_r, btStatusQuery, 8, 0, null);
                 }
                 _m.cmdQ.add2Q(_r, "GetVar(blVersion)", 8, 70, null);
             }
@@ -1866,15 +1858,15 @@ namespace WpfApp3 {
         private void clk_bt(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x43; buffer1[1] = 0x4D; buffer1[2] = 0x01; buffer1[3] = Convert.ToByte(blah,16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x43; buffer1[1] = 0x4D; buffer1[2] = 0x01; buffer1[3] = Convert.ToByte(tag,16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 470, null);
         }
         private void clk_bt_con(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x43; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x43; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_get_all_info(object sender, RoutedEventArgs e)
@@ -1888,22 +1880,22 @@ namespace WpfApp3 {
         private void clk_bt_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x53; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(blah,16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x53; buffer1[1] = 0x42; buffer1[2] = Convert.ToByte(tag,16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_music_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x53; buffer1[1] = 0x4D; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x53; buffer1[1] = 0x4D; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_mem_stat(object sender, RoutedEventArgs e)
         {
             byte[] buffer1 = new byte[4];
-            string blah = (sender as Button).Tag.ToString();
-            buffer1[0] = 0x52; buffer1[1] = 0x44; buffer1[2] = Convert.ToByte(blah, 16);
+            string tag = (sender as Button).Tag.ToString();
+            buffer1[0] = 0x52; buffer1[1] = 0x44; buffer1[2] = Convert.ToByte(tag, 16);
             _m.cmdQ.add2Q(_r, buffer1, 1, 70, null);
         }
         private void clk_bt_name(object sender, RoutedEventArgs e)
@@ -1923,7 +1915,6 @@ namespace WpfApp3 {
         private void handleLinkBack(object sender, RoutedEventArgs e)
         {
             ToggleSwitch s = sender as ToggleSwitch;
-            bool blah = s.state;
             s.state = !s.state;
             if (s.state)
             {
@@ -1939,7 +1930,6 @@ namespace WpfApp3 {
         private void handlePairMode(object sender, RoutedEventArgs e)
         {
             ToggleSwitch s = sender as ToggleSwitch;
-            bool blah = s.state;
             s.state = !s.state;
             if (s.state)
             {

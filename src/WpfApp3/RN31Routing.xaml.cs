@@ -37,7 +37,7 @@ namespace WpfApp3
             {
                 MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
                 this._m = _m;
-                _d = (ConcurrentDictionary<string, RemoteUnit>)_m.units;
+                _d = _m.units;
 
             }
             catch (Exception ex) { };
@@ -57,7 +57,6 @@ namespace WpfApp3
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
 
-                    int t = routes.Count;
                     foreach (RoutePath r in routes.ToList())
                     {
                         if (r.selected == true)
@@ -210,7 +209,7 @@ namespace WpfApp3
             {
                 if (ac.Name == name)
                 {
-                    if (_m.DU.checkUnitFlag(ac.ru, 1024ul) == true)
+                    if (_m.DU.checkUnitFlag(ac.ru, RNAudioProperties.UNITFLAG_TIMEOUT2) == true)
                     {
                         return null;
                     }
@@ -261,14 +260,14 @@ namespace WpfApp3
 
                 int channels = 1;
                 DDAudioConnector ddrc2 = new DDAudioConnector(r.hostName.Replace('-','_'),r.userSuppliedName, 2, 2);
-                if ((channels == 0) || _m.DU.checkUnitFlag(r, 1024ul))
+                if ((channels == 0) || _m.DU.checkUnitFlag(r, RNAudioProperties.UNITFLAG_TIMEOUT2))
                 {
 
                 }
                 else
                 {
                     ddrc2.setRemoteUnit(r);
-                    r._ddac = (DDAudioConnector)ddrc2;
+                    r._ddac = ddrc2;
 
                     ddrc2.MouseLeftButtonDown += MouseLeftDown;
                     ddrc2.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
@@ -279,45 +278,45 @@ namespace WpfApp3
                     DesignerInterface designerint = new DesignerInterface(ddrc2, 1, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 2, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 3, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 4, 0, 0, 0, 0, "");
                     designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                     designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
 
                     designerint = new DesignerInterface(ddrc2, 0, 1, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 0,1, 0, 0, "Level 1");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 2, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 3, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
                     designerint = new DesignerInterface(ddrc2, 0, 4, 0, 0, 0, "");
                     designerint.inCon1.Drop += new System.Windows.DragEventHandler(this.dragRouteEnd);
                     designerint.inCon1.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.routeSelectEnd);
                     designerint.inCon1.AllowDrop = true;
-                    ddrc2.ddd.Children.Add(designerint);
+                    ddrc2.interfaceStack.Children.Add(designerint);
 
                 }
             }
@@ -349,7 +348,7 @@ namespace WpfApp3
                 designerint.DesignerInt.Width = ddaudioconnector.ActualWidth;
                 designerint.outCon1.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.startRouteDrag);
                 designerint.outCon1.DragOver += new System.Windows.DragEventHandler(this.routeDragOver);
-                ddaudioconnector.ddd.Children.Add(designerint);
+                ddaudioconnector.interfaceStack.Children.Add(designerint);
             }
 
         }
@@ -386,8 +385,6 @@ namespace WpfApp3
         private void loadRoutes()
         {
             int t1 = 0;
-            int t2 = 0;
-            int c = 0;
             foreach (RemoteUnit r in _d.Values)
             {
                 t1 = 0;
@@ -446,7 +443,7 @@ namespace WpfApp3
             {
                 return;
             }
-            DDAudioConnector src = name2AudioConnector((temp1[1]).ToString());
+            DDAudioConnector src = name2AudioConnector(temp1[1]);
             DDAudioConnector dest = name2AudioConnector(v);
             if (src != null && dest != null)
             {
@@ -545,7 +542,6 @@ namespace WpfApp3
             Dispatcher.BeginInvoke((Action)(() =>
             {
 
-                int t = routes.Count;
                 foreach (RoutePath r in routes.ToList())
                 {
                     if (r.selected == true)
