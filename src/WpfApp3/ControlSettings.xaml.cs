@@ -10,7 +10,6 @@ using System.Windows.Shell;
 using WpfApp1;
 using WpfApp3;
 using static WpfApp3.RuleEditor_2;
-using static WpfApp3.TabPanel;
 
 namespace WpfApp3
 {
@@ -54,7 +53,7 @@ namespace WpfApp3
 
             foreach (KeyValuePair<string, RemoteUnit> unit in _m.units.OrderBy(d => d.Value.hostName))
             {
-                if (_m.DU.checkUnitFlag(unit.Value, (ulong)Flags.pc_output2) || _m.DU.checkUnitFlag(unit.Value, (ulong)Flags.dante_audiobridge))
+                if (_m.DU.checkUnitFlag(unit.Value, (ulong)MainWindow.device_flags.isRNDevice) || _m.DU.checkUnitFlag(unit.Value, (ulong)MainWindow.device_flags.isDante))
                 {
                     RuleEditor_2.r_ComboBoxItem unit_item = new RuleEditor_2.r_ComboBoxItem();
                     unit_item.Text = unit.Value.userSuppliedName;
@@ -472,7 +471,7 @@ namespace WpfApp3
                 x = _m.GetUnitByName(_name);
 
                 _is_pc_output = false;
-                if (_m.DU.checkUnitFlag(x, (ulong)Flags.pc_output) )
+                if (_m.DU.checkUnitFlag(x, (ulong)MainWindow.device_flags.isRN9KAMP) )
                     _is_pc_output = true;
 
                 total_rows = (x == null) ? 0 : (uint)x.outChansAvailable;
@@ -616,7 +615,7 @@ namespace WpfApp3
             String[] _d2 = _d1.Split('}');
             x = _m.GetUnitByName(_d2[0].Substring(1));
 
-            if (_m.DU.checkUnitFlag(x, (ulong)Flags.pc_output))
+            if (_m.DU.checkUnitFlag(x, (ulong)MainWindow.device_flags.isRN9KAMP))
             {
                 _is_pc_output = true;
             }

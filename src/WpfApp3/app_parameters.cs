@@ -18,17 +18,4 @@ namespace WpfApp3
         SET_CHANNEL_ATTENUATION = 774,
         SET_CHANNEL_POLARITY = 780,
     }
-
-    /// <summary>
-    /// The unit flag masks the zone settings pick their candidate devices with (the values of MainWindow.device_flags)
-    /// </summary>
-    public static class TabPanel
-    {
-        public enum Flags : ulong
-        {
-            dante_audiobridge = MainWindow.device_flags.isDante,
-            pc_output2 = MainWindow.device_flags.isRNDevice,
-            pc_output = MainWindow.device_flags.isRN9KAMP,
-        }
-    }
 }
