@@ -22,8 +22,7 @@ namespace WpfApp3
         {
             _p = p;
             InitializeComponent();
-            MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();                                  
-            this._m = _m;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             _p.mixerLevelsUpdated += updateMixers;
             _p.levelsUpdated += updateLevels;

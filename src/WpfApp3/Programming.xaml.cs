@@ -29,8 +29,7 @@ namespace WpfApp3
         {
             InitializeComponent();
 
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = m;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             foreach (KeyValuePair<string, RemoteUnit> entry in _m.units)
             {

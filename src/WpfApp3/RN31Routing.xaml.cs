@@ -35,8 +35,7 @@ namespace WpfApp3
             InitializeComponent();
             try
             {
-                MainWindow _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                this._m = _m;
+                _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
                 _d = _m.units;
 
             }

@@ -1536,8 +1536,7 @@ namespace WpfApp3 {
         {
             //get the colors and fonts right.  
 
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = m; ;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             Style s = _m.FindResource("ButtonStyle99") as Style;
             foreach (var button in this.PropertyMenu.Children)
             {

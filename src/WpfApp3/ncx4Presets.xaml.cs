@@ -26,8 +26,7 @@ namespace WpfApp3
         {
             _p = p;
             InitializeComponent();
-            MainWindow m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            this._m = m;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
             init_preset_values();
 

@@ -45,8 +45,7 @@ namespace WpfApp3
             _r = r;
             _r.rnCommandTimeout = 500;
             this.InitializeComponent();
-            MainWindow w = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            _m = w;
+            _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
             this.DataContext = this;
 
             mixers.Add(mix1data);

@@ -33,8 +33,7 @@ namespace WpfApp3
     {
       InitializeComponent();
       _r = r;
-      MainWindow p = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-       _m = p;
+      _m = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
     }
 
     public void set_prop_val (byte[] _data, string disp_fmt)
