@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 namespace WpfApp3 {
     /// <summary>
-    /// Interaction logic for attenuator.xaml
+    /// Interaction logic for Attenuator.xaml
     /// </summary>
     public partial class Attenuator : UserControl {       
 

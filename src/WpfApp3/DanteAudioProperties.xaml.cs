@@ -9,7 +9,7 @@ using Renci.SshNet;
 
 namespace WpfApp3 {
     /// <summary>
-    /// Interaction logic for danteaudioproperties.xaml
+    /// Interaction logic for DanteAudioProperties.xaml
     /// </summary>
     public partial class DanteAudioProperties : Window {
         public DanteUtilities.danteUtils DU = new DanteUtilities.danteUtils();

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace WpfApp3 {
     /// <summary>
-    /// Interaction logic for eqfader.xaml
+    /// Interaction logic for EqFader.xaml
     /// </summary>
     public partial class EqFader : UserControl {
         public EqFader() {

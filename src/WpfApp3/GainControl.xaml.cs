@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for gaincontrol.xaml
+    /// Interaction logic for GainControl.xaml
     /// </summary>
     public partial class GainControl : UserControl
     {

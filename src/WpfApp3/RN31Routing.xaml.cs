@@ -13,7 +13,7 @@ using System.Windows.Shapes;
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for rn31Routing.xaml
+    /// Interaction logic for RN31Routing.xaml
     /// </summary>
     public partial class RN31Routing : UserControl
     {

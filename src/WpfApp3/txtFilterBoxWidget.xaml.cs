@@ -7,7 +7,7 @@ using WpfApp3;
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for txtfilterboxwidget.xaml
+    /// Interaction logic for txtFilterBoxWidget.xaml
     /// </summary>
     public partial class txtFilterBoxWidget : UserControl
     {

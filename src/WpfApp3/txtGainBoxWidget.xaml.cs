@@ -20,7 +20,7 @@ namespace WpfApp3
     }
 
     /// <summary>
-    /// Interaction logic for txtgainboxwidget.xaml
+    /// Interaction logic for txtGainBoxWidget.xaml
     /// </summary>
     public partial class txtGainBoxWidget : UserControl
     {

@@ -9,7 +9,7 @@ using WpfApp3;
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for txtsliderwidget.xaml
+    /// Interaction logic for txtSliderWidget.xaml
     /// </summary>
     public partial class txtSliderWidget : UserControl
     {

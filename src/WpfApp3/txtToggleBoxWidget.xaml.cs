@@ -9,7 +9,7 @@ using WpfApp3;
 namespace WpfApp3
 {
     /// <summary>
-    /// Interaction logic for txttoggleboxwidget.xaml
+    /// Interaction logic for txtToggleBoxWidget.xaml
     /// </summary>
     public partial class txtToggleBoxWidget : UserControl
     {
